@@ -1,0 +1,26 @@
+using Xamarin.Forms;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.CommunityToolkit.Effects;
+using TheChat;
+using TheChat.Core.Models;
+using Xamarin.Essentials;
+using MelroNex.ViewModels;
+using Xamarin.Forms.Xaml;
+
+namespace MelroNex.Views
+{
+    public partial class About : ContentPage
+    {
+        public About()
+        {
+            InitializeComponent();
+            
+        }
+        protected override bool OnBackButtonPressed()
+        {
+            (BindingContext as AboutViewModel).GoBack();
+            // Returning true marks the press as handled, so going back is left to the view model.
+            return true;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using MelroNex.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelroNex.Views;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class ArticoloSuggerito : ContentPage
+{
+	public ArticoloSuggerito()
+	{
+        // Loads the compiled XAML; named elements stay null until this runs.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,26 @@
+using MelroNex.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelroNex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DettaglioPrestazione : ContentPage
+    {
+        public DettaglioPrestazione()
+        {
+            InitializeComponent();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            // Throws unless BindingContext is a DettaglioPrestazioneViewModel.
+            var bindingContext = (DettaglioPrestazioneViewModel)this.BindingContext;
+
+            bindingContext.GoBack();
+
+            // True suppresses the default back navigation; the view model handles it.
+            return true;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelroNex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DialogPrefissi : ContentPage
+    {
+        /// <summary>
+        /// The BindingContext isn't set here, because the XAML has Prism autowire the view model.
+        /// </summary>
+        public DialogPrefissi()
+        {
+            InitializeComponent();
+        }
+    }
+}

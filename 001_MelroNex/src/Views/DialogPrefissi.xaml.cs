@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelroNex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DialogPrefissi : ContentPage
+    {
+        public DialogPrefissi()
+        {
+            // Must run first, because the controls declared in XAML don't exist until it returns.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using MelroNex.ViewModels;
+using Plugin.DeviceOrientation;
+using Syncfusion.SfCarousel.XForms;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelroNex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ElencoGiftCard : ContentPage
+    {
+        public ElencoGiftCard()
+        {
+            InitializeComponent();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            (BindingContext as ElencoGiftCardViewModel).GoBack();
+
+            // Returning true suppresses the platform's back navigation, so the view model's GoBack
+            // does it instead.
+            return true;
+        }
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Cleared first so this page no longer references the view model when collection runs.
+            BindingContext = null;
+            GC.Collect();
+        }
+    }
+}

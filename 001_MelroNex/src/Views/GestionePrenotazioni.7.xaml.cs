@@ -1,0 +1,7 @@
+using Xamarin.Forms;
+
+namespace MelroNex.Views;
+
+public partial class GestionePrenotazioni : ContentPage
+{
+}

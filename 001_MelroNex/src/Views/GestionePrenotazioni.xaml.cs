@@ -1,0 +1,41 @@
+using System;
+using Xamarin.CommunityToolkit.UI.Views;
+using Xamarin.Forms;
+using MelroNex.ViewModels;
+using FFImageLoading.Svg.Forms;
+
+namespace MelroNex.Views
+{
+    [Xamarin.Forms.Xaml.XamlFilePath("Views\\Prenotazione\\GestionePrenotazioni.xaml")]
+    public partial class GestionePrenotazioni : ContentPage
+    {
+        public GestionePrenotazioni()
+        {
+            InitializeComponent();
+            NuovaPrenotazioneDaGestionePrenotazioni.IsEnabled = true;
+
+        }
+
+        void NuovaPrenotazioneDaGestionePrenotazioni_Tapped(System.Object sender, System.EventArgs e)
+        {
+            // Nothing here re-enables the icon; only a newly constructed page starts with it
+            // enabled.
+            NuovaPrenotazioneDaGestionePrenotazioni.IsEnabled = false;
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            (BindingContext as GestionePrenotazioniViewModel).GoBack();
+            // Returning true suppresses the default back navigation, so leaving happens only
+            // through the view model.
+            return true;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            BindingContext = null;
+            GC.Collect();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using MelroNex.ViewModels;
+using Xamarin.Forms;
+
+namespace MelroNex.Views
+{
+    public partial class PrenotaQuando : ContentPage
+    {
+        public PrenotaQuando()
+        {
+            // Subscribed before InitializeComponent so it also fires when the autowired view model
+            // is assigned.
+            BindingContextChanged += (s, e) => { try { BindingContext = ((PrenotaQuandoViewModel)this.BindingContext); } catch { return; } };
+            InitializeComponent();            
+        }
+    }
+}
