@@ -8,6 +8,7 @@ namespace MelroNex.ThemeResources
     using Syncfusion.XForms.Border;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
+    using Xamarin.Forms.Xaml.Internals;
 
     [XamlFilePath("ThemeResources\\BarbiereTheme.xaml")]
     public partial class BarbiereTheme : ResourceDictionary
@@ -243,11 +244,13 @@ namespace MelroNex.ThemeResources
                 Dark = this["FrameBackgroundColor_Dark"],
                 Light = this["FrameBackgroundColor_Light"]
             };
+            var frameBackgroundTarget = new XamlServiceProvider();
+            frameBackgroundTarget.Add(typeof(IProvideValueTarget), new SimpleValueTargetProvider(new object[] { this }, VisualElement.BackgroundColorProperty));
             Add("FrameAroundEntry", new Style(typeof(Frame))
             {
                 Setters =
                 {
-                    new Setter { Property = VisualElement.BackgroundColorProperty, Value = ((IMarkupExtension<BindingBase>)frameBackground).ProvideValue(null) },
+                    new Setter { Property = VisualElement.BackgroundColorProperty, Value = ((IMarkupExtension<BindingBase>)frameBackground).ProvideValue(frameBackgroundTarget) },
                     new Setter { Property = View.MarginProperty, Value = new Thickness(0D, 0D, 0D, 0D) },
                     new Setter { Property = Layout.PaddingProperty, Value = new Thickness(5D, 0D, 5D, 0D) },
                     new Setter { Property = VisualElement.HeightRequestProperty, Value = 43D },

@@ -691,7 +691,7 @@ namespace MelroNex.ViewModels
 
 		}
 
-		public void RecuperaPassword()
+		public void RecuperaPasswordConPagina()
         {
 
 			Recupera();

@@ -245,7 +245,7 @@ namespace MelroNex.ViewModels
                                 // FaiLogin is called with the new id.
                                 var kPsw = await LeggiInformazioniMancanti.LeggiPassword();
                                 this.Password = kPsw;
-                                FaiLogin(true, true, nIdCliente);
+                                FaiLogin(true, true, nIdCliente, false);
                             }
                         }
                     }

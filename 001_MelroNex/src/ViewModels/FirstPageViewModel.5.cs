@@ -11,7 +11,6 @@ using MelroNex.Models;
 using MelroNex.Views;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
-using MelroNex.Methods;
 using Prism.Services.Dialogs;
 using MelroNex.Resources;
 using System.Net.Http;

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using MelroNex.Resources;
 using MelroNex.Models;
-using Essential.Interfaces;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Mvvm;

@@ -1,36 +1,24 @@
 using System;
 using System.Threading.Tasks;
-using MelroNex.Entity;
 using MelroNex.Models;
 using MelroNex.Resources;
 using MelroNex.Services;
-using MelroNex.Utility;
-using Prism.AppModel;
 using Prism.Commands;
 using Prism.Common;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
-using Syncfusion.XForms.ComboBox;
-using Syncfusion.XForms.Controls;
 using Xamarin.Forms;
 using MonkeyCache.FileStore;
-using Syncfusion.SfRating.XForms;
 using Acr.UserDialogs;
 using System.Windows.Input;
 using static Xamarin.Essentials.Permissions;
-using Syncfusion.XForms.TabView;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Plugin.Media.Abstractions;
-using Plugin.Media;
-using MelroNex.ColoriEFont;
 using System.Linq;
-using Prism.Navigation.TabbedPages;
 using DebounceMonitoring;
 using Plugin.LocalNotification;
-using Plugin.LocalNotification.AndroidOption;
 using Xamarin.Essentials;
 #pragma warning disable CS0618
 

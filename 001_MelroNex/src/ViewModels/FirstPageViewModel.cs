@@ -1,4 +1,6 @@
 using System;
+using System.Threading.Tasks;
+using MelroNex.Helpers;
 using Prism.Mvvm;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
@@ -26,6 +28,18 @@ namespace MelroNex.ViewModels
         private GoogleUser GoogleUser;
 
         private IDialogService _dialogService;
+
+        public FirstPageViewModel(INavigationService navigationService, IGoogleManager googleManager, IDialogService dialogService)
+        {
+            _navigationService = navigationService;
+            _googleManager = googleManager;
+            _dialogService = dialogService;
+
+            IsVisibleGoogleAuth = true;
+            IsVisibleAppleLogin = true;
+
+            ShowDialogPrefissiCommand = new DelegateCommand<Prefisso>(prefisso => _dialogService.ShowDialog("DialogPrefissi", null, CloseDialogCallback));
+        }
 
         /// <summary>
         /// Every read of a command property builds a fresh DelegateCommand with no CanExecute
@@ -98,7 +112,7 @@ namespace MelroNex.ViewModels
         {
             get
             {
-                return new DelegateCommand(RecuperaPassword);
+                return new DelegateCommand(() => RecuperaPassword());
             }
         }
 
@@ -502,5 +516,95 @@ namespace MelroNex.ViewModels
         /// This is a plain field without notification, so a binding cannot observe changes to it.
         /// </summary>
         private bool isWorkingGoogleAuth;
+
+        /// <summary>
+        /// Set when the outside account's lookup finds a client who can log in with it.
+        /// </summary>
+        private bool ClienteTrovato;
+
+        /// <summary>
+        /// A client found through another sign-in provider, whom the new provider can be tied to.
+        /// </summary>
+        private int ID_ClienteProvasaltro;
+
+        /// <summary>
+        /// Set once the registration has been filled from an outside account.
+        /// </summary>
+        private bool ChangeUIAlert;
+
+        /// <summary>
+        /// The step after a successful login: the shop's home page when the app belongs to one shop
+        /// and the client is tied to it, else the choice of a shop.
+        /// </summary>
+        async Task Login2()
+        {
+            if (App.ID_BarbiereAppPersonalizzata > 0)
+            {
+                string associa = await AssociaBarbiereCliente(App.ID_BarbiereAppPersonalizzata);
+                if (associa.Contains("OK"))
+                {
+                    int.TryParse(associa.Substring(3), out int id_Cliente);
+                    await ScriviLeggiDatiLocali.ScriviID_Barbiere(App.ID_BarbiereAppPersonalizzata);
+                    await ScriviLeggiDatiLocali.ScriviID_Cliente(id_Cliente);
+                    await _navigationService.NavigateAsync("/MainPage");
+                    return;
+                }
+            }
+
+            var navigationParameters = new NavigationParameters { { "refresh", true } };
+            await _navigationService.NavigateAsync("ScansionaSubito", navigationParameters);
+        }
+
+        /// <summary>
+        /// Fills the registration with what the outside account tells, for a client still unknown.
+        /// </summary>
+        private Task ProvaAltriProvider(string email, string id, string scheme, bool NoVerificaEmail, string descrizione, string nome, string cognome)
+        {
+            if (scheme == "Apple")
+                appleUserID = id;
+            else
+                facebookID = id;
+
+            Nome = nome;
+            Cognome = cognome;
+            Descrizione = descrizione;
+            Email1 = email;
+            IsVisibleEmail = true;
+
+            if (!IsVisibleRegistrazioneConCellulare)
+                AttivaRegistrazioneConCellulare();
+
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Looks the outside account up: a client with its email (for Apple, the email the server
+        /// holds for the Apple id) is found, and logs in with that email and the password it has.
+        /// </summary>
+        private async Task<bool> ProvaAltriProvider2(string email, string id, string scheme, bool NoVerificaEmail, string descrizione, string nome, string cognome)
+        {
+            if (string.IsNullOrEmpty(email) && scheme == "Apple" && !string.IsNullOrEmpty(id))
+                email = await RicavaEmailDaAppleUserID(id);
+
+            if (string.IsNullOrEmpty(email))
+                return false;
+
+            string password = await VerificaEmail1(email);
+            ClienteTrovato = !string.IsNullOrWhiteSpace(password);
+            if (ClienteTrovato)
+            {
+                Password = password;
+                emailDaAltroProvider = email;
+            }
+
+            return ClienteTrovato;
+        }
+
+        private async Task CloseAllPopup()
+        {
+            var navigation = Application.Current.MainPage.Navigation;
+            while (navigation.ModalStack.Count > 0)
+                await navigation.PopModalAsync();
+        }
     }
 }

@@ -1,0 +1,64 @@
+using MelroNex.ViewModels;
+using MelroNex.Views;
+using Prism;
+using Prism.Ioc;
+using Prism.Unity;
+using Xamarin.Forms;
+
+namespace MelroNex
+{
+    public partial class App : PrismApplication
+    {
+        /// <summary>
+        /// The shop whose own app this is; 0 in the app that serves every shop.
+        /// </summary>
+        public static int ID_BarbiereAppPersonalizzata = 0;
+
+        public static int ID_ClienteNeutro;
+        public static int ID_Cliente;
+        public static int ID_Barbiere;
+        public static string GUID_ClienteNeutro;
+        public static string GUID_Barbiere;
+        public static string Nome;
+        public static string Cognome;
+        public static string NCellulare;
+        public static string PrefissoNCellulare;
+        public static string Email;
+        public static string LinguaUtilizzata = "it";
+        public static int ValoreSec;
+
+        /// <summary>
+        /// The push-notification token of this device; none until a push service hands one.
+        /// </summary>
+        public static string TokenFCM;
+
+        public App() : this(null)
+        {
+        }
+
+        public App(IPlatformInitializer initializer) : base(initializer)
+        {
+        }
+
+        /// <summary>
+        /// Ties this device's push token to the logged-in client.
+        /// </summary>
+        public static void AddDeviceUser(string token)
+        {
+            TokenFCM = token;
+        }
+
+        protected override async void OnInitialized()
+        {
+            InitializeComponent();
+
+            await NavigationService.NavigateAsync("NavigationPage/FirstPage");
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<FirstPage, FirstPageViewModel>();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace MelroNex.CustomControls
+{
+    /// <summary>
+    /// An Entry whose platform renderer draws no border.
+    /// </summary>
+    public class EntryWithoutBorders : Entry
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using MelroNex.Resources;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelroNex.Helpers
+{
+    /// <summary>
+    /// {h:Translate Key} in XAML: the text of Key in AppResources, or Key itself when it has none.
+    /// </summary>
+    [ContentProperty(nameof(Text))]
+    public class TranslateExtension : IMarkupExtension<BindingBase>
+    {
+        public string Text { get; set; }
+
+        public BindingBase ProvideValue(IServiceProvider serviceProvider)
+        {
+            return new Binding { Source = AppResources.ResourceManager.GetString(Text, AppResources.Culture) ?? Text, Mode = BindingMode.OneTime };
+        }
+
+        object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
+    }
+}
