@@ -59,6 +59,9 @@ namespace MelroNex
         {
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<FirstPage, FirstPageViewModel>();
+            containerRegistry.RegisterForNavigation<CondizioniGenerali, CondizioniGeneraliViewModel>();
+            containerRegistry.RegisterForNavigation<Privacy, PrivacyViewModel>();
+            containerRegistry.RegisterDialog<DialogPrefissi, DialogPrefissiViewModel>();
         }
     }
 }

@@ -15,7 +15,7 @@ namespace MelroNex.Helpers
 
         public BindingBase ProvideValue(IServiceProvider serviceProvider)
         {
-            return new Binding { Source = AppResources.ResourceManager.GetString(Text, AppResources.Culture) ?? Text, Mode = BindingMode.OneTime };
+            return new Binding(Binding.SelfPath, BindingMode.OneTime, source: AppResources.ResourceManager.GetString(Text, AppResources.Culture) ?? Text);
         }
 
         object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);

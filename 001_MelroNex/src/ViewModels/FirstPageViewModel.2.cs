@@ -1537,7 +1537,7 @@ namespace MelroNex.ViewModels
 
 
 					if (String.IsNullOrEmpty(Descrizione))
-						Descrizione = "";
+						Descrizione = (nomenew + " " + cognomenew).Trim();
 
 			if (NoVerificaEmail == false)
 			{

@@ -1,9 +1,7 @@
 using MelroNex.Models;
 using MelroNex.Services;
-using MelroNex.Services.Interfaces;
 using MelroNex.Views;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;

@@ -10,8 +10,9 @@ using Prism.Ioc;
 namespace Prism.Unity.Ioc
 {
     /// <summary>
-    /// Unity builds a class through its longest constructor it can fill, so view models get
-    /// what was registered (and a navigation service bound to their page, given as an override).
+    /// Unity fills constructor parameters from the registrations, so view models get what the
+    /// app and the platform registered (and a navigation service bound to their page, given as
+    /// an override).
     /// </summary>
     public class UnityContainerExtension : IContainerExtension
     {
