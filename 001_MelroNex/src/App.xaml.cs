@@ -3,6 +3,7 @@ using MelroNex.Views;
 using Prism;
 using Prism.Ioc;
 using Prism.Unity;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace MelroNex
@@ -24,6 +25,7 @@ namespace MelroNex
         public static string NCellulare;
         public static string PrefissoNCellulare;
         public static string Email;
+        public static string BarbiereIndirizzo;
         public static string LinguaUtilizzata = "it";
         public static int ValoreSec;
 
@@ -52,13 +54,25 @@ namespace MelroNex
         {
             InitializeComponent();
 
-            await NavigationService.NavigateAsync("NavigationPage/FirstPage");
+            // A client still logged in starts on the home page of the shop stored last.
+            ID_ClienteNeutro = Preferences.Get("ID_ClienteNeutro", 0);
+            ID_Cliente = Preferences.Get("ID_Cliente", 0);
+            ID_Barbiere = Preferences.Get("ID_Barbiere", 0);
+            GUID_Barbiere = Preferences.Get("GUID_Barbiere", null);
+            GUID_ClienteNeutro = Preferences.Get("GUID_ClienteNeutro", null);
+
+            if (ID_ClienteNeutro > 0 && ID_Barbiere > 0)
+                await NavigationService.NavigateAsync("NavigationPage/MainPage");
+            else
+                await NavigationService.NavigateAsync("NavigationPage/FirstPage");
         }
 
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<FirstPage, FirstPageViewModel>();
+            containerRegistry.RegisterForNavigation<ScansionaSubito, ScansionaSubitoViewModel>();
+            containerRegistry.RegisterForNavigation<ScannerPage, ScannerPageViewModel>();
             containerRegistry.RegisterForNavigation<CondizioniGenerali, CondizioniGeneraliViewModel>();
             containerRegistry.RegisterForNavigation<Privacy, PrivacyViewModel>();
             containerRegistry.RegisterDialog<DialogPrefissi, DialogPrefissiViewModel>();

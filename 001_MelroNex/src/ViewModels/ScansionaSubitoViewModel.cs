@@ -1,11 +1,9 @@
 using MelroNex.Models;
 using MelroNex.Resources;
 using MelroNex.Services;
-using MelroNex.Services.Interfaces;
 using MelroNex.Views;
 using Plugin.Calendars;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;

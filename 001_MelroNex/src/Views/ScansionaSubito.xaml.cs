@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace MelroNex.Views
 {
-    public partial class ScansionaSubito
+    public partial class ScansionaSubito : ContentPage
     {
         public ScansionaSubito()
         {

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelroNex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ScannerPage : ContentPage
+    {
+        public ScannerPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
