@@ -73,6 +73,9 @@ namespace MelroNex
             containerRegistry.RegisterForNavigation<FirstPage, FirstPageViewModel>();
             containerRegistry.RegisterForNavigation<ScansionaSubito, ScansionaSubitoViewModel>();
             containerRegistry.RegisterForNavigation<ScannerPage, ScannerPageViewModel>();
+            containerRegistry.RegisterForNavigation<SceltaBarbiere, SceltaBarbiereViewModel>();
+            containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
+            Prism.Mvvm.ViewModelLocationProvider.Register<UserControls.TabbedNavigationBar, TabbedNavigationBarViewModel>();
             containerRegistry.RegisterForNavigation<CondizioniGenerali, CondizioniGeneraliViewModel>();
             containerRegistry.RegisterForNavigation<Privacy, PrivacyViewModel>();
             containerRegistry.RegisterDialog<DialogPrefissi, DialogPrefissiViewModel>();

@@ -3,6 +3,7 @@ namespace MelroNex.ThemeResources
     using MelroNex.CustomControls;
     using MelroNex.Helpers;
     using FFImageLoading.Forms;
+    using ImageSourceConverter = FFImageLoading.Forms.ImageSourceConverter;
     using FFImageLoading.Svg.Forms;
     using Lottie.Forms;
     using Syncfusion.XForms.Border;

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : ContentPage
     {
         /// <summary>

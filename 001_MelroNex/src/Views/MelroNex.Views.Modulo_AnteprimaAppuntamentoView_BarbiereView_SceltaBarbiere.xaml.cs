@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
-    [XamlFilePath("Views\\Altro\\SceltaBarbiere.xaml")]
     public partial class SceltaBarbiere : global::Xamarin.Forms.ContentPage
     {
         internal global::Xamarin.Forms.Grid CellaOrdinamento;
@@ -77,7 +76,7 @@ namespace MelroNex.Views
                 Margin = new Thickness(15d, 0d, 15d, 0d),
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)TrovaRisorsa("HelveticaNeue"),
+                FontFamily = (OnPlatform<string>)TrovaRisorsa("HelveticaNeue"),
                 FontSize = 13d
             };
             Grid.SetRow(periodo, 1);

@@ -119,9 +119,9 @@ namespace MelroNex.Views
                 Grid.SetColumn(lblNome, 1);
                 lblNome.VerticalOptions = LayoutOptions.Center;
                 // A direct resource lookup. It throws if "HelveticaNeue" is missing from
-                // Application.Current.Resources, and the cast fails if the value is not a string.
-                // The same holds for the colour keys used below.
-                lblNome.FontFamily = (string)Application.Current.Resources["HelveticaNeue"];
+                // Application.Current.Resources, and the cast fails if the value is not the theme's
+                // OnPlatform<string>. The same holds for the colour keys used below.
+                lblNome.FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"];
                 lblNome.Margin = new Thickness(10, 0, 2, 0);
                 lblNome.FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
                 lblNome.SetBinding(Label.TextProperty, "Descrizione");
@@ -138,7 +138,7 @@ namespace MelroNex.Views
                 {
                     HorizontalOptions = LayoutOptions.StartAndExpand,
                     VerticalOptions = LayoutOptions.Center,
-                    FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
+                    FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
 
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                     TextColor = (Color)Xamarin.Forms.Application.Current.Resources["ColoreTesto"],
@@ -152,15 +152,16 @@ namespace MelroNex.Views
                 {
                     HorizontalOptions = LayoutOptions.StartAndExpand,
                     VerticalOptions = LayoutOptions.Center,
-                    FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
+                    FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
 
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                     TextColor = (Color)Xamarin.Forms.Application.Current.Resources["ColoreTesto"],
                 };
                 // Visibility depends on the MoreThanZeroToBool converter from the application
-                // resources. If that key is absent, `as` yields null and the raw Distanza value is
-                // bound to IsVisible without conversion.
-                lblDistanza.SetBinding(VisualElement.IsVisibleProperty, new Binding("Distanza", converter: Application.Current.Resources["MoreThanZeroToBool"] as IValueConverter));
+                // resources. If that key is absent, the converter is null and the raw Distanza value
+                // is bound to IsVisible without conversion (0 gives false).
+                Application.Current.Resources.TryGetValue("MoreThanZeroToBool", out var moreThanZeroToBool);
+                lblDistanza.SetBinding(VisualElement.IsVisibleProperty, new Binding("Distanza", converter: moreThanZeroToBool as IValueConverter));
                 // One decimal place, for example a Distanza of 3.456 shows as "Km 3.5".
                 lblDistanza.SetBinding(Label.TextProperty, new Binding("Distanza", stringFormat: "Km {0:0.0}"));
 

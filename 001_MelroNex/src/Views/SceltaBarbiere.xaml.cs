@@ -9,7 +9,10 @@ namespace MelroNex.Views
         {
             InitializeComponent();
 
-
+            ListaCaricamento.ItemTemplate = CreaTemplateCaricamento();
+            ListaBarbieri.ItemTemplate = CreaTemplateBarbiere();
+            // One cell per sort choice; CellaOrdinamento is the last one made.
+            BindableLayout.SetItemTemplate(ListaOrdinamento, new DataTemplate(() => CellaOrdinamento = (Grid)CreaCellaPeriodo()));
         }
 
         protected override bool OnBackButtonPressed()
