@@ -11,15 +11,6 @@ namespace MelroNex.UserControls {
         /// </summary>
         public TabbedNavigationBar() {
             this.InitializeComponent();
-            this.AbilitaComandi();
-            // The home page sends this when it is shown again or when a tab's page did not open.
-            global::Xamarin.Forms.MessagingCenter.Subscribe<object>(this, global::MelroNex.ViewModels.MainPageViewModel.RiabilitaComandi, s => this.AbilitaComandi());
-        }
-        
-        /// <summary>
-        /// Every tab's icon and caption work again.
-        /// </summary>
-        private void AbilitaComandi() {
             ((global::Xamarin.Forms.VisualElement)(this.ImageCommand1IsEnabled)).IsEnabled = true;
             ((global::Xamarin.Forms.VisualElement)(this.ImageCommand2IsEnabled)).IsEnabled = true;
             ((global::Xamarin.Forms.VisualElement)(this.ImageCommand3IsEnabled)).IsEnabled = true;

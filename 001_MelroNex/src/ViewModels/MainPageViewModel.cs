@@ -25,12 +25,6 @@ namespace MelroNex.ViewModels
     /// </summary>
     public class MainPageViewModel : BindableBase, INavigatedAware
     {
-        /// <summary>
-        /// Sent (MessagingCenter) when the controls that a tap switched off must work again: the home
-        /// page is shown again, or the page a tap asked for did not open.
-        /// </summary>
-        public const string RiabilitaComandi = "RiabilitaComandi";
-
         #region Commands
 
         public DelegateCommand NuovaPrenotazioneCommand => new DelegateCommand(() => Apri("Prenota"));
@@ -140,8 +134,7 @@ namespace MelroNex.ViewModels
         }
 
         /// <summary>
-        /// Opens an area's page. A page that is not there (not registered) does not open, and the
-        /// controls its tap switched off work again once the tap is over.
+        /// Opens an area's page; one that is not there (not registered) does not open.
         /// </summary>
         private async void Apri(string pagina)
         {
@@ -149,8 +142,6 @@ namespace MelroNex.ViewModels
             if (!risultato.Success)
             {
                 Analytics.TrackEvent("MainPage | Apri | " + pagina + " | KO");
-                await Task.Yield();
-                MessagingCenter.Send<object>(this, RiabilitaComandi);
             }
         }
 

@@ -55,7 +55,7 @@ namespace MelroNex.ViewModels
         }
 
         /// <summary>
-        /// As the home page's tiles: a page that does not open gives the tabs back once the tap is over.
+        /// Opens a tab's page; one that is not there (not registered) does not open.
         /// </summary>
         private async void Apri(string pagina)
         {
@@ -63,8 +63,6 @@ namespace MelroNex.ViewModels
             if (!risultato.Success)
             {
                 Analytics.TrackEvent("TabbedNavigationBar | Apri | " + pagina + " | KO");
-                await Task.Yield();
-                MessagingCenter.Send<object>(this, MainPageViewModel.RiabilitaComandi);
             }
         }
     }

@@ -1,5 +1,4 @@
 using MelroNex.UserControls;
-using MelroNex.ViewModels;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -63,24 +62,18 @@ namespace MelroNex.Views
         {
             var MyContext = this.BindingContext;
 
-            // Shown again (or a page a tap asked for did not open): what the taps switched off works
-            // again, here and in the bottom bar.
-            MessagingCenter.Subscribe<object>(this, MainPageViewModel.RiabilitaComandi, s => ClosePopupSocial_Tapped(s, EventArgs.Empty));
-            MessagingCenter.Send<object>(this, MainPageViewModel.RiabilitaComandi);
-
             base.OnAppearing();
         }
 
         protected override void OnDisappearing()
         {
-            MessagingCenter.Unsubscribe<object>(this, MainPageViewModel.RiabilitaComandi);
             base.OnDisappearing();
         }
 
         /// <summary>
         /// Switching IsEnabled off stops further taps on this control from firing the handler, so a
         /// fast double tap acts once. Only ClosePopupSocial_Tapped or
-        /// ChiudiPopupPremioNonConsegnato_Tapped turn it back on (OnAppearing calls the first).
+        /// ChiudiPopupPremioNonConsegnato_Tapped turn it back on.
         /// </summary>
         private void ImageNuovaPrenotazioneIsEnabled_Tapped(object sender, EventArgs e)
         {
@@ -272,8 +265,7 @@ namespace MelroNex.Views
 
         /// <summary>
         /// The box views are disabled on their own, separate from the image and stack layout of the
-        /// same number, so closing a popup (or the page appearing again) is the only thing that
-        /// restores them.
+        /// same number, so closing a popup is the only thing that restores them.
         /// </summary>
         private void BoxViewCmd1_Tapped(object sender, EventArgs e)
         {
