@@ -15,7 +15,7 @@ namespace MelroNex.Tests
         public void AccediConCellulareEPassword()
         {
             Telefono.Nuovo();
-            string schermo = Telefono.Usa("type 2 3331234567", "type 3 000000", "tap 4", "ok", "type 3 482913", "tap 4");
+            string schermo = Telefono.Usa("type 3 3331234567", "type 4 000000", "tap 5", "ok", "type 4 482913", "tap 5");
 
             Assert.Contains("!! ALERT Cellulare non valido: Il numero di cellulare o la password non sono validi.", schermo);
             Assert.Equal(1, App.ID_ClienteNeutro);
@@ -27,7 +27,7 @@ namespace MelroNex.Tests
         {
             Telefono.Nuovo();
             App.ID_ClienteNeutro = 0;
-            string schermo = Telefono.Usa("type 2 33312", "type 3 482913", "tap 4", "ok");
+            string schermo = Telefono.Usa("type 3 33312", "type 4 482913", "tap 5", "ok");
 
             Assert.Contains("!! ALERT Cellulare non valido:", schermo);
             Assert.Equal(0, App.ID_ClienteNeutro);
@@ -37,12 +37,12 @@ namespace MelroNex.Tests
         public void AccediConTouchIDDopoIlPrimoAccesso()
         {
             Telefono.Nuovo();
-            Telefono.Usa("type 2 3472345678", "type 3 135790", "tap 4");
+            Telefono.Usa("type 3 3472345678", "type 4 135790", "tap 5");
             App.ID_ClienteNeutro = 0;
 
-            string schermo = Telefono.Usa("tap 6", "sì");
+            string schermo = Telefono.Usa("tap 7", "sì");
 
-            Assert.Contains("[6]  Button \"TouchID\"", schermo);
+            Assert.Contains("[7]    Button \"TouchID\"", schermo);
             Assert.Equal(2, App.ID_ClienteNeutro);
         }
 
@@ -51,7 +51,7 @@ namespace MelroNex.Tests
         {
             Telefono.Nuovo();
             string numero = "34" + System.DateTime.Now.ToString("HHmmssff");
-            string schermo = Telefono.Usa("tap 6", "tap 1", "type 2 Malta", "tap 3", "type 2 " + numero, "type 7 Anna", "type 8 Verdi", "check 9", "check 10", "tap 12", "ok");
+            string schermo = Telefono.Usa("tap 7", "tap 2", "type 2 Malta", "tap 3", "type 3 " + numero, "type 8 Anna", "type 9 Verdi", "check 10", "check 11", "tap 13", "ok");
 
             Assert.Contains("== DialogPrefissi (DialogPrefissiViewModel) ==", schermo);
             Assert.Equal("+356", App.PrefissoNCellulare);
@@ -61,7 +61,7 @@ namespace MelroNex.Tests
 
             Telefono.Nuovo();
             App.ID_ClienteNeutro = 0;
-            Telefono.Usa("tap 1", "type 2 Malta", "tap 3", "type 2 " + numero, "type 3 " + password, "tap 4");
+            Telefono.Usa("tap 2", "type 2 Malta", "tap 3", "type 3 " + numero, "type 4 " + password, "tap 5");
             Assert.True(App.ID_ClienteNeutro > 4);
         }
 
@@ -69,7 +69,7 @@ namespace MelroNex.Tests
         public void RegistrazioneSenzaCondizioniGenerali()
         {
             Telefono.Nuovo();
-            string schermo = Telefono.Usa("tap 6", "type 2 3409998877", "type 7 Anna", "type 8 Verdi", "tap 12", "ok");
+            string schermo = Telefono.Usa("tap 7", "type 3 3409998877", "type 8 Anna", "type 9 Verdi", "tap 13", "ok");
 
             Assert.Contains("!! ALERT Condizioni generali: Per registrarti accetta le condizioni generali.", schermo);
         }
@@ -79,15 +79,15 @@ namespace MelroNex.Tests
         {
             Telefono.Nuovo();
             App.ID_ClienteNeutro = 0;
-            Telefono.Usa("tap 7", "Francesca Romano", "Francesca", "Romano", "francesca.romano@example.com", "10158822334455667", "");
+            Telefono.Usa("tap 8", "Francesca Romano", "Francesca", "Romano", "francesca.romano@example.com", "10158822334455667", "");
             Assert.Equal(4, App.ID_ClienteNeutro);
 
             App.ID_ClienteNeutro = 0;
-            Telefono.Usa("tap 8", "001234.5f2c9e7a1b3d4c6e8f0a2b4c6d8e0f12.1042", "", "", "", "");
+            Telefono.Usa("tap 9", "001234.5f2c9e7a1b3d4c6e8f0a2b4c6d8e0f12.1042", "", "", "", "");
             Assert.Equal(4, App.ID_ClienteNeutro);
 
             App.ID_ClienteNeutro = 0;
-            Telefono.Usa("tap 9", "giulia.bianchi@example.com", "", "135790");
+            Telefono.Usa("tap 10", "giulia.bianchi@example.com", "", "135790");
             Assert.Equal(2, App.ID_ClienteNeutro);
         }
 
@@ -95,9 +95,9 @@ namespace MelroNex.Tests
         public void FacebookSconosciutoApreLaRegistrazioneCompilata()
         {
             Telefono.Nuovo();
-            string schermo = Telefono.Usa("tap 7", "Paolo Neri", "Paolo", "Neri", "paolo.neri@example.com", "1234", "");
+            string schermo = Telefono.Usa("tap 8", "Paolo Neri", "Paolo", "Neri", "paolo.neri@example.com", "1234", "");
 
-            Assert.Contains("[7]  Entry \"Nome\": Paolo", schermo);
+            Assert.Contains("[8]    Entry \"Nome\": Paolo", schermo);
             Assert.Contains("Entry \"Email\": paolo.neri@example.com", schermo);
         }
 
@@ -105,7 +105,7 @@ namespace MelroNex.Tests
         public void RecuperaPassword()
         {
             Telefono.Nuovo();
-            string schermo = Telefono.Usa("tap 5", "ok", "type 2 3331234567", "tap 5", "marco.rossi@example.com", "ok");
+            string schermo = Telefono.Usa("tap 6", "ok", "type 3 3331234567", "tap 6", "marco.rossi@example.com", "ok");
 
             Assert.Contains("!! ALERT Recupero password: Inserisci il numero di cellulare.", schermo);
             Assert.Contains("!! ALERT Recupero password: Ti abbiamo inviato la password per email.", schermo);
@@ -115,7 +115,7 @@ namespace MelroNex.Tests
         public void LeggiCondizioniGeneraliEPrivacy()
         {
             Telefono.Nuovo();
-            string schermo = Telefono.Usa("tap 10", "tap 1", "tap 11");
+            string schermo = Telefono.Usa("tap 11", "tap 1", "tap 12");
 
             Assert.Contains("== CondizioniGenerali (CondizioniGeneraliViewModel) ==", schermo);
             Assert.Contains("== Privacy (PrivacyViewModel) ==", schermo);

@@ -23,7 +23,7 @@ namespace MelroNex.Tests
         public void AccediSenzaCellulareAvvisaDatiIncompleti()
         {
             Telefono.Nuovo();
-            string schermo = Telefono.Usa("type 3 482913", "tap 4", "ok");
+            string schermo = Telefono.Usa("type 4 482913", "tap 5", "ok");
 
             Assert.Contains("!! ALERT Dati incompleti: Inserisci il numero di cellulare e la password.", schermo);
             Assert.IsType<FirstPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);

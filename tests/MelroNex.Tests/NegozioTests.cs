@@ -7,15 +7,15 @@ namespace MelroNex.Tests
     /// </summary>
     public class NegozioTests
     {
-        const string Luca = "type 2 3203456789";
-        const string PinLuca = "type 3 246801";
+        const string Luca = "type 3 3203456789";
+        const string PinLuca = "type 4 246801";
 
         [Fact]
         public void InquadraIlCodiceQRDelNegozio()
         {
             Telefono.Nuovo();
             App.ID_Barbiere = 0;
-            string schermo = Telefono.Usa(Luca, PinLuca, "tap 4", "tap 1", "sì", "scan ciao", "scan f7185c04-832c-42b3-b96f-b10679b984f2");
+            string schermo = Telefono.Usa(Luca, PinLuca, "tap 5", "tap 1", "sì", "scan ciao", "scan f7185c04-832c-42b3-b96f-b10679b984f2");
 
             Assert.Contains("== ScansionaSubito (ScansionaSubitoViewModel) ==", schermo);
             Assert.Contains("== ScannerPage (ScannerPageViewModel) ==", schermo);
@@ -29,7 +29,7 @@ namespace MelroNex.Tests
         {
             Telefono.Nuovo();
             App.ID_Barbiere = 0;
-            string schermo = Telefono.Usa(Luca, PinLuca, "tap 4", "tap 1", "sì", "scan 00000000-0000-0000-0000-000000000000", "ok");
+            string schermo = Telefono.Usa(Luca, PinLuca, "tap 5", "tap 1", "sì", "scan 00000000-0000-0000-0000-000000000000", "ok");
 
             Assert.Contains("!! ALERT Codice QR: Codice QR non valido", schermo);
             Assert.Equal(0, App.ID_Barbiere);

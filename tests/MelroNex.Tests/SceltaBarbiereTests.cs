@@ -19,7 +19,7 @@ namespace MelroNex.Tests
             string schermo;
             try
             {
-                schermo = Telefono.Usa("type 2 3203456789", "type 3 246801", "tap 4", "tap 2", "type 4 gentiluomo", "tap 9");
+                schermo = Telefono.Usa("type 3 3203456789", "type 4 246801", "tap 5", "tap 2", "type 4 gentiluomo", "tap 9");
             }
             finally
             {
