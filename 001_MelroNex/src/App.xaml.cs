@@ -43,7 +43,8 @@ namespace MelroNex
         }
 
         /// <summary>
-        /// Ties this device's push token to the logged-in client.
+        /// Keeps the push token handed for the logged-in client; the push service that would take it
+        /// is not part of this build.
         /// </summary>
         public static void AddDeviceUser(string token)
         {
