@@ -80,6 +80,20 @@ namespace MelroNex
             containerRegistry.RegisterForNavigation<CondizioniGenerali, CondizioniGeneraliViewModel>();
             containerRegistry.RegisterForNavigation<Privacy, PrivacyViewModel>();
             containerRegistry.RegisterDialog<DialogPrefissi, DialogPrefissiViewModel>();
+            // My bookings (GestionePrenotazioniViewModel)
+
+            // Booking (Prenota..., PrenotaOra, PrenotaConferma)
+
+            // Around the booking (reminder, calendar, payment, waiting list, packages)
+
+            // Recurring booking (PrenotazionePeriodica...)
+
+            // Documents, orders, gift cards, subscriptions
+
+            // Other pages (price list, rewards, gallery, notices, chat, messages, feedback, about)
+
+            // Online shop (articles, cart, recipient, order)
+
         }
     }
 }

@@ -166,6 +166,20 @@ namespace MelroNex.Backend
             ["LeggiBarbiere"] = Barbieri.LeggiBarbiere,
             // Storage (MieiDocumentiViewModel, Galleria, DettaglioPrestazione)
             ["ChiediSAS"] = Archivio.ChiediSAS,
+            // My bookings (GestionePrenotazioniViewModel)
+
+            // Booking (Prenota..., PrenotaOra, PrenotaConferma)
+
+            // Around the booking (reminder, calendar, payment, waiting list, packages)
+
+            // Recurring booking (PrenotazionePeriodica...)
+
+            // Documents, orders, gift cards, subscriptions
+
+            // Other pages (price list, rewards, gallery, notices, chat, messages, feedback, about)
+
+            // Online shop (articles, cart, recipient, order)
+
         };
 
         public static IResult Esegui(string nome, Richiesta richiesta, HttpContext ctx)
