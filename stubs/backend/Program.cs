@@ -173,6 +173,9 @@ namespace MelroNex.Backend
             // Around the booking (reminder, calendar, payment, waiting list, packages)
 
             // Recurring booking (PrenotazionePeriodica...)
+            ["ChiediFascePeriodiche"] = Periodiche.ChiediFascePeriodiche,
+            ["ContaPossibiliPrenotazioni"] = Periodiche.ContaPossibiliPrenotazioni,
+            ["CreaPrenotazionePeriodica"] = Periodiche.CreaPrenotazionePeriodica,
 
             // Documents, orders, gift cards, subscriptions
 
