@@ -204,6 +204,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             UpdateShownPage();
             if (closing || loop.HasWork) return true;   // pages that appeared have work to do first
+            if (WebViewLoader.Load(shown.LastOrDefault())) { AfterWork(); return true; }
             if (needPrint) Print();
             var question = questions.Count > 0 ? questions.Peek() : null;
             if (question != null && !question.Printed)

@@ -171,6 +171,10 @@ namespace MelroNex.Backend
             // Booking (Prenota..., PrenotaOra, PrenotaConferma)
 
             // Around the booking (reminder, calendar, payment, waiting list, packages)
+            ["VerificaNCellularePresente"] = IntornoAllaPrenotazione.VerificaNCellularePresente,
+            ["ModificaClienteNeutro"] = IntornoAllaPrenotazione.ModificaClienteNeutro,
+            ["ModificaCliente"] = IntornoAllaPrenotazione.ModificaCliente,
+            ["PrenotazionePagata"] = IntornoAllaPrenotazione.PrenotazionePagata,
 
             // Recurring booking (PrenotazionePeriodica...)
             ["ChiediFascePeriodiche"] = Periodiche.ChiediFascePeriodiche,
