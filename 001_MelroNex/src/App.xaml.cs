@@ -30,6 +30,17 @@ namespace MelroNex
         public static int ValoreSec;
 
         /// <summary>
+        /// The SAS address of the storage container last handed by the server (ChiediSAS).
+        /// </summary>
+        public static string StorageConnection;
+
+        /// <summary>
+        /// How many photos a service (DettaglioPrestazione) and the shop's gallery may have.
+        /// </summary>
+        public static int NMaxFotoPrestazione = 5;
+        public static int NMaxFotoGalleria = 10;
+
+        /// <summary>
         /// The push-notification token of this device; none until a push service hands one.
         /// </summary>
         public static string TokenFCM;
@@ -91,6 +102,8 @@ namespace MelroNex
             // Documents, orders, gift cards, subscriptions
 
             // Other pages (price list, rewards, gallery, notices, chat, messages, feedback, about)
+            containerRegistry.RegisterForNavigation<ListinoPrestazioni, ListinoPrestazioniViewModel>();
+            containerRegistry.RegisterForNavigation<DettaglioPrestazione, DettaglioPrestazioneViewModel>();
 
             // Online shop (articles, cart, recipient, order)
 

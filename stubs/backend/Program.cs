@@ -184,6 +184,7 @@ namespace MelroNex.Backend
             // Documents, orders, gift cards, subscriptions
 
             // Other pages (price list, rewards, gallery, notices, chat, messages, feedback, about)
+            ["ListaPrestazioni"] = Altro.ListaPrestazioni,
 
             // Online shop (articles, cart, recipient, order)
 

@@ -42,9 +42,42 @@ namespace MelroNex.Helpers
             }
         }
 
-        private static async Task<JObject> LeggiBarbiere()
+        /// <summary>
+        /// The shop's name and GUID, for a shop that is not (yet) the client's: a price list opened
+        /// from the login page.
+        /// </summary>
+        public static async Task<(string Nome, string GUID)> LeggiNomeEGUIDBarbiere(int id_barbiere)
         {
-            string risultato = await Chiama("https://functions.salone.example/api/LeggiBarbiere", new Dictionary<string, string> { { "id_barbiere", App.ID_BarbiereAppPersonalizzata.ToString() } });
+            var barbiere = await LeggiBarbiere(id_barbiere);
+            return ((string)barbiere?["Descrizione"], (string)barbiere?["GUID_Barbiere"]);
+        }
+
+        /// <summary>
+        /// True when the shop of App.GUID_Barbiere keeps its photos in a folder named by its GUID
+        /// ("GUID/Foto-00.jpg"), false when their names only start with it ("GUID-Foto-00.jpg").
+        /// </summary>
+        public static async Task<bool> LeggiBlobPerGuid()
+        {
+            string risultato = await Chiama("https://functions.salone.example/api/LeggiBarbiere", new Dictionary<string, string> { { "guidbarbiere", App.GUID_Barbiere ?? "" } });
+            return !string.IsNullOrWhiteSpace(risultato) && (bool?)JsonConvert.DeserializeObject<JObject>(risultato)?["BlobPerGuid"] == true;
+        }
+
+        /// <summary>
+        /// Asks the server for a SAS address of the storage container: "R" the photos, "L" the
+        /// documents. A reply of 2 characters or fewer leaves App.StorageConnection as it was.
+        /// </summary>
+        public static async Task ChiediSAS(string tipoAccesso)
+        {
+            string risultato = await Chiama("https://functions-a.example/api/ChiediSAS", new Dictionary<string, string> { { "tipo", tipoAccesso } });
+            if (risultato.Length > 2)
+            {
+                App.StorageConnection = risultato;
+            }
+        }
+
+        private static async Task<JObject> LeggiBarbiere(int id_barbiere = 0)
+        {
+            string risultato = await Chiama("https://functions.salone.example/api/LeggiBarbiere", new Dictionary<string, string> { { "id_barbiere", (id_barbiere > 0 ? id_barbiere : App.ID_BarbiereAppPersonalizzata).ToString() } });
             return string.IsNullOrWhiteSpace(risultato) ? null : JsonConvert.DeserializeObject<JObject>(risultato);
         }
 

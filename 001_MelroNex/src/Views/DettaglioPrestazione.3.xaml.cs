@@ -7,12 +7,5 @@ namespace MelroNex.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DettaglioPrestazione : ContentPage
     {
-        /// <summary>
-        /// BindingContext is set by Prism's view-model autowiring declared in the XAML.
-        /// </summary>
-        public DettaglioPrestazione()
-        {
-            InitializeComponent();
-        }
     }
 }

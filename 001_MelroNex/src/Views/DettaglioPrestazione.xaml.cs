@@ -1,17 +1,10 @@
 using MelroNex.ViewModels;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DettaglioPrestazione : ContentPage
     {
-        public DettaglioPrestazione()
-        {
-            InitializeComponent();
-        }
-
         protected override bool OnBackButtonPressed()
         {
             // Throws unless BindingContext is a DettaglioPrestazioneViewModel.

@@ -17,6 +17,8 @@ namespace MelroNex.Views
             // Builds the XAML layout; Prism's AutowireViewModel setting attaches the
             // ListinoPrestazioniViewModel, so no BindingContext is set here.
             InitializeComponent();
+            // The sort choices are drawn by CreaTemplateOrdinamento: a tap runs SelectOrdinamentoCommand.
+            BindableLayout.SetItemTemplate(Ordinamenti, CreaTemplateOrdinamento());
         }
     }
 }

@@ -71,7 +71,7 @@ namespace MelroNex.Views
                 {
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Center,
-                    FontFamily = (string)TrovaRisorsa("HelveticaNeue")
+                    FontFamily = (OnPlatform<string>)TrovaRisorsa("HelveticaNeue")
                 };
                 Grid.SetRow(descrizione, 1);
                 Grid.SetColumn(descrizione, 1);
