@@ -96,6 +96,7 @@ namespace MelroNex
             // Booking (Prenota..., PrenotaOra, PrenotaConferma)
 
             // Around the booking (reminder, calendar, payment, waiting list, packages)
+            containerRegistry.RegisterForNavigation<PopUpCalendari, PopUpCalendariViewModel>();
 
             // Recurring booking (PrenotazionePeriodica...)
 

@@ -39,7 +39,7 @@ namespace Prism.Navigation
         public Exception Exception { get; set; }
     }
 
-    public interface INavigationParameters
+    public interface INavigationParameters : System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, object>>
     {
         object this[string key] { get; }
 
