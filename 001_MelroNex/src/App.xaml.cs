@@ -41,6 +41,12 @@ namespace MelroNex
         public static int NMaxFotoGalleria = 10;
 
         /// <summary>
+        /// The client's documents are under "{shop's GUID}/{client's GUID}/" in the storage.
+        /// </summary>
+        public static string GUIDBarbierePerPdf => GUID_Barbiere;
+        public static string GUIDClienteNeutroPerPdf => GUID_ClienteNeutro;
+
+        /// <summary>
         /// The push-notification token of this device; none until a push service hands one.
         /// </summary>
         public static string TokenFCM;
@@ -101,6 +107,13 @@ namespace MelroNex
             // Recurring booking (PrenotazionePeriodica...)
 
             // Documents, orders, gift cards, subscriptions
+            containerRegistry.RegisterForNavigation<MieiDocumenti, MieiDocumentiViewModel>();
+            containerRegistry.RegisterForNavigation<GestioneDocumenti, GestioneDocumentiViewModel>();
+            containerRegistry.RegisterForNavigation<DettaglioDocumento, DettaglioDocumentoViewModel>();
+            containerRegistry.RegisterForNavigation<ElencoGiftCard, ElencoGiftCardViewModel>();
+            containerRegistry.RegisterForNavigation<ListaPrenotazioniAssociateGiftCard, ListaPrenotazioniAssociateGiftCardViewModel>();
+            containerRegistry.RegisterForNavigation<ElencoAbbonamenti, ElencoAbbonamentiViewModel>();
+            containerRegistry.RegisterForNavigation<ListaPrenotazioniAssociateAbbonamento, ListaPrenotazioniAssociateAbbonamentoViewModel>();
 
             // Other pages (price list, rewards, gallery, notices, chat, messages, feedback, about)
             containerRegistry.RegisterForNavigation<ListinoPrestazioni, ListinoPrestazioniViewModel>();

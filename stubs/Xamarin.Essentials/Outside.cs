@@ -1,8 +1,10 @@
 // Stands in for Xamarin.Essentials' hand-offs to other apps (Browser, Launcher, Email) and Connectivity: nothing leaves
-// this machine; what the app opens or composes is recorded in a static list, where a test can read it.
+// this machine; what the app opens or composes is recorded in a static list, where a test can read it. The browser
+// hands the address on to the device (Device.OpenUri), whose stand-in prints it and fetches it.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace Xamarin.Essentials
 {
@@ -10,6 +12,11 @@ namespace Xamarin.Essentials
     {
         SystemPreferred,
         External
+    }
+
+    public class BrowserLaunchOptions
+    {
+        public BrowserLaunchMode LaunchMode { get; set; }
     }
 
     public static class Browser
@@ -31,6 +38,7 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(Uri uri)
         {
             lock (_opened) _opened.Add(uri ?? throw new ArgumentNullException(nameof(uri)));
+            Device.OpenUri(uri);
             return Task.CompletedTask;
         }
     }

@@ -1,6 +1,6 @@
 // Stands in for the Android renderer's platform services: what Xamarin.Forms asks of the device
 // (main thread, timers, named font sizes, hashes, screen info, animation ticks, system styles,
-// Application.Properties storage).
+// Application.Properties storage, the browser that opens an address).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,7 +36,23 @@ namespace Xamarin.Forms.Platform.Android
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(100, 40));
         public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage();
-        public void OpenUriAction(Uri uri) => TextScreen.Notice("!! OPEN " + uri);
+        /// <summary>The device's browser: prints the address once it has fetched it, with what came back.</summary>
+        public void OpenUriAction(Uri uri) => Task.Run(async () =>
+        {
+            string result;
+            try
+            {
+                using var client = new HttpClient();
+                using var response = await client.GetAsync(uri).ConfigureAwait(false);
+                var body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                result = response.IsSuccessStatusCode ? $"{body.Length} bytes, {response.Content.Headers.ContentType}" : $"HTTP {(int)response.StatusCode} {response.ReasonPhrase}";
+            }
+            catch (Exception e)
+            {
+                result = "not fetched: " + e.Message;
+            }
+            TextScreen.Notice($"!! OPEN {uri.AbsoluteUri}: {result}");
+        });
         public void QuitApplication() => TextScreen.Current?.Close();
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)

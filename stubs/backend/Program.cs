@@ -182,6 +182,11 @@ namespace MelroNex.Backend
             ["CreaPrenotazionePeriodica"] = Periodiche.CreaPrenotazionePeriodica,
 
             // Documents, orders, gift cards, subscriptions
+            ["ElencoDocumenti"] = Documenti.ElencoDocumenti,
+            ["DettaglioDocumento"] = Documenti.DettaglioDocumento,
+            ["ElencoGiftCard"] = Documenti.ElencoGiftCard,
+            ["ElencoAbbonamenti"] = Documenti.ElencoAbbonamenti,
+            ["ListaPrenotazioniGiftCardAbbonamento"] = Documenti.ListaPrenotazioniGiftCardAbbonamento,
 
             // Other pages (price list, rewards, gallery, notices, chat, messages, feedback, about)
             ["ListaPrestazioni"] = Altro.ListaPrestazioni,

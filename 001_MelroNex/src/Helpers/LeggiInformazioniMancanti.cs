@@ -18,7 +18,7 @@ namespace MelroNex.Helpers
         /// <summary>
         /// The function key for a server address, as this device's settings hold it.
         /// </summary>
-        public static Task<string> RecuperaKey(string url) => Task.FromResult(Preferences.Get("x-functions-key " + new Uri(url).Host, string.Empty));
+        public static Task<string> RecuperaKey(string uri) => Task.FromResult(Preferences.Get("x-functions-key " + new Uri(uri).Host, string.Empty));
 
         public static Task<string> LeggiPassword() => ScriviLeggiDatiLocali.LeggiPassword();
 

@@ -119,7 +119,7 @@ namespace MelroNex.ViewModels
             Associate = testo[2];
         }
 
-        public void GoBack()
+        public virtual void GoBack()
         {
             _navigationService.NavigateAsync("ElencoGiftCard");
         }

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using MelroNex.Helpers;
 using MelroNex.Models;
-using MelroNex.MVVM.HelperClasses;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using Prism.Commands;

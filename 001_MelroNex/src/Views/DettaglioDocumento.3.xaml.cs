@@ -7,6 +7,12 @@ namespace MelroNex.Views
         private sealed partial class bc
         {
             /// <summary>
+            /// The template, then its holders from the list up to the page, as the page sets them.
+            /// </summary>
+            internal object[] parentValues;
+            internal DettaglioDocumento root;
+
+            /// <summary>
             /// Builds one line of the document detail as a 4-row, 5-column grid: quantity and
             /// description span the first three rows, the three label/unit/value triples take one
             /// row each in columns 2–4, and row 3 holds the separator. Each call returns a new

@@ -174,7 +174,7 @@ namespace MelroNex.Views {
             emptyLabel.SetBinding(VisualElement.IsVisibleProperty, "ListaIsEmpty");
             emptyLabel.HorizontalOptions = LayoutOptions.CenterAndExpand;
             emptyLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
-            emptyLabel.FontFamily = (string)Application.Current.Resources["HelveticaNeue"];
+            emptyLabel.FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"];
             emptyLabel.FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
             emptyLabel.TextColor = (Color)Application.Current.Resources["PrimaryColor"];
             emptyLabel.SetBinding(Label.TextProperty, "TestoListaVuota");

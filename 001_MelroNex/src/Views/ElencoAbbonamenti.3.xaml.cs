@@ -9,6 +9,20 @@ namespace MelroNex.Views
     public partial class ElencoAbbonamenti : ContentPage
     {
         /// <summary>
+        /// The list's item template loader: each item gets a new row from CreaElementoAbbonamento.
+        /// </summary>
+        private sealed class ak
+        {
+            /// <summary>
+            /// The template, then its holders from the list up to the page, as the page sets them.
+            /// </summary>
+            internal object[] parentValues;
+            internal ElencoAbbonamenti root;
+
+            internal object LoadDataTemplate() => CreaElementoAbbonamento();
+        }
+
+        /// <summary>
         /// Builds one row template for the packages list; every value comes from bindings, so the
         /// returned view is meant to be instantiated per item by a data template.
         /// </summary>

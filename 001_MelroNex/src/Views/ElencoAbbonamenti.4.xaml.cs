@@ -6,8 +6,8 @@ namespace MelroNex.Views
     /// <summary> pagina per mostrare l'elenco degli abbonamenti acquistati, comprese eventuali disponibilità residue </summary>
     public partial class ElencoAbbonamenti : ContentPage
     {
-        /// <summary> costruttore </summary>
-        public ElencoAbbonamenti()
+        /// <summary> costruttore senza XAML né navigazione; la pagina si costruisce con ElencoAbbonamenti() </summary>
+        public void ElencoAbbonamentiDaCodice()
         {
             // OnAppearing casts to this type with "as", so a different binding context yields null
             // and throws there.

@@ -21,8 +21,6 @@ namespace MelroNex.Views
         protected override void OnDisappearing()
         {
 			base.OnDisappearing();
-            // Drops the page's reference to the view model so it can be collected.
-            BindingContext = null;
 			GC.Collect();
         }
 

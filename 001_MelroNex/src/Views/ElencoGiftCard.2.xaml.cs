@@ -17,11 +17,6 @@ namespace MelroNex.Views
 {
     public partial class ElencoGiftCard : ContentPage
     {
-        public ElencoGiftCard()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// The root grid binds IsEnabled to the negation of IsWaiting, so while the loading
         /// animation shows, every tap, swipe and refresh underneath is blocked.
@@ -122,7 +117,7 @@ namespace MelroNex.Views
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical),
-                ItemTemplate = new DataTemplate(CreaCellaGiftCard)
+                ItemTemplate = new DataTemplate(LoadDataTemplate)
             };
             elenco.SetBinding(ItemsView.ItemsSourceProperty, "ListaDaVisualizzare");
 
@@ -141,7 +136,7 @@ namespace MelroNex.Views
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                FontFamily = Risorsa<string>("HelveticaNeue"),
+                FontFamily = Risorsa<OnPlatform<string>>("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
             };
             Grid.SetRow(listaVuota, 2);

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ElencoGiftCard : ContentPage {
         /// <summary>
         /// Builds a fresh grid on each call, so every row gets its own label and divider instances.
@@ -13,7 +12,7 @@ namespace MelroNex.Views {
             var labelTotale = new Label {
                 Margin = new Thickness(0, 10, 0, 0),
                 HorizontalTextAlignment = TextAlignment.End,
-                FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
                 FontSize = (double)Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 Opacity = 0.8,
                 TextColor = (Color)Application.Current.Resources["PrimaryColor"],
@@ -28,7 +27,7 @@ namespace MelroNex.Views {
             var importoTotale = new Label {
                 Margin = new Thickness(0, 10, 0, 10),
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
                 TextColor = (Color)Application.Current.Resources["ColoreTesto"],
             };
             Grid.SetColumn(importoTotale, 1);
@@ -39,7 +38,7 @@ namespace MelroNex.Views {
             var labelUtilizzato = new Label {
                 Margin = new Thickness(0, 10, 0, 0),
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
                 FontSize = (double)Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 Opacity = 0.8,
                 TextColor = (Color)Application.Current.Resources["PrimaryColor"],
@@ -51,7 +50,7 @@ namespace MelroNex.Views {
             var importoConsumato = new Label {
                 Margin = new Thickness(0, 10, 20, 10),
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
                 TextColor = (Color)Application.Current.Resources["ColoreTesto"],
             };
             Grid.SetColumn(importoConsumato, 3);
@@ -71,7 +70,7 @@ namespace MelroNex.Views {
 
             // The four cells share one row: column 0 takes the leftover width (star) and pushes
             // the label to its right edge, so the three auto columns stay packed at the right.
-            return new Grid
+            var cella = new Grid
             {
                 ColumnSpacing = 10,
                 Margin = new Thickness(20, 5, 20, 5),
@@ -103,6 +102,14 @@ namespace MelroNex.Views {
                         separatore
                     }
             };
+            // A tap on the card runs the page's SelezionaGiftCardCommand with the card, as the
+            // subscriptions' rows do.
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("SelezionaGiftCardCommand",
+                source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ViewModels.ElencoGiftCardViewModel))));
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            cella.GestureRecognizers.Add(tap);
+            return cella;
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using MelroNex.ViewModels;
-using Plugin.DeviceOrientation;
-using Syncfusion.SfCarousel.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -26,8 +24,6 @@ namespace MelroNex.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Cleared first so this page no longer references the view model when collection runs.
-            BindingContext = null;
             GC.Collect();
         }
     }
