@@ -118,6 +118,14 @@ namespace MelroNex
             // Other pages (price list, rewards, gallery, notices, chat, messages, feedback, about)
             containerRegistry.RegisterForNavigation<ListinoPrestazioni, ListinoPrestazioniViewModel>();
             containerRegistry.RegisterForNavigation<DettaglioPrestazione, DettaglioPrestazioneViewModel>();
+            containerRegistry.RegisterForNavigation<Premi>();
+            containerRegistry.RegisterForNavigation<Galleria, GalleriaViewModel>();
+            containerRegistry.RegisterForNavigation<Bacheca, BachecaViewModel>();
+            containerRegistry.RegisterForNavigation<ChatBot, ChatBotViewModel>();
+            containerRegistry.RegisterForNavigation<ProfiloMessaggi, ProfiloMessaggiViewModel>();
+            containerRegistry.RegisterForNavigation<FeedBack, FeedBackViewModel>();
+            containerRegistry.RegisterForNavigation<About, AboutViewModel>();
+            containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche, PopUpAttivaNotificheViewModel>();
 
             // Online shop (articles, cart, recipient, order)
 

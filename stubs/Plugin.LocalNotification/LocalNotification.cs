@@ -110,7 +110,9 @@ namespace Plugin.LocalNotification
             lock (_requests) return Task.FromResult<IList<NotificationRequest>>(_requests.Where(r => !IsPending(r)).ToList());
         }
 
-        public Task<bool> AreNotificationsEnabled() => Task.FromResult(true);
+        /// <summary>The device's setting for this app: off when $MELRONEX_NOTIFICHE is "off".</summary>
+        public Task<bool> AreNotificationsEnabled() =>
+            Task.FromResult(!string.Equals(Environment.GetEnvironmentVariable("MELRONEX_NOTIFICHE"), "off", StringComparison.OrdinalIgnoreCase));
 
         public Task<bool> RequestNotificationPermission() => Task.FromResult(true);
 

@@ -11,8 +11,13 @@ namespace Xamarin.Essentials
         public static Version Version => new Version(1, 0);
         public static string BuildString => "1";
 
+        /// <summary>How many times the app opened its page in the device's settings.</summary>
+        public static int SettingsShown { get; private set; }
+
         public static void ShowSettingsUI()
         {
+            SettingsShown++;
+            Xamarin.Forms.MessagingCenter.Send<object, string>(typeof(AppInfo), "MelroNex.TextScreen.Notice", "!! SETTINGS " + PackageName);
         }
     }
 

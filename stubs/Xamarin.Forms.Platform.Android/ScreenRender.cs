@@ -6,8 +6,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Xamarin.Forms.Internals;
 
@@ -158,7 +160,13 @@ namespace Xamarin.Forms.Platform.Android
                     if (!taken) Line(level, $"ProgressBar {progress.Progress.ToString("P0", CultureInfo.InvariantCulture)}");
                     return true;
                 case WebView web:
-                    if (!taken) Line(level, "WebView " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? Cut(OneLine(html.Html), 60) : ""));
+                    if (!taken && web.Source is HtmlWebViewSource html)
+                    {
+                        // an HTML page shows as its text, a line per paragraph, heading or list item
+                        Line(level, "WebView");
+                        foreach (var paragraph in HtmlText(html.Html)) Line(level + 1, paragraph);
+                    }
+                    else if (!taken) Line(level, "WebView " + (web.Source is UrlWebViewSource url ? url.Url : ""));
                     return true;
                 case BoxView _:
                     return true;
@@ -578,6 +586,14 @@ namespace Xamarin.Forms.Platform.Android
 
         public static string OneLine(string s) =>
             s == null ? "" : string.Join(" / ", s.Replace("\r\n", "\n").Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
+
+        static IEnumerable<string> HtmlText(string html)
+        {
+            string text = Regex.Replace(html ?? "", "<(script|style|head)[^>]*>.*?</\\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, "<br\\s*/?>|</?(p|div|h[1-6]|li|tr|ul|ol|table|form)\\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+            text = WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", ""));
+            return text.Split('\n').Select(l => Regex.Replace(l, "\\s+", " ").Trim()).Where(l => l.Length > 0);
+        }
 
         static string Cut(string s, int length) => s.Length <= length ? s : s.Substring(0, length) + "…";
 

@@ -125,7 +125,12 @@ namespace Xamarin.Forms.Platform.Android
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) => Ask(AlertQuestion(a)));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => Ask(SheetQuestion(a)));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => Ask(PromptQuestion(a)));
+            // what the device's stand-ins hand to other apps (browser, settings) is printed
+            MessagingCenter.Subscribe<object, string>(this, NoticeSignalName, (sender, line) => Write(line));
         }
+
+        /// <summary>The message (sender object, a line) that the device's stand-ins send to be printed.</summary>
+        public const string NoticeSignalName = "MelroNex.TextScreen.Notice";
 
         public void Dispose()
         {
@@ -133,6 +138,7 @@ namespace Xamarin.Forms.Platform.Android
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+            MessagingCenter.Unsubscribe<object, string>(this, NoticeSignalName);
             if (input.Listener == loop) input.Listener = null;
             if (HttpWatch.Listener == loop) HttpWatch.Listener = null;
         }

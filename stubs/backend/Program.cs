@@ -190,6 +190,14 @@ namespace MelroNex.Backend
 
             // Other pages (price list, rewards, gallery, notices, chat, messages, feedback, about)
             ["ListaPrestazioni"] = Altro.ListaPrestazioni,
+            ["SituazionePunti"] = Altro.SituazionePunti,
+            ["ElencoPremi"] = Altro.ElencoPremi,
+            ["ListaPremiCliente"] = Altro.ListaPremiCliente,
+            ["LeggiBacheca"] = Altro.LeggiBacheca,
+            ["LeggiChatBot"] = Altro.LeggiChatBot,
+            ["ListaMessaggi"] = Altro.ListaMessaggi,
+            ["SegnaMessaggioLetto"] = Altro.SegnaMessaggioLetto,
+            ["InviaSuggerimento"] = Altro.InviaSuggerimento,
 
             // Online shop (articles, cart, recipient, order)
 

@@ -81,7 +81,10 @@ namespace MelroNex.Helpers
             return string.IsNullOrWhiteSpace(risultato) ? null : JsonConvert.DeserializeObject<JObject>(risultato);
         }
 
-        private static async Task<string> Chiama(string url, Dictionary<string, string> values)
+        /// <summary>
+        /// A POST of the values to the server's function; its reply, "" when the call fails.
+        /// </summary>
+        public static async Task<string> Chiama(string url, Dictionary<string, string> values)
         {
             try
             {

@@ -40,7 +40,7 @@ namespace MelroNex.ViewModels
 
         private string _testo;
         private string _descrizioneEtichetta;
-        private string _selectedSegment;
+        private int _selectedSegment;
         private string _tipo;
         private string _mittente;
         private bool _iswaiting;
@@ -51,7 +51,7 @@ namespace MelroNex.ViewModels
 
         public string TestoFeedBack { get => testoFeedBack; set => SetProperty(ref testoFeedBack, value); }
 
-        public string SelectedSegment { get => _selectedSegment; set => SetProperty(ref _selectedSegment, value); }
+        public int SelectedSegment { get => _selectedSegment; set => SetProperty(ref _selectedSegment, value); }
         public string DescrizioneEtichetta { get => _descrizioneEtichetta; set => SetProperty(ref _descrizioneEtichetta, value); }
         public string Testo { get => _testo; set => SetProperty(ref _testo, value); }
         public bool IsWaiting { get => _iswaiting; set => SetProperty(ref _iswaiting, value); }
@@ -62,12 +62,12 @@ namespace MelroNex.ViewModels
         public FeedBackViewModel(INavigationService navigationService)
         {
             _navigationService = navigationService;
-            // Segment "0" matches the suggestion case in SegmentChanged, but _tipo and the label
-            // stay unset until that command runs.
-            SelectedSegment = "0";
+            // Segment 0, the suggestion: SegmentChanged sets _tipo and the label that go with it.
+            SelectedSegment = 0;
             Testo = "";
             DescrizioneEtichetta = "";
             TestoFeedBack = AppResources.TestoFeedBack + Settings.NomeBarbiere;
+            SegmentChanged();
         }
 
         #region Methods
@@ -204,21 +204,20 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("Feedback | SegmentChanged");
 
-            // Segment values arrive as strings; anything but "0", "1" or "2" leaves the label and
-            // _tipo as they were.
+            // The segment's index; anything but 0, 1 or 2 leaves the label and _tipo as they were.
             switch (SelectedSegment)
             {
-                case "0":
+                case 0:
                     DescrizioneEtichetta = AppResources.ScriviIlTuoSuggerimento;
                     _tipo = "Suggerimento";
                     break;
 
-                case "1":
+                case 1:
                     DescrizioneEtichetta = AppResources.SegnalaciUnProblema;
                     _tipo = "Problema";
                     break;
 
-                case "2":
+                case 2:
                     DescrizioneEtichetta = AppResources.InviaciUnaDomanda;
                     _tipo = "Domanda";
                     break;

@@ -11,10 +11,12 @@ using MelroNex.Resources;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Plugin.LocalNotification;
 using Polly;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace MelroNex.ViewModels
@@ -214,6 +216,11 @@ namespace MelroNex.ViewModels
             NomeBarbiere = Settings.NomeBarbiere;
             if (string.IsNullOrEmpty(NomeBarbiere) && App.ID_Barbiere > 0)
                 await LeggiContatti();
+
+            // With the device's notifications off, the prompt to turn them on, once.
+            if (!Preferences.Get(PopUpAttivaNotificheViewModel.ChiaveMostrato, false)
+                && !await LocalNotificationCenter.Current.AreNotificationsEnabled())
+                await _navigationService.NavigateAsync("PopUpAttivaNotifiche");
         }
 
         #endregion Navigation

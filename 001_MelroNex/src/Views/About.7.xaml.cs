@@ -1,4 +1,4 @@
-using MelroNex.ViewModels.Altro;
+using MelroNex.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace MelroNex.Views
@@ -15,6 +15,8 @@ namespace MelroNex.Views
             // on first load.
             BindingContext = new AboutViewModel();
             InitializeComponent();
+            // The people's cards are LoadPersonaTemplate's; the credits use the page's CreditTemplate.
+            Persone.ItemTemplate = new DataTemplate(LoadPersonaTemplate);
         }
     }
 }

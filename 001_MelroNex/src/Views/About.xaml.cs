@@ -1,8 +1,5 @@
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.Effects;
-using TheChat;
-using TheChat.Core.Models;
 using Xamarin.Essentials;
 using MelroNex.ViewModels;
 using Xamarin.Forms.Xaml;
@@ -11,11 +8,6 @@ namespace MelroNex.Views
 {
     public partial class About : ContentPage
     {
-        public About()
-        {
-            InitializeComponent();
-            
-        }
         protected override bool OnBackButtonPressed()
         {
             (BindingContext as AboutViewModel).GoBack();

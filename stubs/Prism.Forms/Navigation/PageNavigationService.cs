@@ -2,6 +2,7 @@
 // navigation done with Xamarin.Forms' own NavigationPage and modal stack.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Prism.Common;
@@ -66,7 +67,8 @@ namespace Prism.Navigation
                     throw new ArgumentException($"'{name}' names no page to navigate to.", nameof(name));
                 }
 
-                foreach (var page in pages)
+                // As in Prism, the tabs of a TabbedPage are initialized with it.
+                foreach (var page in pages.SelectMany(p => p is TabbedPage tabs ? new[] { p }.Concat(tabs.Children) : new[] { p }))
                 {
                     PageUtilities.Invoke<IInitialize>(page, aware => aware.Initialize(parameters));
                     await PageUtilities.InvokeAsync<IInitializeAsync>(page, aware => aware.InitializeAsync(parameters));
