@@ -30,6 +30,12 @@ namespace MelroNex
         public static int ValoreSec;
 
         /// <summary>
+        /// Which service of a package each station does; empty when the package's services are
+        /// booked as listed.
+        /// </summary>
+        public static System.Collections.Generic.List<Models.PostazionePrestazionePacchetto> ElencoPostazionePrestazionePacchetto = new System.Collections.Generic.List<Models.PostazionePrestazionePacchetto>();
+
+        /// <summary>
         /// The SAS address of the storage container last handed by the server (ChiediSAS).
         /// </summary>
         public static string StorageConnection;

@@ -1,5 +1,7 @@
 // Stands in for Plugin.Calendars.CrossCalendars: the device calendar as a real in-memory store. It starts as a phone's
-// does, with the owner's editable calendar and a read-only holiday calendar; permission is granted.
+// does, with the owner's two editable calendars (the phone's and the work account's) and a read-only holiday calendar;
+// permission is granted. Each event written or deleted is also told on the console (a "!! CALENDARIO" line), where the
+// text screen shows the phone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +25,7 @@ namespace Plugin.Calendars
         public InMemoryCalendars()
         {
             AddOrUpdateCalendarAsync(new Calendar { Name = "Calendario", AccountName = "Telefono", Color = "#1E88E5" }).Wait();
+            AddOrUpdateCalendarAsync(new Calendar { Name = "Lavoro", AccountName = "lavoro@example.com", Color = "#F4511E" }).Wait();
             AddOrUpdateCalendarAsync(new Calendar { Name = "Festività in Italia", AccountName = "Telefono", Color = "#0B8043", CanEditCalendar = false, CanEditEvents = false }).Wait();
         }
 
@@ -97,6 +100,7 @@ namespace Plugin.Calendars
                     if (_events[index].CalendarId != stored.ExternalID) throw new ArgumentException("The event belongs to another calendar.", nameof(calendar));
                     _events[index] = (stored.ExternalID, Copy(calendarEvent));
                 }
+                Console.WriteLine($"!! CALENDARIO {stored.Name}: {calendarEvent.ExternalID} {calendarEvent.Start:yyyy-MM-dd HH:mm}-{calendarEvent.End:HH:mm} {calendarEvent.Name}");
             }
             return Task.CompletedTask;
         }
@@ -135,6 +139,7 @@ namespace Plugin.Calendars
                 var stored = FindCalendar(calendar);
                 if (!stored.CanEditEvents) throw new UnauthorizedAccessException("Calendar " + stored.Name + " does not accept events.");
                 int removed = _events.RemoveAll(e => e.CalendarId == stored.ExternalID && e.Event.ExternalID == calendarEvent.ExternalID);
+                if (removed > 0) Console.WriteLine($"!! CALENDARIO {stored.Name}: {calendarEvent.ExternalID} cancellato");
                 return Task.FromResult(removed > 0);
             }
         }

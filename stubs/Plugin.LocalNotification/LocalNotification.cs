@@ -1,5 +1,6 @@
 // Stands in for Plugin.LocalNotification (the device's notification tray): notifications are recorded by id and can be
-// listed as pending (due later) or delivered (due now or already past).
+// listed as pending (due later) or delivered (due now or already past). Each one recorded or cancelled is also told on
+// the console (a "!! NOTIFICA" line), where the text screen shows the phone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +34,7 @@ namespace Plugin.LocalNotification
         public int BadgeNumber { get; set; }
         public string ReturningData { get; set; }
         public NotificationRequestSchedule Schedule { get; set; } = new NotificationRequestSchedule();
-        public override string ToString() => NotificationId + " " + Schedule?.NotifyTime + " " + Title + ": " + Description;
+        public override string ToString() => NotificationId + " " + Schedule?.NotifyTime?.ToString("yyyy-MM-dd HH:mm") + " " + Title + ": " + Description;
     }
 
     public interface INotificationService
@@ -73,12 +74,18 @@ namespace Plugin.LocalNotification
                 _requests.RemoveAll(r => r.NotificationId == request.NotificationId);
                 _requests.Add(request);
             }
+            Console.WriteLine("!! NOTIFICA " + request);
             return Task.FromResult(true);
         }
 
         public bool Cancel(params int[] notificationIdList)
         {
-            lock (_requests) _requests.RemoveAll(r => notificationIdList.Contains(r.NotificationId));
+            lock (_requests)
+            {
+                foreach (var r in _requests.Where(r => notificationIdList.Contains(r.NotificationId)))
+                    Console.WriteLine("!! NOTIFICA annullata: " + r);
+                _requests.RemoveAll(r => notificationIdList.Contains(r.NotificationId));
+            }
             return true;
         }
 

@@ -67,7 +67,7 @@ public static class Barbieri
     /// LeggiBarbiere (LeggiInformazioniMancanti: the shop's GUID and name). Key: id_barbiere (or
     /// guidbarbiere); id_clienteneutro optional. Reply: the JSON of the shop {ID_Barbiere,
     /// GUID_Barbiere, Descrizione, Indirizzo, Telefono, Email, Latitudine, Longitudine, Logo, Colore,
-    /// Listino, AppPersonalizzata, SceltaPostazione, BlobPerGuid, PayPalID, Postazioni [{ID_Postazione,
+    /// Listino, AppPersonalizzata, SceltaPostazione, BlobPerGuid, PayPalID, TestoAggiuntivoLocalNotification, Postazioni [{ID_Postazione,
     /// Descrizione}], Prestazioni [{ID_Prestazione, Descrizione, DescrizioneLunga, NMinuti, Prezzo,
     /// Caparra}], Orari [{Giorno (0 = domenica), NomeGiorno, Dalle, Alle}]}, plus Registrato and
     /// ID_Cliente when id_clienteneutro is sent; the text null for an unknown shop.
@@ -94,6 +94,7 @@ public static class Barbieri
             ["SceltaPostazione"] = b.SceltaPostazione,
             ["BlobPerGuid"] = b.BlobPerGuid,
             ["PayPalID"] = b.PaypalId ?? "",
+            ["TestoAggiuntivoLocalNotification"] = b.TestoAggiuntivoNotifica ?? "",
             ["Postazioni"] = b.Postazioni.Select(p => new { ID_Postazione = p.IdPostazione, p.Descrizione }).ToList(),
             ["Prestazioni"] = b.Prestazioni.Select(p => new
             {

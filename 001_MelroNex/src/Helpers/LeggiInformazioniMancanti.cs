@@ -75,6 +75,18 @@ namespace MelroNex.Helpers
             }
         }
 
+        /// <summary>
+        /// The PayPal business id of the shop being booked (App.ID_Barbiere); empty when it takes
+        /// no payments online.
+        /// </summary>
+        public static async Task<string> LeggiPayPalBusinessBarbiere() => (string)(await LeggiBarbiere(App.ID_Barbiere))?["PayPalID"] ?? "";
+
+        /// <summary>
+        /// The shop's own words added to the reminder notification and the calendar event; empty
+        /// when it has none.
+        /// </summary>
+        public static async Task<string> LeggiTestoAggiuntivoLocalNotification() => (string)(await LeggiBarbiere(App.ID_Barbiere))?["TestoAggiuntivoLocalNotification"] ?? "";
+
         private static async Task<JObject> LeggiBarbiere(int id_barbiere = 0)
         {
             string risultato = await Chiama("https://functions.salone.example/api/LeggiBarbiere", new Dictionary<string, string> { { "id_barbiere", (id_barbiere > 0 ? id_barbiere : App.ID_BarbiereAppPersonalizzata).ToString() } });

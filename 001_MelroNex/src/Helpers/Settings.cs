@@ -19,6 +19,34 @@ namespace MelroNex.Helpers
             set => Preferences.Set(nameof(PayPalID), value);
         }
 
+        /// <summary>Minutes before the appointment of the reminder notification.</summary>
+        public static int NMinutiAvviso
+        {
+            get => Preferences.Get(nameof(NMinutiAvviso), 60);
+            set => Preferences.Set(nameof(NMinutiAvviso), value);
+        }
+
+        /// <summary>Minutes before the appointment of the calendar event's first reminder.</summary>
+        public static int NMinutiPrimoAvvisoCalendario
+        {
+            get => Preferences.Get(nameof(NMinutiPrimoAvvisoCalendario), 60);
+            set => Preferences.Set(nameof(NMinutiPrimoAvvisoCalendario), value);
+        }
+
+        /// <summary>Minutes before the appointment of the calendar event's second reminder.</summary>
+        public static int NMinutiSecondoAvvisoCalendario
+        {
+            get => Preferences.Get(nameof(NMinutiSecondoAvvisoCalendario), 1440);
+            set => Preferences.Set(nameof(NMinutiSecondoAvvisoCalendario), value);
+        }
+
+        /// <summary>The device calendar the last appointment was written in.</summary>
+        public static string NomeCalendario
+        {
+            get => Preferences.Get(nameof(NomeCalendario), string.Empty);
+            set => Preferences.Set(nameof(NomeCalendario), value);
+        }
+
         public static int NumeroRichiestePassword
         {
             get => Preferences.Get(nameof(NumeroRichiestePassword), 0);
