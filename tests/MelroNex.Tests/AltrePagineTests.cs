@@ -142,9 +142,9 @@ namespace MelroNex.Tests
 
             Assert.Contains("[4]    ver 1.0 (1)", schermo);
             Assert.Contains("       • Xamarin.Forms | MIT", schermo);
-            Assert.Contains("!! BROWSER https://www.melronex.example/", schermo);
-            Assert.Contains("!! BROWSER https://www.facebook.com/melronex", schermo);
-            Assert.Contains("!! BROWSER https://www.instagram.com/melronex", schermo);
+            Assert.Contains("!! OPEN https://www.melronex.example/", schermo);
+            Assert.Contains("!! OPEN https://www.facebook.com/melronex", schermo);
+            Assert.Contains("!! OPEN https://www.instagram.com/melronex", schermo);
             Assert.IsType<FirstPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
         }
 

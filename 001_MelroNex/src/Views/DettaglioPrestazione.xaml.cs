@@ -1,5 +1,6 @@
 using MelroNex.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
