@@ -77,6 +77,8 @@ namespace MelroNex
         protected override async void OnInitialized()
         {
             InitializeComponent();
+            // The cache (MonkeyCache) keeps its files under the app's id.
+            MonkeyCache.FileStore.Barrel.ApplicationId = "MelroNex";
 
             // A client still logged in starts on the home page of the shop stored last.
             ID_ClienteNeutro = Preferences.Get("ID_ClienteNeutro", 0);

@@ -31,6 +31,92 @@ namespace MelroNex.Tests
 
         static Task Sara() => Cliente(120, 1200, "ad70df39-453f-43f5-bc2c-540be6259b22");
 
+        static Page Corrente => ((NavigationPage)Application.Current.MainPage).CurrentPage;
+
+        [Fact]
+        public async Task MieiDocumentiCartellaDocumentoESu()
+        {
+            await Cliente(1, 101, "391b24d7-43d8-4ee6-9777-d26ee0ee700f");
+
+            string schermo = Telefono.Usa("tap 16", "tap 3", "tap 3", "tap 1");
+
+            Assert.Contains("[3]    • Fatture", schermo);
+            Assert.Contains("[4]    • Consenso privacy.pdf", schermo);
+            Assert.Contains("     > Fatture", schermo);
+            Assert.Contains("[4]    • Fattura 2025-0057.pdf", schermo);
+            Assert.Contains("!! OPEN https://storage.example/documents/f7185c04-832c-42b3-b96f-b10679b984f2/391b24d7-43d8-4ee6-9777-d26ee0ee700f/Fatture/Fattura%202025-0042.pdf: 774 bytes, application/pdf", schermo);
+            Assert.Equal("/", PaginaCorrente<MieiDocumentiViewModel>().CurrentFolder);
+        }
+
+        [Fact]
+        public async Task GiftCardCercaEBloccoCambiaIcona()
+        {
+            await Sara();
+
+            string schermo = Telefono.Usa(Menu, "tap 24", "type 3 comple", "tap 4");
+
+            Assert.Contains("[6]      • Totale | 100.00 € | Utilizzato | 39.00 €", schermo);
+            Assert.Contains("[7]      • Totale | 25.00 € | Utilizzato | 0.00 €", schermo);
+            Assert.Contains("[6]      • Totale | 25.00 € | Utilizzato | 0.00 €", schermo.Substring(schermo.IndexOf("> type 3 comple")));
+            var vm = PaginaCorrente<ElencoGiftCardViewModel>();
+            Assert.Single(vm.ListaDaVisualizzare);
+            Assert.True(vm.LockIsVisible);
+        }
+
+        [Fact]
+        public async Task PrenotazioniPagateConUnaGiftCardERitorno()
+        {
+            await Sara();
+
+            string schermo = Telefono.Usa(Menu, "tap 24", "tap 6", "type 3 taglio", "tap 2");
+
+            Assert.Contains("== ListaPrenotazioniAssociateGiftCard (ListaPrenotazioniAssociateGiftCardViewModel) ==", schermo);
+            Assert.Contains("         • Barba | ", schermo);
+            Assert.Contains("         • Taglio e barba | ", schermo);
+            Assert.DoesNotContain("• Barba | ", schermo.Substring(schermo.IndexOf("> type 3 taglio")));
+            Assert.IsType<ElencoGiftCard>(Corrente);
+            Assert.Equal(2, PaginaCorrente<ElencoGiftCardViewModel>().ListaDaVisualizzare.Count);
+        }
+
+        [Fact]
+        public async Task AbbonamentiConGliUsiECerca()
+        {
+            await Sara();
+
+            string schermo = Telefono.Usa(Menu, "tap 25", "type 3 taglio");
+
+            Assert.Contains("[6]      • Totale | Utilizzato | Barba | 5 | 0 | ", schermo);
+            Assert.Contains("[8]      • Totale | Utilizzato | Taglio uomo | 10 | 3 | ", schermo);
+            Assert.Contains("[6]      • Totale | Utilizzato | Taglio uomo | 10 | 3 | ", schermo.Substring(schermo.IndexOf("> type 3 taglio")));
+        }
+
+        [Fact]
+        public async Task PrenotazioniFatteConUnAbbonamentoERitorno()
+        {
+            await Sara();
+
+            string schermo = Telefono.Usa(Menu, "tap 25", "tap 8", "back");
+
+            Assert.Contains("== ListaPrenotazioniAssociateAbbonamento (ListaPrenotazioniAssociateAbbonamentoViewModel) ==", schermo);
+            Assert.Contains($"[9]      • {DateTime.Today.AddDays(-45):dd/MM/yyyy}", schermo);
+            Assert.IsType<ElencoAbbonamenti>(Corrente);
+            Assert.Equal(2, PaginaCorrente<ElencoAbbonamentiViewModel>().ListaDaVisualizzare.Count);
+        }
+
+        [Fact]
+        public async Task ClienteSenzaNienteVedeLeListeVuote()
+        {
+            await Cliente(121, 1201, "647fdbfb-ea2c-40c0-9f8a-ac793b2b09c4");
+
+            string schermo = Telefono.Usa("tap 16", "back", Menu, MieiOrdini, "back", Menu, "tap 24", "back", Menu, "tap 25");
+
+            string n = Environment.NewLine;
+            Assert.Contains("     Miei Documenti" + n + "     >" + n + "[2]  (swipe right)" + n + "> back", schermo);
+            Assert.Contains("       Nessun ordine", schermo);
+            Assert.Contains("       Nessuna carta regalo", schermo);
+            Assert.Contains("       Nessun abbonamento", schermo);
+        }
+
         static T PaginaCorrente<T>() => (T)((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext;
 
         [Fact]

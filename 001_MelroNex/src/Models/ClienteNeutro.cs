@@ -11,5 +11,6 @@ namespace MelroNex.Models
         public string NCellulare { get; set; }
         public string PrefissonCellulare { get; set; }
         public string Email { get; set; }
+        public string GUID_ClienteNeutro { get; set; }
     }
 }

@@ -836,6 +836,7 @@ namespace MelroNex.ViewModels
 
 
                     await ScriviLeggiDatiLocali.ScriviID_ClienteNeutroEAltroCliente(ris.Id_ClienteNeutro.ToString(), 0);
+                    await ScriviLeggiDatiLocali.ScriviGUID_ClienteNeutro(ris.GUID_ClienteNeutro);
 
                     await Login2();
 
