@@ -28,6 +28,13 @@ namespace MelroNex
         public static string BarbiereIndirizzo;
         public static string LinguaUtilizzata = "it";
         public static int ValoreSec;
+        public static string NomeCliente;
+
+        /// <summary>
+        /// The shop's order of the booking steps, read once (LeggiOrdinePrenotazione), and its stations.
+        /// </summary>
+        public static string OrdinePrenotazione;
+        public static System.Collections.ObjectModel.ObservableCollection<Models.Postazione> ElencoPostazioni;
 
         /// <summary>
         /// Which service of a package each station does; empty when the package's services are
@@ -106,6 +113,7 @@ namespace MelroNex
             containerRegistry.RegisterForNavigation<Privacy, PrivacyViewModel>();
             containerRegistry.RegisterDialog<DialogPrefissi, DialogPrefissiViewModel>();
             // My bookings (GestionePrenotazioniViewModel)
+            containerRegistry.RegisterForNavigation<GestionePrenotazioni, GestionePrenotazioniViewModel>();
 
             // Booking (Prenota..., PrenotaOra, PrenotaConferma)
 

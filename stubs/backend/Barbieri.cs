@@ -67,10 +67,12 @@ public static class Barbieri
     /// LeggiBarbiere (LeggiInformazioniMancanti: the shop's GUID and name). Key: id_barbiere (or
     /// guidbarbiere); id_clienteneutro optional. Reply: the JSON of the shop {ID_Barbiere,
     /// GUID_Barbiere, Descrizione, Indirizzo, Telefono, Email, Latitudine, Longitudine, Logo, Colore,
-    /// Listino, AppPersonalizzata, SceltaPostazione, BlobPerGuid, PayPalID, TestoAggiuntivoLocalNotification, Postazioni [{ID_Postazione,
+    /// Listino, AppPersonalizzata, SceltaPostazione, BlobPerGuid, OrdinePrenotazione, SceltaPostazioneConFoto,
+    /// ClienteVedeStorico, PayPalID, TestoAggiuntivoLocalNotification, Postazioni [{ID_Postazione,
     /// Descrizione}], Prestazioni [{ID_Prestazione, Descrizione, DescrizioneLunga, NMinuti, Prezzo,
-    /// Caparra}], Orari [{Giorno (0 = domenica), NomeGiorno, Dalle, Alle}]}, plus Registrato and
-    /// ID_Cliente when id_clienteneutro is sent; the text null for an unknown shop.
+    /// Caparra}], Orari [{Giorno (0 = domenica), NomeGiorno, Dalle, Alle}]}, plus Registrato,
+    /// ID_Cliente and PossoPrenotare (registered, not blocked) when id_clienteneutro is sent; the text
+    /// null for an unknown shop.
     /// </summary>
     public static Risposta LeggiBarbiere(Richiesta r)
     {
@@ -93,6 +95,9 @@ public static class Barbieri
             ["AppPersonalizzata"] = b.AppPersonalizzata,
             ["SceltaPostazione"] = b.SceltaPostazione,
             ["BlobPerGuid"] = b.BlobPerGuid,
+            ["OrdinePrenotazione"] = b.OrdinePrenotazione ?? "",
+            ["SceltaPostazioneConFoto"] = b.SceltaPostazioneConFoto,
+            ["ClienteVedeStorico"] = b.ClienteVedeStorico,
             ["PayPalID"] = b.PaypalId ?? "",
             ["TestoAggiuntivoLocalNotification"] = b.TestoAggiuntivoNotifica ?? "",
             ["Postazioni"] = b.Postazioni.Select(p => new { ID_Postazione = p.IdPostazione, p.Descrizione }).ToList(),
@@ -119,6 +124,7 @@ public static class Barbieri
             var reg = Dati.Registrazione(idClienteNeutro, b.IdBarbiere);
             risposta["Registrato"] = reg != null;
             risposta["ID_Cliente"] = reg?.IdCliente ?? 0;
+            risposta["PossoPrenotare"] = reg != null && b.Attivo && !reg.PrenotazioniBloccate;
         }
         return Risposta.Json(risposta);
     }

@@ -167,6 +167,11 @@ namespace MelroNex.Backend
             // Storage (MieiDocumentiViewModel, Galleria, DettaglioPrestazione)
             ["ChiediSAS"] = Archivio.ChiediSAS,
             // My bookings (GestionePrenotazioniViewModel)
+            ["ListaPrenotazioni"] = Prenotazioni.ListaPrenotazioni,
+            ["CancellaPrenotazione"] = Prenotazioni.CancellaPrenotazione,
+            ["CancellaPrenotazioniInPacchetto"] = Prenotazioni.CancellaPrenotazioniInPacchetto,
+            ["ElencoRichieste"] = Prenotazioni.ElencoRichieste,
+            ["RimuoviRichiesta"] = Prenotazioni.RimuoviRichiesta,
 
             // Booking (Prenota..., PrenotaOra, PrenotaConferma)
 

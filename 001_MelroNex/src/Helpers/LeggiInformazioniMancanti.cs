@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using MelroNex.Models;
 using Polly;
 using Xamarin.Essentials;
 
@@ -90,6 +93,38 @@ namespace MelroNex.Helpers
         private static async Task<JObject> LeggiBarbiere(int id_barbiere = 0)
         {
             string risultato = await Chiama("https://functions.salone.example/api/LeggiBarbiere", new Dictionary<string, string> { { "id_barbiere", (id_barbiere > 0 ? id_barbiere : App.ID_BarbiereAppPersonalizzata).ToString() } });
+            return string.IsNullOrWhiteSpace(risultato) ? null : JsonConvert.DeserializeObject<JObject>(risultato);
+        }
+
+        /// <summary>
+        /// True when the current shop takes this client's bookings from the app.
+        /// </summary>
+        public static async Task<bool> PossoPrenotare() => (bool?)(await LeggiBarbiereCorrente())?["PossoPrenotare"] ?? false;
+
+        /// <summary>
+        /// The current shop's order of the booking steps ("CHCOQUOR"...; "" for the usual one).
+        /// </summary>
+        public static async Task<string> LeggiOrdinePrenotazione() => (string)(await LeggiBarbiereCorrente())?["OrdinePrenotazione"] ?? "";
+
+        public static async Task<bool> LeggiSceltaPostazioneConFotoBarbiere() => (bool?)(await LeggiBarbiereCorrente())?["SceltaPostazioneConFoto"] ?? false;
+
+        /// <summary>
+        /// True when the current shop lets its clients see their past bookings.
+        /// </summary>
+        public static async Task<bool> LeggiClienteVedeStorico() => (bool?)(await LeggiBarbiereCorrente())?["ClienteVedeStorico"] ?? false;
+
+        public static async Task<ObservableCollection<Postazione>> CreaListaPostazioni()
+        {
+            var postazioni = (await LeggiBarbiereCorrente())?["Postazioni"] ?? new JArray();
+            return new ObservableCollection<Postazione>(postazioni.Select(p => new Postazione { ID = (int)p["ID_Postazione"], Descrizione = (string)p["Descrizione"] }));
+        }
+
+        /// <summary>
+        /// The shop the client is in, with the client's registration there.
+        /// </summary>
+        private static async Task<JObject> LeggiBarbiereCorrente()
+        {
+            string risultato = await Chiama("https://functions.salone.example/api/LeggiBarbiere", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() }, { "id_clienteneutro", App.ID_ClienteNeutro.ToString() } });
             return string.IsNullOrWhiteSpace(risultato) ? null : JsonConvert.DeserializeObject<JObject>(risultato);
         }
 

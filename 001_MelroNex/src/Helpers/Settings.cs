@@ -47,6 +47,21 @@ namespace MelroNex.Helpers
             set => Preferences.Set(nameof(NomeCalendario), value);
         }
 
+        /// <summary>
+        /// The PayPal id and shop name as they were when the app started.
+        /// </summary>
+        public static string PayPalIDInPartenza
+        {
+            get => Preferences.Get(nameof(PayPalIDInPartenza), string.Empty);
+            set => Preferences.Set(nameof(PayPalIDInPartenza), value);
+        }
+
+        public static string NomeBarbiereInPartenza
+        {
+            get => Preferences.Get(nameof(NomeBarbiereInPartenza), string.Empty);
+            set => Preferences.Set(nameof(NomeBarbiereInPartenza), value);
+        }
+
         public static int NumeroRichiestePassword
         {
             get => Preferences.Get(nameof(NumeroRichiestePassword), 0);

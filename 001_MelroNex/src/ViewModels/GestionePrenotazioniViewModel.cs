@@ -13,7 +13,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Prism.Services.Dialogs;
-using Prism.AppModel;
 using System.Reflection.Emit;
 using System.Runtime.Serialization.Formatters;
 using System.Runtime.CompilerServices;
@@ -33,7 +32,6 @@ using Plugin.LocalNotification;
 using Xamarin.Essentials;
 using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;
-using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms.Internals;
 
 
@@ -186,6 +184,17 @@ namespace MelroNex.ViewModels
             isWorking = false;
         }
 
+        /// <summary>
+        /// For the page made in code without navigation (GestionePrenotazioni.5); nothing navigates from it.
+        /// </summary>
+        public GestionePrenotazioniViewModel(Helpers.WeekDays week, DateTime firstDay) : this(firstDay)
+        {
+        }
+
+        public GestionePrenotazioniViewModel(DateTime date) : this((INavigationService)null)
+        {
+        }
+
         private async void SceltaViewEffettuata(Ordinamento paramData)
         {
 
@@ -208,9 +217,7 @@ namespace MelroNex.ViewModels
                 viewprenotazioni.ColoreSfera = (Color)Application.Current.Resources["PrimaryColor"];
                 viewprenotazioni.Opacity = 1.0f;
 
-                // IsActive is set to true on the Requests tab here even though Bookings is
-                // selected. Only the colours and opacity show it as inactive.
-                viewrichieste.IsActive = true;
+                viewrichieste.IsActive = false;
                 viewrichieste.ColorePeriodo = (Color)Application.Current.Resources["ColoreTesto"];
                 viewrichieste.ColoreSfera = Color.Transparent;
                 viewrichieste.Opacity = 0.5f;

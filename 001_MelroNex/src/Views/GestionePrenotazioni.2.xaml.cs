@@ -2,16 +2,11 @@ using MelroNex.Behaviors;
 using MelroNex.Converters;
 using MelroNex.Helpers;
 using MelroNex.Models;
-using MelroNex.Rest.Prenotazioni;
-using MelroNex.ViewSwitcher;
-using MelroNex.ViewSwitcher.Models;
-using MelroNex.ViewSwitcher.Prenotazioni;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using Lottie.Forms;
 using Prism.Mvvm;
 using Prism.Navigation.Xaml;
-using Syncfusion.SfCarousel.XForms;
 using Syncfusion.XForms.Border;
 using System;
 using System.Windows.Input;
@@ -28,14 +23,15 @@ namespace MelroNex.Views
         /// Row 5 stacks bookings, requests, empty notice and plus button; visibility bindings
         /// decide which shows.
         /// </summary>
-        private void InitializeComponent()
+        private void InitializeComponentDaCodice()
         {
             Resources = new ResourceDictionary
             {
                 { "DateTimeOffsetToWeekDayString", new DateTimeOffsetToWeekDayStringShortConverter() },
                 { "DateTimeOffsetToDayString", new DateTimeOffsetToDayStringConverter() },
                 { "DateTimeOffsetToMonthString", new DateTimeOffsetToMonthStringConverter() },
-                { "DateTimeOffsetToTimeString", new DateTimeOffsetToTimeStringConverter() }
+                { "DateTimeOffsetToTimeString", new DateTimeOffsetToTimeStringConverter() },
+                { "riservataTemplate", Resources["riservataTemplate"] }
             };
             BackgroundColor = StaticResource<Color>("Nero");
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
@@ -178,7 +174,7 @@ namespace MelroNex.Views
             cancellaPrenotazioneLabel.HorizontalOptions = LayoutOptions.CenterAndExpand;
             cancellaPrenotazioneLabel.VerticalOptions = LayoutOptions.Start;
             cancellaPrenotazioneLabel.HorizontalTextAlignment = TextAlignment.Center;
-            cancellaPrenotazioneLabel.FontFamily = StaticResource<string>("HelveticaNeue");
+            cancellaPrenotazioneLabel.FontFamily = StaticResource<OnPlatform<string>>("HelveticaNeue");
             cancellaPrenotazioneLabel.FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label));
             cancellaPrenotazioneLabel.TextColor = StaticResource<Color>("ColoreTesto");
             cancellaPrenotazioneLabel.SetBinding(Label.TextProperty, Translate("CancellaPrenotazioneMsg"));
@@ -232,7 +228,7 @@ namespace MelroNex.Views
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = StaticResource<string>("HelveticaNeue"),
+                FontFamily = StaticResource<OnPlatform<string>>("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
                 TextColor = StaticResource<Color>("Giallo")
             };
@@ -279,7 +275,7 @@ namespace MelroNex.Views
                 VerticalTextAlignment = TextAlignment.Center,
                 BackgroundColor = Color.Transparent,
                 FontAttributes = FontAttributes.Bold,
-                FontFamily = StaticResource<string>("HelveticaNeue"),
+                FontFamily = StaticResource<OnPlatform<string>>("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = Color.Red
             };

@@ -2,16 +2,13 @@ using MelroNex.ViewModels;
 using Prism.Common;
 using MelroNex.Models;
 using MelroNex.Resources;
-using Syncfusion.SfCalendar.XForms;
 using Syncfusion.XForms.Buttons;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Grid = Xamarin.Forms.Grid;
 
 namespace MelroNex.Views
 {
-	[XamlFilePath("Views\\Prenotazione\\GestionePrenotazioni.xaml")]
 	public partial class GestionePrenotazioni : ContentPage
 	{
 		private DataTemplate CreateOrdinamentoTemplate()

@@ -96,7 +96,7 @@ namespace MelroNex.Views
             {
                 Margin = new Thickness(0),
                 VerticalOptions = LayoutOptions.Center,
-                FontFamily = (string)GetStaticResource("HelveticaNeue"),
+                FontFamily = (OnPlatform<string>)GetStaticResource("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                 TextColor = (Color)GetStaticResource("ColoreTesto")
             };
@@ -109,7 +109,7 @@ namespace MelroNex.Views
             {
                 Margin = new Thickness(5, 0, 5, 0),
                 VerticalOptions = LayoutOptions.Center,
-                FontFamily = (string)GetStaticResource("HelveticaNeue"),
+                FontFamily = (OnPlatform<string>)GetStaticResource("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = (Color)GetStaticResource("ColoreTesto")
             };
@@ -120,7 +120,7 @@ namespace MelroNex.Views
             {
                 Margin = new Thickness(0),
                 VerticalOptions = LayoutOptions.Center,
-                FontFamily = (string)GetStaticResource("HelveticaNeue"),
+                FontFamily = (OnPlatform<string>)GetStaticResource("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                 TextColor = (Color)GetStaticResource("ColoreTesto")
             };
@@ -134,7 +134,7 @@ namespace MelroNex.Views
                 Margin = new Thickness(0, 0, 20, 0),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
-                FontFamily = (string)GetStaticResource("HelveticaNeue"),
+                FontFamily = (OnPlatform<string>)GetStaticResource("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = (Color)GetStaticResource("ColoreTesto")
             };

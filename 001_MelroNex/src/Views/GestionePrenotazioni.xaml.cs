@@ -1,17 +1,16 @@
 using System;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using MelroNex.ViewModels;
 using FFImageLoading.Svg.Forms;
 
 namespace MelroNex.Views
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Views\\Prenotazione\\GestionePrenotazioni.xaml")]
     public partial class GestionePrenotazioni : ContentPage
     {
         public GestionePrenotazioni()
         {
             InitializeComponent();
+            InitializeComponentDaCodice();
             NuovaPrenotazioneDaGestionePrenotazioni.IsEnabled = true;
 
         }
@@ -34,7 +33,6 @@ namespace MelroNex.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            BindingContext = null;
             GC.Collect();
         }
     }
