@@ -144,6 +144,10 @@ namespace MelroNex
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche, PopUpAttivaNotificheViewModel>();
 
             // Online shop (articles, cart, recipient, order)
+            containerRegistry.RegisterForNavigation<ListinoArticoli, ListinoArticoliViewModel>();
+            containerRegistry.RegisterForNavigation<Carrello, CarrelloViewModel>();
+            containerRegistry.RegisterForNavigation<ProfiloDestinatario, ProfiloDestinatarioViewModel>();
+            containerRegistry.RegisterForNavigation<FineOrdine, FineOrdineViewModel>();
 
         }
     }

@@ -68,7 +68,7 @@ public static class Barbieri
     /// guidbarbiere); id_clienteneutro optional. Reply: the JSON of the shop {ID_Barbiere,
     /// GUID_Barbiere, Descrizione, Indirizzo, Telefono, Email, Latitudine, Longitudine, Logo, Colore,
     /// Listino, AppPersonalizzata, SceltaPostazione, BlobPerGuid, OrdinePrenotazione, SceltaPostazioneConFoto,
-    /// ClienteVedeStorico, PayPalID, TestoAggiuntivoLocalNotification, Postazioni [{ID_Postazione,
+    /// ClienteVedeStorico, PayPalID, TestoAggiuntivoLocalNotification, Ecommerce, Postazioni [{ID_Postazione,
     /// Descrizione}], Prestazioni [{ID_Prestazione, Descrizione, DescrizioneLunga, NMinuti, Prezzo,
     /// Caparra}], Orari [{Giorno (0 = domenica), NomeGiorno, Dalle, Alle}]}, plus Registrato,
     /// ID_Cliente and PossoPrenotare (registered, not blocked) when id_clienteneutro is sent; the text
@@ -100,6 +100,7 @@ public static class Barbieri
             ["ClienteVedeStorico"] = b.ClienteVedeStorico,
             ["PayPalID"] = b.PaypalId ?? "",
             ["TestoAggiuntivoLocalNotification"] = b.TestoAggiuntivoNotifica ?? "",
+            ["Ecommerce"] = b.Ecommerce,
             ["Postazioni"] = b.Postazioni.Select(p => new { ID_Postazione = p.IdPostazione, p.Descrizione }).ToList(),
             ["Prestazioni"] = b.Prestazioni.Select(p => new
             {

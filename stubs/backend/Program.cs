@@ -205,6 +205,11 @@ namespace MelroNex.Backend
             ["InviaSuggerimento"] = Altro.InviaSuggerimento,
 
             // Online shop (articles, cart, recipient, order)
+            ["ElencoArticoli"] = Negozio.ElencoArticoli,
+            ["LeggiArticoloSuggerito"] = Negozio.LeggiArticoloSuggerito,
+            ["LeggiDestinatario"] = Negozio.LeggiDestinatario,
+            ["SalvaDestinatario"] = Negozio.SalvaDestinatario,
+            ["InviaOrdine"] = Negozio.InviaOrdine,
 
         };
 

@@ -46,6 +46,20 @@ namespace MelroNex.Helpers
         }
 
         /// <summary>
+        /// True when the shop sells goods in the app.
+        /// </summary>
+        public static async Task<bool> LeggiEcommerceBarbiere(int id_barbiere) => (bool?)(await LeggiBarbiere(id_barbiere))?["Ecommerce"] ?? false;
+
+        /// <summary>
+        /// The current shop's article suggested for the services booked ("id|id"); null when none is.
+        /// </summary>
+        public static async Task<Models.Articolo> LeggiArticoloSuggerito(string id_prestazioni)
+        {
+            string risultato = await Chiama("https://functions.salone.example/api/LeggiArticoloSuggerito", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() }, { "id_prestazioni", id_prestazioni } });
+            return string.IsNullOrWhiteSpace(risultato) ? null : JsonConvert.DeserializeObject<Models.Articolo>(risultato);
+        }
+
+        /// <summary>
         /// The shop's name and GUID, for a shop that is not (yet) the client's: a price list opened
         /// from the login page.
         /// </summary>

@@ -13,9 +13,14 @@ namespace MelroNex.Helpers
     {
         public string Text { get; set; }
 
+        /// <summary>
+        /// A format for the text, e.g. "{0}:".
+        /// </summary>
+        public string StringFormat { get; set; }
+
         public BindingBase ProvideValue(IServiceProvider serviceProvider)
         {
-            return new Binding(Binding.SelfPath, BindingMode.OneTime, source: AppResources.ResourceManager.GetString(Text, AppResources.Culture) ?? Text);
+            return new Binding(Binding.SelfPath, BindingMode.OneTime, source: AppResources.ResourceManager.GetString(Text, AppResources.Culture) ?? Text, stringFormat: StringFormat);
         }
 
         object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);

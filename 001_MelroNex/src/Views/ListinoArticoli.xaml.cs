@@ -9,6 +9,8 @@ namespace MelroNex.Views
         public ListinoArticoli()
         {
             InitializeComponent();
+            // The row is the one LoadDataTemplate (ListinoArticoli.3) builds.
+            ListaArticoli.ItemTemplate = new DataTemplate(LoadDataTemplate);
         }
 
         protected override bool OnBackButtonPressed()

@@ -4,8 +4,6 @@ using MelroNex.CustomControls;
 using MelroNex.Behaviors;
 using MelroNex.Converters;
 using MelroNex.Helpers;
-using Plugin.DeviceOrientation;
-using Plugin.DeviceOrientation.Abstractions;
 using MelroNex.Models;
 using MelroNex.ViewModels;
 using FFImageLoading.Svg.Forms;
@@ -23,10 +21,6 @@ namespace MelroNex.Views
         /// model is assigned.
         /// </summary>
         private ProfiloDestinatarioViewModel _viewmodel { get { return (ProfiloDestinatarioViewModel)this.BindingContext; } }
-        public ProfiloDestinatario()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds in code the tree a XAML file would describe. Resources is replaced before any
@@ -171,7 +165,7 @@ namespace MelroNex.Views
                 VerticalTextAlignment = TextAlignment.Center,
                 BackgroundColor = Color.Transparent,
                 FontAttributes = FontAttributes.Bold,
-                FontFamily = (string)StaticResource("HelveticaNeue"),
+                FontFamily = (OnPlatform<string>)StaticResource("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = (Color)StaticResource("Nero")
             };

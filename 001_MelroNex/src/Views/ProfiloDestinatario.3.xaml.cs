@@ -2,7 +2,6 @@ using MelroNex.ViewModels;
 using Xamarin.Forms;
 
 namespace MelroNex.Views {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\Profilo\\ProfiloDestinatario.xaml")]
     public partial class ProfiloDestinatario : global::Xamarin.Forms.ContentPage {
 
         private sealed partial class cw
@@ -68,7 +67,7 @@ namespace MelroNex.Views {
                 // Row 1 is the star row, so the text fills the height left below the dot in row 0.
                 Grid.SetRow(descrizione, 1);
                 Grid.SetColumn(descrizione, 1);
-                descrizione.FontFamily = (string)FindResource("HelveticaNeue");
+                descrizione.FontFamily = (OnPlatform<string>)FindResource("HelveticaNeue");
                 descrizione.SetBinding(Label.TextColorProperty, new Binding("ColorePeriodo"));
                 descrizione.SetBinding(Label.TextProperty, new Binding("Descrizione"));
                 layout.Children.Add(descrizione);

@@ -1,13 +1,7 @@
-using MelroNex.Controls;
 using MelroNex.Models;
 using MelroNex.Services;
-using MelroNex.Statics;
-using MelroNex.ViewModels.Profilo;
 using Microsoft.AppCenter.Crashes;
 using Prism.Navigation;
-using SkiaSharp.Views.Forms;
-using Syncfusion.SfCalendar.XForms;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.PancakeView;
 using Xamarin.Forms.Xaml;

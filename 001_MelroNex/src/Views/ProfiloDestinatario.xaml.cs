@@ -18,5 +18,15 @@ namespace MelroNex.Views
             // instead.
             return true;
         }
+
+        /// <summary>
+        /// A way to pay of the strip: the option template of ProfiloDestinatario.3.
+        /// </summary>
+        private object CreaTemplatePagamento() => new cw { parentValues = new object[] { this } }.LoadDataTemplate();
+
+        private sealed partial class cw
+        {
+            internal object[] parentValues;
+        }
     }
 }
