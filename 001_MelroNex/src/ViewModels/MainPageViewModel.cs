@@ -136,11 +136,15 @@ namespace MelroNex.ViewModels
         }
 
         /// <summary>
-        /// Opens an area's page; one that is not there (not registered) does not open.
+        /// Opens an area's page; one that is not there (not registered) does not open. My bookings
+        /// shows its "+" of a new booking.
         /// </summary>
         private async void Apri(string pagina)
         {
-            var risultato = await _navigationService.NavigateAsync(pagina);
+            var parametri = new NavigationParameters();
+            if (pagina == "GestionePrenotazioni")
+                parametri.Add("IsVisiblePrenota", true);
+            var risultato = await _navigationService.NavigateAsync(pagina, parametri);
             if (!risultato.Success)
             {
                 Analytics.TrackEvent("MainPage | Apri | " + pagina + " | KO");
