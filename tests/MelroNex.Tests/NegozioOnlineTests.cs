@@ -100,5 +100,21 @@ namespace MelroNex.Tests
                 && riga.Contains("1 x Olio da barba; totale 15,00 €, da pagare in negozio; consegna a Marta Sala"));
             Assert.Empty(CarrelloViewModel.Righe);
         }
+
+        [Fact]
+        public async Task PagandoConPayPalLOrdineNonParte()
+        {
+            await Cliente(143, 1404);
+
+            // Dario pays goods by PayPal: the oil in the cart; Ordina; Salva; PayPal answers unpaid.
+            string schermo = Telefono.Usa("tap 1", "tap 29", "tap 9", "tap 3", "tap 3", "tap 10", "ok");
+
+            Assert.Contains("!! WEB https://www.paypal.com/cgi-bin/webscr", schermo);
+            Assert.Contains("!! WEB http://www.payment-return.example/ko.html", schermo);
+            Assert.Contains("!! ALERT Pagamento ordine: Il pagamento con PayPal non è riuscito: l'ordine non è stato inviato. [OK]", schermo);
+            Assert.Contains("L'ordine non è stato inviato.", schermo);
+            Assert.DoesNotContain(File.ReadAllLines(Outbox), riga => riga.StartsWith("EMAIL dario.neri@example.com"));
+            Assert.Single(CarrelloViewModel.Righe);
+        }
     }
 }
