@@ -148,6 +148,7 @@ namespace MelroNex
             containerRegistry.RegisterForNavigation<Carrello, CarrelloViewModel>();
             containerRegistry.RegisterForNavigation<ProfiloDestinatario, ProfiloDestinatarioViewModel>();
             containerRegistry.RegisterForNavigation<FineOrdine, FineOrdineViewModel>();
+            containerRegistry.RegisterForNavigation<ArticoloSuggerito, ArticoloSuggeritoViewModel>();
 
         }
     }

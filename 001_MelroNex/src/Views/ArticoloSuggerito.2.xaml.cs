@@ -7,9 +7,4 @@ namespace MelroNex.Views;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ArticoloSuggerito : ContentPage
 {
-	public ArticoloSuggerito()
-	{
-        // Loads the compiled XAML; named elements stay null until this runs.
-        InitializeComponent();
-    }
 }

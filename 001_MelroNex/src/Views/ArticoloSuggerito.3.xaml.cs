@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
-    [XamlFilePath("Views\\ecommerce\\ArticoloSuggerito.xaml")]
     public partial class ArticoloSuggerito : global::Xamarin.Forms.ContentPage
     {
         private sealed partial class ba
@@ -77,7 +76,7 @@ namespace MelroNex.Views
                 };
                 Grid.SetRow(descrizione, 1);
                 Grid.SetColumn(descrizione, 1);
-                descrizione.FontFamily = (string)TrovaRisorsa("HelveticaNeue");
+                descrizione.FontFamily = (OnPlatform<string>)TrovaRisorsa("HelveticaNeue");
                 descrizione.SetBinding(Label.TextColorProperty, new Binding("ColorePeriodo"));
                 descrizione.SetBinding(Label.TextProperty, new Binding("Descrizione"));
                 griglia.Children.Add(descrizione);

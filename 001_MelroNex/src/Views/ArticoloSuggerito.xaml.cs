@@ -9,6 +9,7 @@ namespace MelroNex.Views
         public ArticoloSuggerito()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(ListaPagamenti, new DataTemplate(() => new ba { parentValues = new object[] { this } }.LoadDataTemplate()));
         }
 
         protected override bool OnBackButtonPressed()
@@ -16,6 +17,11 @@ namespace MelroNex.Views
             (BindingContext as ArticoloSuggeritoViewModel).DoAnnulla();
             // Returning true consumes the back press, so only DoAnnulla decides what happens next.
             return true;
+        }
+
+        private sealed partial class ba
+        {
+            internal object[] parentValues;
         }
 
     }
