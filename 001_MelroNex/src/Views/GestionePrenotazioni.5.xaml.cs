@@ -16,6 +16,7 @@ namespace MelroNex.Views
         public GestionePrenotazioni(Helpers.WeekDays week, DateTime firstDay)
         {
             InitializeComponent();
+            InitializeComponentDaCodice();
 
             BindingContext = new ViewModels.GestionePrenotazioniViewModel(week, firstDay);
         }
@@ -27,6 +28,7 @@ namespace MelroNex.Views
         public GestionePrenotazioni(DateTime date)
         {
             InitializeComponent();
+            InitializeComponentDaCodice();
 
             BindingContext = new ViewModels.GestionePrenotazioniViewModel(date);
         }
