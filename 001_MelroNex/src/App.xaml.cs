@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using MelroNex.Models;
 using MelroNex.ViewModels;
 using MelroNex.Views;
 using Prism;
@@ -28,13 +31,23 @@ namespace MelroNex
         public static string BarbiereIndirizzo;
         public static string LinguaUtilizzata = "it";
         public static int ValoreSec;
-        public static string NomeCliente;
+        public static string NomeCliente = "";
 
         /// <summary>
         /// The shop's order of the booking steps, read once (LeggiOrdinePrenotazione), and its stations.
         /// </summary>
         public static string OrdinePrenotazione;
         public static System.Collections.ObjectModel.ObservableCollection<Models.Postazione> ElencoPostazioni;
+
+        // Booking (Prenota..., PrenotaOra, PrenotaConferma)
+        /// <summary>The step of the step bar the booking is at.</summary>
+        public static int NStepPrenotazione;
+        public static int iStepPrenotazioneData;
+        /// <summary>The station chosen is "any" (ID 0).</summary>
+        public static bool Qualunque;
+        /// <summary>"B" when the shop's staff uses the app to book for its clients.</summary>
+        public static string TipoAccount;
+        public static string PrenotazioneInCorsoNote;
 
         /// <summary>
         /// Which service of a package each station does; empty when the package's services are
@@ -116,6 +129,13 @@ namespace MelroNex
             containerRegistry.RegisterForNavigation<GestionePrenotazioni, GestionePrenotazioniViewModel>();
 
             // Booking (Prenota..., PrenotaOra, PrenotaConferma)
+            containerRegistry.RegisterForNavigation<Prenota, PrenotaViewModel>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazione, PrenotaSceltaPostazioneViewModel>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazioneConFoto, PrenotaSceltaPostazioneViewModel>();
+            containerRegistry.RegisterForNavigation<PrenotaData, PrenotaDataViewModel>();
+            containerRegistry.RegisterForNavigation<PrenotaOra, PrenotaOraViewModel>();
+            containerRegistry.RegisterForNavigation<PrenotaQuando5, PrenotaQuando5ViewModel>();
+            containerRegistry.RegisterForNavigation<PrenotaConferma, PrenotaConfermaViewModel>();
 
             // Around the booking (reminder, calendar, payment, waiting list, packages)
             containerRegistry.RegisterForNavigation<PopUpCalendari, PopUpCalendariViewModel>();

@@ -64,14 +64,16 @@ public class Suggerimento
 public static class Altro
 {
     /// <summary>
-    /// ListaPrestazioni (ListinoPrestazioniViewModel). Keys: id_barbiere; listino "1" (the price list:
-    /// nothing for a shop that does not show one); id (one service only).
+    /// ListaPrestazioni (ListinoPrestazioniViewModel; PrenotaViewModel and the package search of
+    /// PrenotaOra/PrenotaQuando5). Keys: id_barbiere, or id_cliente (the shop's client: that shop);
+    /// listino "1" (the price list: nothing for a shop that does not show one); id (one service only).
     /// Reply: a JSON array of Prestazione {ID, Descrizione, DescrizioneLunga, NMinuti, Prezzo,
-    /// Caparra, Categoria {ID, Descrizione}}; [] for an unknown shop.
+    /// Caparra, Categoria {ID, Descrizione}, Immagine (the photo's address, empty without one),
+    /// Settimanale}; [] for an unknown shop.
     /// </summary>
     public static Risposta ListaPrestazioni(Richiesta r)
     {
-        var b = Dati.Barbiere(r.Intero("id_barbiere"));
+        var b = Dati.Barbiere(r.Intero("id_barbiere") > 0 ? r.Intero("id_barbiere") : Dati.Clienti.FirstOrDefault(c => c.IdCliente == r.Intero("id_cliente"))?.IdBarbiere ?? 0);
         if (b == null || (r.Testo("listino") == "1" && !b.Listino))
             return Risposta.Json(new object[0]);
         var categorie = b.Prestazioni.Select(p => p.Categoria ?? "").Distinct().ToList();
@@ -86,6 +88,8 @@ public static class Altro
                 p.Prezzo,
                 p.Caparra,
                 Categoria = new { ID = categorie.IndexOf(p.Categoria ?? "") + 1, Descrizione = p.Categoria ?? "" },
+                Immagine = string.IsNullOrEmpty(p.Foto) ? "" : "https://storage.example/barbershop/" + p.Foto,
+                p.Settimanale,
             }).ToList());
     }
 

@@ -68,8 +68,9 @@ public static class Barbieri
     /// guidbarbiere); id_clienteneutro optional. Reply: the JSON of the shop {ID_Barbiere,
     /// GUID_Barbiere, Descrizione, Indirizzo, Telefono, Email, Latitudine, Longitudine, Logo, Colore,
     /// Listino, AppPersonalizzata, SceltaPostazione, BlobPerGuid, OrdinePrenotazione, SceltaPostazioneConFoto,
-    /// ClienteVedeStorico, PayPalID, TestoAggiuntivoLocalNotification, Ecommerce, Postazioni [{ID_Postazione,
-    /// Descrizione}], Prestazioni [{ID_Prestazione, Descrizione, DescrizioneLunga, NMinuti, Prezzo,
+    /// ClienteVedeStorico, PayPalID, TestoAggiuntivoLocalNotification, Postazioni [{ID_Postazione,
+    /// Descrizione, Colore, Foto}], the booking's settings (TimerPrenotazione, OrarioMin, OrarioMax, FE,
+    /// Ecommerce, GiorniPrenotabili, GiorniUsoInterno), Prestazioni [{ID_Prestazione, Descrizione, DescrizioneLunga, NMinuti, Prezzo,
     /// Caparra}], Orari [{Giorno (0 = domenica), NomeGiorno, Dalle, Alle}]}, plus Registrato,
     /// ID_Cliente and PossoPrenotare (registered, not blocked) when id_clienteneutro is sent; the text
     /// null for an unknown shop.
@@ -100,8 +101,14 @@ public static class Barbieri
             ["ClienteVedeStorico"] = b.ClienteVedeStorico,
             ["PayPalID"] = b.PaypalId ?? "",
             ["TestoAggiuntivoLocalNotification"] = b.TestoAggiuntivoNotifica ?? "",
+            ["Postazioni"] = b.Postazioni.Select(p => new { ID_Postazione = p.IdPostazione, p.Descrizione, Colore = p.Colore ?? "", Foto = string.IsNullOrEmpty(p.Foto) ? "" : "https://storage.example/barbershop/" + p.Foto }).ToList(),
+            ["TimerPrenotazione"] = b.TimerPrenotazione,
+            ["OrarioMin"] = b.OrarioMin,
+            ["OrarioMax"] = b.OrarioMax,
+            ["FE"] = b.Fe,
             ["Ecommerce"] = b.Ecommerce,
-            ["Postazioni"] = b.Postazioni.Select(p => new { ID_Postazione = p.IdPostazione, p.Descrizione }).ToList(),
+            ["GiorniPrenotabili"] = b.GiorniPrenotabili,
+            ["GiorniUsoInterno"] = b.GiorniUsoInterno,
             ["Prestazioni"] = b.Prestazioni.Select(p => new
             {
                 ID_Prestazione = p.IdPrestazione,

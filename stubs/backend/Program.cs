@@ -42,7 +42,11 @@ builder.WebHost.ConfigureKestrel(k =>
     });
 });
 
+builder.Services.AddSignalR();
 var app = builder.Build();
+// The chat hub of the booking's day channels (TheChat's stand-in joins it).
+app.MapHub<CanaleHub>("/chathub");
+Prenotazioni.Hub = app.Services.GetRequiredService<Microsoft.AspNetCore.SignalR.IHubContext<CanaleHub>>();
 
 // Ready once the seed blobs are in azurite (./start waits for this).
 app.MapGet("/health", () => Archivio.Pronto ? Results.Text("ok") : Results.Text("caricamento", statusCode: 503));
@@ -174,6 +178,10 @@ namespace MelroNex.Backend
             ["RimuoviRichiesta"] = Prenotazioni.RimuoviRichiesta,
 
             // Booking (Prenota..., PrenotaOra, PrenotaConferma)
+            ["ChiediFascieDisponibili"] = Prenotazioni.ChiediFascieDisponibili,
+            ["CreaPrenotazione"] = Prenotazioni.CreaPrenotazione,
+            ["LeggiCodiceFiscale"] = Prenotazioni.LeggiCodiceFiscale,
+            ["ScriviCodiceFiscale"] = Prenotazioni.ScriviCodiceFiscale,
 
             // Around the booking (reminder, calendar, payment, waiting list, packages)
             ["VerificaNCellularePresente"] = IntornoAllaPrenotazione.VerificaNCellularePresente,

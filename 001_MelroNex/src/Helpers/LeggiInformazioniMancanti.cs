@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -8,6 +9,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MelroNex.Models;
+using MelroNex.Resources;
 using Polly;
 using Xamarin.Essentials;
 
@@ -110,6 +112,51 @@ namespace MelroNex.Helpers
             return string.IsNullOrWhiteSpace(risultato) ? null : JsonConvert.DeserializeObject<JObject>(risultato);
         }
 
+        // Booking (Prenota..., PrenotaOra, PrenotaConferma): the shop's settings, from the current shop's data
+
+        /// <summary>The seconds a slot is held while the client books it; 0 for no hold.</summary>
+        public static async Task<int> LeggiBarbiereTimerPrenotazione() => (int?)(await LeggiBarbiere(App.ID_Barbiere))?["TimerPrenotazione"] ?? 0;
+
+        /// <summary>"min|max": the hours between which the busy slots are shown (0|0: all).</summary>
+        public static async Task<string> LeggiOrariMinMax()
+        {
+            var negozio = await LeggiBarbiere(App.ID_Barbiere);
+            return negozio == null ? "" : $"{(int?)negozio["OrarioMin"] ?? 0}|{(int?)negozio["OrarioMax"] ?? 0}";
+        }
+
+        /// <summary>The shop issues e-invoices: a booking needs the client's fiscal code.</summary>
+        public static async Task<bool> LeggiFEBarbiere(int id_barbiere) => (bool?)(await LeggiBarbiere(id_barbiere))?["FE"] ?? false;
+
+        /// <summary>
+        /// The days the shop is open, from today for as many days as it takes bookings; with
+        /// ancheUsoInterno also the days it keeps for its own use.
+        /// </summary>
+        public static async Task<ObservableCollection<Postazione>> ElencoGiorniDisponibiliPerBarbiere(bool ancheUsoInterno)
+        {
+            var negozio = await LeggiBarbiere(App.ID_Barbiere);
+            if (negozio == null)
+                return null;
+            var aperto = negozio["Orari"].Select(o => (int)o["Giorno"])
+                .Concat(ancheUsoInterno ? negozio["GiorniUsoInterno"]?.Select(g => (int)g) ?? Enumerable.Empty<int>() : Enumerable.Empty<int>())
+                .ToList();
+            var italiano = new CultureInfo("it-IT");
+            var giorni = new ObservableCollection<Postazione>();
+            for (int i = 0; i < ((int?)negozio["GiorniPrenotabili"] ?? 30); i++)
+            {
+                var giorno = DateTime.Today.AddDays(i);
+                if (aperto.Contains((int)giorno.DayOfWeek))
+                    giorni.Add(new Postazione { Giorno = giorno, Descrizione = giorno.ToString("ddd dd/MM", italiano) });
+            }
+            return giorni;
+        }
+
+        /// <summary>The client's fiscal code as the server keeps it; empty when it has none.</summary>
+        public static Task<string> LeggiCodiceFiscale() =>
+            Chiama("https://functions.salone.example/api/LeggiCodiceFiscale", new Dictionary<string, string> { { "id_clienteneutro", App.ID_ClienteNeutro.ToString() } });
+
+        public static Task<string> ScriviCodiceFiscale(string codiceFiscale) =>
+            Chiama("https://functions.salone.example/api/ScriviCodiceFiscale", new Dictionary<string, string> { { "id_clienteneutro", App.ID_ClienteNeutro.ToString() }, { "codicefiscale", codiceFiscale } });
+
         /// <summary>
         /// True when the current shop takes this client's bookings from the app.
         /// </summary>
@@ -127,10 +174,14 @@ namespace MelroNex.Helpers
         /// </summary>
         public static async Task<bool> LeggiClienteVedeStorico() => (bool?)(await LeggiBarbiereCorrente())?["ClienteVedeStorico"] ?? false;
 
+        /// <summary>The shop's stations, "any" (ID 0) first when the shop has more than one.</summary>
         public static async Task<ObservableCollection<Postazione>> CreaListaPostazioni()
         {
             var postazioni = (await LeggiBarbiereCorrente())?["Postazioni"] ?? new JArray();
-            return new ObservableCollection<Postazione>(postazioni.Select(p => new Postazione { ID = (int)p["ID_Postazione"], Descrizione = (string)p["Descrizione"] }));
+            var elenco = new ObservableCollection<Postazione>(postazioni.Select(p => new Postazione { ID = (int)p["ID_Postazione"], Descrizione = (string)p["Descrizione"], Colore = (string)p["Colore"] ?? "", Foto = (string)p["Foto"] }));
+            if (elenco.Count > 1)
+                elenco.Insert(0, new Postazione { ID = 0, Descrizione = AppResources.Qualunque, Colore = "" });
+            return elenco;
         }
 
         /// <summary>

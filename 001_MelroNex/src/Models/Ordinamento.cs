@@ -21,5 +21,10 @@ namespace MelroNex.Models
         public Color ColorePeriodo { get => _colorePeriodo; set => SetProperty(ref _colorePeriodo, value); }
         public Color ColoreSfera { get => _coloreSfera; set => SetProperty(ref _coloreSfera, value); }
         public double Opacity { get => _opacity; set => SetProperty(ref _opacity, value); }
+
+        // The sort choices of the booking's services (Prenota).
+        public string NomeOrdinamento { get; set; }
+        public double NumeroFont { get; set; }
+        public bool BooleanoSelezionato { get; set; }
     }
 }

@@ -16,6 +16,25 @@ namespace MelroNex.Models
         public string Immagine { get; set; }
         public int ID_Immagine { get; set; }
         public CategoriaPrestazione Categoria { get; set; }
+        public decimal Caparra { get; set; }
+
+        /// <summary>A service booked every week: the day lists include the internal-use days.</summary>
+        public bool Settimanale { get; set; }
+
+        /// <summary>"B" or "T": a package's two services that may swap order.</summary>
+        public string TipoBTA { get; set; }
+
+        /// <summary>In a package: the station its row is done at (0 for a plain service).</summary>
+        public int ID_PostazionePerRiga { get; set; }
+
+        public int ID_PrestazionePacchetto { get; set; }
+
+        // The booking's list of services (Prenota): the photo shown, whether it is picked.
+        public string FotoUrl { get; set; }
+        public bool FotoPresente { get; set; }
+        public int ImmagineWidth { get; set; }
+        public bool NessunRisultatoPresente { get; set; }
+        public bool Selezionata { get; set; }
 
         [JsonIgnore]
         public string Nome => Descrizione;

@@ -29,7 +29,7 @@ namespace MelroNex.ViewModels
     {
         #region Commands
 
-        public DelegateCommand NuovaPrenotazioneCommand => new DelegateCommand(() => Apri("Prenota"));
+        public DelegateCommand NuovaPrenotazioneCommand => new DelegateCommand(async () => await NuovaPrenotazione.Inizia(_navigationService));
         public DelegateCommand Command1 => new DelegateCommand(() => Apri("GestionePrenotazioni"));
         public DelegateCommand Command2 => new DelegateCommand(() => Apri("ListinoPrestazioni"));
         public DelegateCommand Command3 => new DelegateCommand(() => Apri("Premi"));
@@ -131,6 +131,8 @@ namespace MelroNex.ViewModels
             Analytics.TrackEvent("MainPage | Menu | " + (voce.Pagina ?? "LogOut"));
             if (voce.Pagina == null)
                 await Utility.ClienteLogOut();
+            else if (voce.Pagina == "Prenota")
+                await NuovaPrenotazione.Inizia(_navigationService);
             else
                 Apri(voce.Pagina);
         }

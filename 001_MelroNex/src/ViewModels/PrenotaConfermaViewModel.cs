@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using MelroNex.DependencyService;
 using MelroNex.Helpers;
 using MelroNex.Models;
 using MelroNex.Resources;
@@ -453,11 +452,11 @@ namespace MelroNex.ViewModels
 
             if (App.OrdinePrenotazione == "COQU")
             {
-                await _navigationService.NavigateAsync("PrenotaQuando", parameters);
+                await _navigationService.NavigateAsync("PrenotaQuando5", parameters);
             }
             else if (App.OrdinePrenotazione == "COQU2")
             {
-                await _navigationService.NavigateAsync("PrenotaQuando2", parameters);
+                await _navigationService.NavigateAsync("PrenotaQuando5", parameters);
             }
             else
             {

@@ -10,10 +10,5 @@ namespace MelroNex.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Prenota : ContentPage
     {
-        public Prenota()
-        {
-            // Builds the XAML layout; named controls stay null until this runs.
-            InitializeComponent();
-        }
     }
 }

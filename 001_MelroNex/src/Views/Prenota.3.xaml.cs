@@ -14,19 +14,12 @@ using FFImageLoading.Transformations;
 using Syncfusion.XForms.Buttons;
 using MelroNex.Helpers;
 using FFImageLoading.Forms;
-using MelroNex.Interfaces;
-using Prism.Modularity;
 using Xamarin.Essentials;
 
 namespace MelroNex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Prenota : Xamarin.Forms.ContentPage
     {
-        public Prenota()
-		{
-			InitializeComponent();
-		}
 
 		private DataTemplate CreateStepTemplate()
 		{

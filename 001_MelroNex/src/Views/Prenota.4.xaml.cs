@@ -40,7 +40,7 @@ namespace MelroNex.Views
             // nearest ancestor whose BindingContext is a PrenotaViewModel; without the relative
             // source the binding would search the option and find nothing.
             tap.SetBinding(TapGestureRecognizer.CommandProperty,
-                new Binding("OrdinamentoCommand",
+                new Binding("CambiaOrdinamentoCommand",
                     source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PrenotaViewModel))));
             // "." passes the whole bound option, not one of its properties, as the command
             // parameter.

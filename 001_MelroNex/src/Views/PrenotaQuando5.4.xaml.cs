@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
-    [XamlFilePathAttribute("Views\\Prenotazione\\PrenotaQuando5.xaml")]
     public partial class PrenotaQuando5: ContentPage
     {
         /// <summary>

@@ -13,7 +13,7 @@ namespace MelroNex.Views
 		/// Builds one station card per item; each element binds to the item itself, so the returned
 		/// grid needs the station as its binding context.
 		/// </summary>
-		private object LoadDataTemplate()
+		private object LoadDataTemplateCard()
 		{
 			Grid grid = new Grid
 			{

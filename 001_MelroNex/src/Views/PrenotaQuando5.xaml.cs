@@ -5,11 +5,6 @@ namespace MelroNex.Views
 {
     public partial class PrenotaQuando5 : ContentPage
     {
-        public PrenotaQuando5()
-        {
-            InitializeComponent();
-        }
-
         protected override bool OnBackButtonPressed()
         {
             (BindingContext as PrenotaQuando5ViewModel).GoBack();

@@ -1,6 +1,5 @@
 using MelroNex.ViewModels;
 
-using DebounceMonitoring.Helpers;
 
 
 using Xamarin.Forms;

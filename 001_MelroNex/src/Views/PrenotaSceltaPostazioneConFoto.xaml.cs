@@ -17,7 +17,7 @@ namespace MelroNex.Views
 
         protected override bool OnBackButtonPressed()
         {
-            (BindingContext as PrenotaSceltaPostazioneConFotoViewModel).GoBack();
+            (BindingContext as PrenotaSceltaPostazioneViewModel).GoBack();
             // Returning true keeps the platform from popping the page itself, so the view model's
             // GoBack does the navigation.
             return true;

@@ -1,0 +1,11 @@
+namespace MelroNex.Models
+{
+    /// <summary>
+    /// A change in the shop's day grid, sent to the day's channel: TipologiaItem "NP" a new booking,
+    /// "CP" a cancelled one.
+    /// </summary>
+    public class ItemGriglia2
+    {
+        public string TipologiaItem { get; set; }
+    }
+}
