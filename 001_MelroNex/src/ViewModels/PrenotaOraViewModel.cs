@@ -664,7 +664,7 @@ namespace MelroNex.ViewModels
                         toSerialize.Add("id_postazione", postazioneScelta.ID.ToString());
                     }
                     // With exactly one workstation available, the search is limited to it.
-                    if (elencoPP.Count == 1)
+                    else if (elencoPP.Count == 1)
                     {
                         toSerialize.Add("id_postazione", elencoPP[0].ID.ToString());
                     }
