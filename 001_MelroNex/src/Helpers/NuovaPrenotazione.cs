@@ -7,12 +7,16 @@ namespace MelroNex.Helpers
 {
     /// <summary>
     /// The start of a booking for the logged-in client, from the home page, its menu and my
-    /// bookings: the first step of the shop's order.
+    /// bookings: the first step of the shop's order; false (nothing opens) when the shop takes no
+    /// bookings from this client.
     /// </summary>
     public static class NuovaPrenotazione
     {
-        public static async Task Inizia(INavigationService _navigationService)
+        public static async Task<bool> Inizia(INavigationService _navigationService)
         {
+            if (await LeggiInformazioniMancanti.PossoPrenotare() != true)
+                return false;
+
                 var navigationParameters = new NavigationParameters();
                 navigationParameters.Add("ID_ClienteCheStaPrenotando", App.ID_Cliente);
                 navigationParameters.Add("Nome_ClienteCheStaPrenotando", App.NomeCliente);
@@ -72,6 +76,7 @@ namespace MelroNex.Helpers
                 {
                     await _navigationService.NavigateAsync("Prenota", navigationParameters);
                 }
+                return true;
         }
     }
 }

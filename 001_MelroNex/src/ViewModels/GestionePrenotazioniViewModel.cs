@@ -355,75 +355,10 @@ namespace MelroNex.ViewModels
             }
 
 
-            if (await LeggiInformazioniMancanti.PossoPrenotare() == true)
+            if (await NuovaPrenotazione.Inizia(_navigationService))
             {
-                var navigationParameters = new NavigationParameters();
-                navigationParameters.Add("ID_ClienteCheStaPrenotando", App.ID_Cliente);
-                navigationParameters.Add("Nome_ClienteCheStaPrenotando", App.NomeCliente);
-                navigationParameters.Add("Periodica", false);
-
-
-                // The booking order is read once and cached in App.OrdinePrenotazione for later
-                // calls.
-                if (string.IsNullOrEmpty(App.OrdinePrenotazione))
-                {
-                    App.OrdinePrenotazione = await LeggiInformazioniMancanti.LeggiOrdinePrenotazione();
-                }
-
-
-                // This order value routes through choosing a station first. Any other value goes
-                // straight to "Prenota".
-                if (App.OrdinePrenotazione == "CHCOQUOR")
-                {
-                    // The station list is fetched when it is null or empty, then copied so the
-                    // next page gets its own collection.
-                    if (App.ElencoPostazioni == null)
-                    {
-                        App.ElencoPostazioni = await LeggiInformazioniMancanti.CreaListaPostazioni();
-                    }
-                    else if (App.ElencoPostazioni.Count == 0)
-                    {
-                        App.ElencoPostazioni = await LeggiInformazioniMancanti.CreaListaPostazioni();
-                    }
-
-                    ObservableCollection<Postazione> newpp = new ObservableCollection<Postazione>();
-
-                    foreach (Postazione p in App.ElencoPostazioni)
-                    {
-                        newpp.Add(p);
-                    }
-                    navigationParameters.Add("elencoPP", newpp);
-
-
-                    bool sceltaconfoto = await LeggiInformazioniMancanti.LeggiSceltaPostazioneConFotoBarbiere();
-                    if (sceltaconfoto == true)
-                    {
-                        navigationParameters.Add("SceltaPostazioneConFoto", sceltaconfoto);
-
-                        await _navigationService.NavigateAsync("PrenotaSceltaPostazioneConFoto", navigationParameters);
-                        IsWaiting = false;
-                        return;
-
-                    }
-                    else
-                    {
-                        navigationParameters.Add("SceltaPostazione", true);
-
-                        await _navigationService.NavigateAsync("PrenotaSceltaPostazione", navigationParameters);
-                        IsWaiting = false;
-                        return;
-                    }
-
-
-                }
-                else
-                {
-                    await _navigationService.NavigateAsync("Prenota", navigationParameters);
-                    IsWaiting = false;
-                    return;
-                }
-
-
+                IsWaiting = false;
+                return;
             }
             else
             {

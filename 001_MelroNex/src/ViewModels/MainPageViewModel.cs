@@ -29,7 +29,7 @@ namespace MelroNex.ViewModels
     {
         #region Commands
 
-        public DelegateCommand NuovaPrenotazioneCommand => new DelegateCommand(async () => await NuovaPrenotazione.Inizia(_navigationService));
+        public DelegateCommand NuovaPrenotazioneCommand => new DelegateCommand(IniziaPrenotazione);
         public DelegateCommand Command1 => new DelegateCommand(() => Apri("GestionePrenotazioni"));
         public DelegateCommand Command2 => new DelegateCommand(() => Apri("ListinoPrestazioni"));
         public DelegateCommand Command3 => new DelegateCommand(() => Apri("Premi"));
@@ -132,9 +132,18 @@ namespace MelroNex.ViewModels
             if (voce.Pagina == null)
                 await Utility.ClienteLogOut();
             else if (voce.Pagina == "Prenota")
-                await NuovaPrenotazione.Inizia(_navigationService);
+                IniziaPrenotazione();
             else
                 Apri(voce.Pagina);
+        }
+
+        /// <summary>
+        /// A new booking, started as my bookings' "+" starts it; the shop may refuse this client.
+        /// </summary>
+        private async void IniziaPrenotazione()
+        {
+            if (!await NuovaPrenotazione.Inizia(_navigationService))
+                await Application.Current.MainPage.DisplayAlert(AppResources.NuovaPrenotazione, AppResources.NuovaPrenotazioneMsg, AppResources.AlertOK);
         }
 
         /// <summary>
