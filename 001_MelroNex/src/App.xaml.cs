@@ -139,6 +139,7 @@ namespace MelroNex
 
             // Around the booking (reminder, calendar, payment, waiting list, packages)
             containerRegistry.RegisterForNavigation<PopUpCalendari, PopUpCalendariViewModel>();
+            containerRegistry.RegisterForNavigation<PopUpSeSiLibera, PopUpSeSiLiberaViewModel>();
 
             // Recurring booking (PrenotazionePeriodica...)
 

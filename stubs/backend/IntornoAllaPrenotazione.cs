@@ -1,6 +1,6 @@
 // Stands in for the shop's server: the endpoints around a booking's confirmation that
 // PrenotaConfermaViewModel (and PrenotazionePeriodicaConfermaViewModel) call: the client's missing
-// phone number or name, the payment made online. Each handler reads the keys the app sends and
+// phone number or name, the payment made online; and the waiting-list request of PopUpSeSiLibera. Each handler reads the keys the app sends and
 // answers in the form its caller parses; see the comment of each.
 namespace MelroNex.Backend;
 
@@ -85,5 +85,50 @@ public static class IntornoAllaPrenotazione
         }
         p.Pagato = (decimal)importo.Value;
         return Risposta.Testo("OK");
+    }
+
+    /// <summary>
+    /// CreaRichiesta (PopUpSeSiLiberaViewModel.CreaRichiesta2): be told if a busy slot frees up.
+    /// Keys: id_cliente (the shop's client), prestazioni ("id|id"), id_disponibilita ("id|id": the
+    /// busy slots chosen, each a station and a start). Writes one waiting-list request per start
+    /// still to come that the client has not asked for yet, for the services' minutes; my bookings
+    /// then list it (ElencoRichieste). Reply: "OK|n" (the requests written); "KO" for an unknown
+    /// client or service, or no slot of that shop.
+    /// </summary>
+    public static Risposta CreaRichiesta(Richiesta r)
+    {
+        var cliente = Dati.Clienti.FirstOrDefault(c => c.IdCliente == r.Intero("id_cliente"));
+        var b = Dati.Barbiere(cliente?.IdBarbiere ?? 0);
+        var servizi = r.Testo("prestazioni").Split('|').Select(x => b?.Prestazioni.FirstOrDefault(p => p.IdPrestazione.ToString() == x.Trim())).Where(p => p != null).ToList();
+        var inizi = r.Testo("id_disponibilita").Split('|', StringSplitOptions.RemoveEmptyEntries)
+            .Select(x => int.TryParse(x, out var id) ? Prenotazioni.Disponibilita(id) : (0, DateTime.MinValue))
+            .Where(d => b != null && b.Postazioni.Any(p => p.IdPostazione == d.Item1) && d.Item2 > DateTime.Now)
+            .Select(d => d.Item2).Distinct().OrderBy(d => d).ToList();
+        if (servizi.Count == 0 || inizi.Count == 0)
+        {
+            return Risposta.Testo("KO");
+        }
+        int fatte = 0;
+        foreach (var inizio in inizi)
+        {
+            if (Dati.Richieste.Any(x => x.IdCliente == cliente.IdCliente && x.Giorno == inizio.Date && x.Dalle == inizio.ToString("HH:mm")))
+            {
+                continue;
+            }
+            Dati.Richieste.Add(new RichiestaAttesa
+            {
+                IdRichiesta = Dati.Richieste.Count == 0 ? 1 : Dati.Richieste.Max(x => x.IdRichiesta) + 1,
+                IdBarbiere = b.IdBarbiere,
+                IdCliente = cliente.IdCliente,
+                IdPrestazione = servizi[0].IdPrestazione,
+                Giorno = inizio.Date,
+                Dalle = inizio.ToString("HH:mm"),
+                Alle = inizio.AddMinutes(servizi.Sum(p => p.Minuti)).ToString("HH:mm"),
+                Note = string.Join(", ", servizi.Select(p => p.Descrizione)),
+            });
+            fatte++;
+        }
+        Console.WriteLine($"{DateTime.Now:HH:mm:ss} cliente {cliente.IdCliente}: {fatte} richieste se si libera presso il negozio {b.IdBarbiere}");
+        return Risposta.Testo($"OK|{fatte}");
     }
 }

@@ -188,6 +188,7 @@ namespace MelroNex.Backend
             ["ModificaClienteNeutro"] = IntornoAllaPrenotazione.ModificaClienteNeutro,
             ["ModificaCliente"] = IntornoAllaPrenotazione.ModificaCliente,
             ["PrenotazionePagata"] = IntornoAllaPrenotazione.PrenotazionePagata,
+            ["CreaRichiesta"] = IntornoAllaPrenotazione.CreaRichiesta,
 
             // Recurring booking (PrenotazionePeriodica...)
             ["ChiediFascePeriodiche"] = Periodiche.ChiediFascePeriodiche,

@@ -24,7 +24,7 @@ namespace MelroNex.Views
             return true;
         }
         private bool IsRunningSelectionChanged { get; set; }
-        private void SfChipGroup_SelectionChanged(object sender, Syncfusion.Buttons.XForms.SfChip.SelectionChangedEventArgs e)
+        private void SfChipGroup_SelectionChanged(object sender, Syncfusion.XForms.Buttons.SelectionChangedEventArgs e)
         {
             if (!IsRunningSelectionChanged)
             {
