@@ -27,10 +27,12 @@ namespace MelroNex.ViewModels
     {
         private readonly INavigationService _navigationService;
         private int _ID_ClienteCheStaPrenotando;
+        private INavigationParameters _parametri = new NavigationParameters();
         private List<Prestazione> _elencoPrestazioni = new List<Prestazione>();
 
         public DelegateCommand ConfermaCommand => new DelegateCommand(Conferma);
         public DelegateCommand NavigateBackCommand => new DelegateCommand(OnNavigateBackCommandExecuted);
+        public DelegateCommand<FasciaConNPostazioni> ChipsCommand => new DelegateCommand<FasciaConNPostazioni>(f => Analytics.TrackEvent("PopUpSeSiLibera | Chips"));
 
         private ObservableCollection<FasciaConNPostazioni> _listaDaVisualizzare = new ObservableCollection<FasciaConNPostazioni>();
         public ObservableCollection<FasciaConNPostazioni> ListaDaVisualizzare
@@ -60,6 +62,7 @@ namespace MelroNex.ViewModels
 
         public void Initialize(INavigationParameters parameters)
         {
+            _parametri = parameters;
             ListaDaVisualizzare = new ObservableCollection<FasciaConNPostazioni>(parameters.GetValue<IEnumerable<FasciaConNPostazioni>>("elenco") ?? new List<FasciaConNPostazioni>());
             _ID_ClienteCheStaPrenotando = parameters.GetValue<int>("ID_ClienteCheStaPrenotando");
             if (parameters.ContainsKey("Prestazioni"))
@@ -78,7 +81,7 @@ namespace MelroNex.ViewModels
             if (risultato.Contains("OK"))
             {
                 await App.Current.MainPage.DisplayAlert(AppResources.SeSiLibera, AppResources.RichiestaInviata, AppResources.AlertOK);
-                await _navigationService.GoBackAsync();
+                await _navigationService.GoBackAsync(Ritorno());
             }
             else
             {
@@ -129,7 +132,19 @@ namespace MelroNex.ViewModels
         public async void OnNavigateBackCommandExecuted()
         {
             Analytics.TrackEvent("PopUpSeSiLibera | Annulla");
-            await _navigationService.GoBackAsync();
+            await _navigationService.GoBackAsync(Ritorno());
+        }
+
+        /// <summary>
+        /// What the calling page sent, but the list: PrenotaOra reads its services and client again
+        /// when it shows up (and goes back without them).
+        /// </summary>
+        private NavigationParameters Ritorno()
+        {
+            var parameters = new NavigationParameters();
+            foreach (var parametro in _parametri.Where(p => p.Key != "elenco"))
+                parameters.Add(parametro.Key, parametro.Value);
+            return parameters;
         }
     }
 }
