@@ -825,6 +825,7 @@ namespace MelroNex.ViewModels
                     App.ID_ClienteNeutro = ris.Id_ClienteNeutro;
                     App.Nome = ris.Nome;
                     App.Cognome = ris.Cognome;
+                    App.NomeCliente = (ris.Nome + " " + ris.Cognome).Trim();
                     App.NCellulare = ris.NCellulare;
                     App.PrefissoNCellulare = ris.PrefissonCellulare;
 
@@ -1624,6 +1625,7 @@ namespace MelroNex.ViewModels
                     App.ID_ClienteNeutro = int.Parse(risultato);
                     App.Nome = nomenew;
                     App.Cognome = cognomenew;
+                    App.NomeCliente = (nomenew + " " + cognomenew).Trim();
                     App.NCellulare = NCellularenew;
                     App.PrefissoNCellulare = PrefissoScelto;
 
