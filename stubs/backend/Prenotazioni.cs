@@ -277,7 +277,7 @@ public static class Prenotazioni
     /// <summary>An availability's id: the station and the start, in minutes from Origine.</summary>
     private static int IdDisponibilita(int postazione, DateTime inizio) => postazione * 10_000_000 + (int)(inizio - Origine).TotalMinutes;
 
-    private static (int, DateTime) Disponibilita(int id) => (id / 10_000_000, Origine.AddMinutes(id % 10_000_000));
+    public static (int, DateTime) Disponibilita(int id) => (id / 10_000_000, Origine.AddMinutes(id % 10_000_000));
 }
 
 /// <summary>
