@@ -116,5 +116,25 @@ namespace MelroNex.Tests
             Assert.DoesNotContain(File.ReadAllLines(Outbox), riga => riga.StartsWith("EMAIL dario.neri@example.com"));
             Assert.Single(CarrelloViewModel.Righe);
         }
+
+        [Fact]
+        public async Task DopoLaPrenotazioneDiUnaBarbaLOlioSuggeritoVaNelCarrello()
+        {
+            await Cliente(144, 1405);
+            await ScriviLeggiDatiLocali.ScriviGUID_Barbiere("5b0e7c2a-1d4f-4c8e-9a63-2f7d8e1b4c10");
+            App.OrdinePrenotazione = null;
+            App.ElencoPostazioni = null;
+
+            // New booking: "Barba", Avanti, Ciro's chair, the day after tomorrow, its first slot,
+            // Conferma; the suggested oil, paid by PayPal, into the cart.
+            string schermo = Telefono.Usa("tap 10", "tap 6", "tap 8", "tap 2", "tap 4", "tap 8", "tap 11", "tap 2", "tap 3");
+
+            Assert.Contains("== ArticoloSuggerito (ArticoloSuggeritoViewModel) ==", schermo);
+            Assert.Contains("     Olio da barba", schermo);
+            Assert.Contains("     15.00 €", schermo);
+            Assert.Contains("== Carrello (CarrelloViewModel) ==", schermo);
+            Assert.Contains("[2]  • Olio da barba | Prezzo | 15.00 | € | Q.tà | 1 | Importo | 15.00 | €", schermo);
+            Assert.Equal(2, CarrelloViewModel.Pagamento);
+        }
     }
 }
