@@ -122,5 +122,18 @@ namespace MelroNex.Tests
             Assert.Contains("!! ALERT Nuova prenotazione: Al momento non puoi prenotare dall'app: chiama il salone. [OK]", schermo);
             Assert.IsType<MainPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
         }
+
+        [Fact]
+        public async Task IlPiuApreLaPrenotazioneEDaLiSiTornaAllaListaPoiAllaHome()
+        {
+            await Accedi(80, 800, 1);
+
+            string schermo = Telefono.Usa("tap 3", "tap 9", "back", "back");
+
+            Assert.Contains("== Prenota (PrenotaViewModel) ==", schermo);
+            string tornato = schermo.Substring(schermo.IndexOf("> back"));
+            Assert.Contains("11:00 | Taglio uomo | Poltrona di Sara", tornato);
+            Assert.IsType<MainPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
+        }
     }
 }
