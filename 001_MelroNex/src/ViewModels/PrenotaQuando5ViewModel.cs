@@ -385,6 +385,9 @@ namespace MelroNex.ViewModels
             parameters.Add("Fascia", paramData);
             parameters.Add("Nome_ClienteCheStaPrenotando", _Nome_ClienteCheStaPrenotando);
             parameters.Add("step", ListaStepsDaVisualizzare);
+            parameters.Add("Postazione", PostazioneSelezionata);
+            parameters.Add("elencoPP", elencoPP);
+            parameters.Add("SceltaPostazioneConFoto", SceltaPostazioneConFoto);
 
             IsWaiting = true;
             await Task.Delay(200);

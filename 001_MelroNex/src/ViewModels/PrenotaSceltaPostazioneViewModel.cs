@@ -28,6 +28,7 @@ namespace MelroNex.ViewModels
         private bool _isWaiting;
         private Prestazione _prestazioneDaPrenotazione;
         private int _ID_ClienteCheStaPrenotando;
+        private System.DateTime? _data;
         private INavigationService _navigationService;
         private ObservableCollection<Step> _listaStepsDaVisualizzare;
         public bool IsWaiting
@@ -164,6 +165,9 @@ namespace MelroNex.ViewModels
             }
             
             param.Add("TornaA", "PrenotaSceltaPostazione");
+            // In the COQUCHOR order the day was chosen before the station: it goes on to the slots.
+            if (_data != null)
+                param.Add("Data", _data.Value);
 
             // "&&" binds tighter than "||", so "COQU" matches only for a recurring booking. The
             // empty and "COCHQUOR" orders match either way.
@@ -280,6 +284,9 @@ namespace MelroNex.ViewModels
                 _Nome_ClienteCheStaPrenotando = parameters["Nome_ClienteCheStaPrenotando"].ToString();
                
             }
+
+            if (parameters.ContainsKey("Data"))
+                _data = (System.DateTime)parameters["Data"];
 
 
                 if (parameters.ContainsKey("Periodica"))
