@@ -93,12 +93,6 @@ namespace MelroNex.ViewModels
                 // In the CHCOQUOR order the station's step came with a single step: the others follow it.
                 while (ListaStepsDaVisualizzare.Count < 4)
                     ListaStepsDaVisualizzare.Add(new Step { Descrizione = "", IsActive = false, Colore = Color.White, Opacity = 0.5f });
-                if (App.OrdinePrenotazione == "CHCOQUOR" && postazioneScelta != null && App.NStepPrenotazione == 0)
-                {
-                    ListaStepsDaVisualizzare[0].Descrizione = postazioneScelta.Descrizione;
-                    ListaStepsDaVisualizzare[0].Opacity = 1;
-                    App.NStepPrenotazione = 1;
-                }
             }
             else
             {
@@ -110,6 +104,13 @@ namespace MelroNex.ViewModels
                     new Step { Descrizione = "", IsActive = false, Colore = Color.White, Opacity = 0.5f },
                     new Step { Descrizione = "", IsActive = false, Colore = Color.White, Opacity = 0.5f },
                 };
+            }
+            // In the CHCOQUOR order the station was chosen first: it is the first step.
+            if (App.OrdinePrenotazione == "CHCOQUOR" && postazioneScelta != null && App.NStepPrenotazione == 0)
+            {
+                ListaStepsDaVisualizzare[0].Descrizione = postazioneScelta.Descrizione;
+                ListaStepsDaVisualizzare[0].Opacity = 1;
+                App.NStepPrenotazione = 1;
             }
             ListaStepsDaVisualizzare[App.NStepPrenotazione].Colore = (Color)Application.Current.Resources["PrimaryColor"];
             ListaStepsDaVisualizzare[App.NStepPrenotazione].Descrizione = "";
