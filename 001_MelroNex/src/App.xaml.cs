@@ -142,6 +142,10 @@ namespace MelroNex
             containerRegistry.RegisterForNavigation<PopUpSeSiLibera, PopUpSeSiLiberaViewModel>();
 
             // Recurring booking (PrenotazionePeriodica...)
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaGiorno, PrenotazionePeriodicaGiornoViewModel>();
+            containerRegistry.RegisterForNavigation<DateRange, DateRangeViewModel>();
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaOra, PrenotazionePeriodicaOraViewModel>();
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaConferma, PrenotazionePeriodicaConfermaViewModel>();
 
             // Documents, orders, gift cards, subscriptions
             containerRegistry.RegisterForNavigation<MieiDocumenti, MieiDocumentiViewModel>();

@@ -10,8 +10,8 @@ public static class Periodiche
     /// <summary>
     /// ChiediFascePeriodiche (PrenotazionePeriodicaOraViewModel). Keys: id_barbiere, giorno (LUN...DOM),
     /// id_prestazione or prestazioni ("id|id"), id_postazione (optional). Reply: a JSON array of
-    /// {Descrizione "HH:mm", Inizio "HH:mm:ss"}: every start, one after the other by the services'
-    /// minutes, at which they all fit in that weekday's opening hours; empty for a closed day.
+    /// {Descrizione "HH:mm", Inizio "HH:mm:ss"}: every MinutiFascia minutes of that weekday's opening
+    /// hours, the starts at which the services, one after the other, end within them; empty for a closed day.
     /// </summary>
     public static Risposta ChiediFascePeriodiche(Richiesta r)
     {
@@ -22,7 +22,7 @@ public static class Periodiche
         if (b == null || giorno < 0 || minuti <= 0) return Risposta.Json(fasce);
         foreach (var f in b.OrariDel((DayOfWeek)giorno))
         {
-            for (var inizio = TimeSpan.Parse(f.Dalle); inizio + TimeSpan.FromMinutes(minuti) <= TimeSpan.Parse(f.Alle); inizio += TimeSpan.FromMinutes(minuti))
+            for (var inizio = TimeSpan.Parse(f.Dalle); inizio + TimeSpan.FromMinutes(minuti) <= TimeSpan.Parse(f.Alle); inizio += TimeSpan.FromMinutes(b.MinutiFascia))
                 fasce.Add(new { Descrizione = inizio.ToString(@"hh\:mm"), Inizio = inizio.ToString(@"hh\:mm\:ss") });
         }
         return Risposta.Json(fasce);
@@ -47,7 +47,8 @@ public static class Periodiche
     /// CreaPrenotazionePeriodica (PrenotazionePeriodicaConfermaViewModel). Keys: those of
     /// ContaPossibiliPrenotazioni, id_cliente (the shop's client), creatoda, note. Books each free date
     /// of the series (the services one after the other on the free station) and skips the taken ones.
-    /// Reply: a JSON array of {ID, DataOra} of the bookings made, one a date (ID of its first service).
+    /// Each date's channel is told ("NP"). Reply: a JSON array of {ID, DataOra} of the bookings made, one
+    /// a date (ID of its first service).
     /// </summary>
     public static Risposta CreaPrenotazionePeriodica(Richiesta r)
     {
@@ -81,6 +82,7 @@ public static class Periodiche
                 if (primo == 0) primo = nuova.IdPrenotazione;
                 inizio = inizio.AddMinutes(p.Minuti);
             }
+            Prenotazioni.AvvisaCanale(b, data, "NP");
             fatte.Add(new { ID = primo, DataOra = data });
         }
         return Risposta.Json(fatte);
@@ -128,9 +130,7 @@ public static class Periodiche
     private static int PostazioneLibera(Barbiere b, DateTime inizio, int minuti, int idPostazione)
     {
         if (minuti <= 0 || !b.Aperto(inizio, minuti)) return 0;
-        var fine = inizio.AddMinutes(minuti);
         var postazioni = b.Postazioni.Select(p => p.IdPostazione).Where(p => idPostazione <= 0 || p == idPostazione);
-        return postazioni.FirstOrDefault(p => !Dati.Prenotazioni.Any(x => !x.Cancellata && x.IdBarbiere == b.IdBarbiere && x.IdPostazione == p
-            && x.Inizio < fine && inizio < x.Inizio.AddMinutes(x.Minuti)));
+        return postazioni.FirstOrDefault(p => Prenotazioni.Libera(b, p, inizio, minuti));
     }
 }

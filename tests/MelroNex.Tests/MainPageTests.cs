@@ -20,13 +20,13 @@ namespace MelroNex.Tests
             await ScriviLeggiDatiLocali.ScriviID_Barbiere(1);
             Settings.NomeBarbiere = "Barberia Da Nino";
 
-            string schermo = Telefono.Usa("tap 9", "tap 19", "tap 1", "tap 36");
+            string schermo = Telefono.Usa("tap 9", "tap 19", "tap 1", "tap 37");
 
             Assert.StartsWith("== MainPage (MainPageViewModel) ==", schermo);
             Assert.Contains("     Barberia Da Nino", schermo);
             Assert.Contains("     Via Torino 45, 20123 Milano", schermo);
             Assert.Contains("[20] • Nuova prenotazione", schermo);
-            Assert.Contains("[36] • Esci", schermo);
+            Assert.Contains("[37] • Esci", schermo);
             Assert.IsType<FirstPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
             Assert.Equal(0, App.ID_Barbiere);
         }

@@ -7,12 +7,12 @@ namespace MelroNex.Helpers
 {
     /// <summary>
     /// The start of a booking for the logged-in client, from the home page, its menu and my
-    /// bookings: the first step of the shop's order; false (nothing opens) when the shop takes no
+    /// bookings (periodica: the recurring booking, from the menu): the first step of the shop's order; false (nothing opens) when the shop takes no
     /// bookings from this client.
     /// </summary>
     public static class NuovaPrenotazione
     {
-        public static async Task<bool> Inizia(INavigationService _navigationService)
+        public static async Task<bool> Inizia(INavigationService _navigationService, bool periodica = false)
         {
             if (await LeggiInformazioniMancanti.PossoPrenotare() != true)
                 return false;
@@ -20,7 +20,7 @@ namespace MelroNex.Helpers
                 var navigationParameters = new NavigationParameters();
                 navigationParameters.Add("ID_ClienteCheStaPrenotando", App.ID_Cliente);
                 navigationParameters.Add("Nome_ClienteCheStaPrenotando", App.NomeCliente);
-                navigationParameters.Add("Periodica", false);
+                navigationParameters.Add("Periodica", periodica);
 
 
                 // The booking order is read once and cached in App.OrdinePrenotazione for later

@@ -29,7 +29,7 @@ namespace MelroNex.ViewModels
     {
         #region Commands
 
-        public DelegateCommand NuovaPrenotazioneCommand => new DelegateCommand(IniziaPrenotazione);
+        public DelegateCommand NuovaPrenotazioneCommand => new DelegateCommand(() => IniziaPrenotazione(false));
         public DelegateCommand Command1 => new DelegateCommand(() => Apri("GestionePrenotazioni"));
         public DelegateCommand Command2 => new DelegateCommand(() => Apri("ListinoPrestazioni"));
         public DelegateCommand Command3 => new DelegateCommand(() => Apri("Premi"));
@@ -107,6 +107,7 @@ namespace MelroNex.ViewModels
                 Voce("profilo", AppResources.MenuProfiloDestinatario, "ProfiloDestinatario"),
                 Voce("feedback", AppResources.MenuFeedback, "FeedBack"),
                 Voce("info", AppResources.MenuInformazioni, "About"),
+                Voce("plus", AppResources.MenuPrenotazionePeriodica, "PrenotazionePeriodica"),
                 Voce("logout", AppResources.Esci, null),
             };
         }
@@ -131,18 +132,19 @@ namespace MelroNex.ViewModels
             Analytics.TrackEvent("MainPage | Menu | " + (voce.Pagina ?? "LogOut"));
             if (voce.Pagina == null)
                 await Utility.ClienteLogOut();
-            else if (voce.Pagina == "Prenota")
-                IniziaPrenotazione();
+            else if (voce.Pagina == "Prenota" || voce.Pagina == "PrenotazionePeriodica")
+                IniziaPrenotazione(voce.Pagina == "PrenotazionePeriodica");
             else
                 Apri(voce.Pagina);
         }
 
         /// <summary>
-        /// A new booking, started as my bookings' "+" starts it; the shop may refuse this client.
+        /// A new booking (or a recurring one), started as my bookings' "+" starts it; the shop may
+        /// refuse this client.
         /// </summary>
-        private async void IniziaPrenotazione()
+        private async void IniziaPrenotazione(bool periodica)
         {
-            if (!await NuovaPrenotazione.Inizia(_navigationService))
+            if (!await NuovaPrenotazione.Inizia(_navigationService, periodica))
                 await Application.Current.MainPage.DisplayAlert(AppResources.NuovaPrenotazione, AppResources.NuovaPrenotazioneMsg, AppResources.AlertOK);
         }
 

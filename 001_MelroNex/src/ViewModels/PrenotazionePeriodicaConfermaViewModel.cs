@@ -7,7 +7,6 @@ using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Xamarin.Forms;
-using MelroNex.DependencyService;
 using MelroNex.Helpers;
 using System.Text;
 using MelroNex.Models;
@@ -16,6 +15,7 @@ using System.Net.Http;
 using Polly;
 using Plugin.Calendars.Abstractions;
 using Plugin.Permissions.Abstractions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using Plugin.Calendars;
 using Plugin.Permissions;
 using Acr.UserDialogs;
@@ -239,7 +239,7 @@ namespace MelroNex.ViewModels
                 parameters.Add("Nome_ClienteCheStaPrenotando", _Nome_ClienteCheStaPrenotando);
                 parameters.Add("elenco", _elencoCalendari);
                 // Tells the calendar popup which screen to return to.
-                parameters.Add("VaiA", "PrenotaConferma");
+                parameters.Add("VaiA", "PrenotazionePeriodicaConferma");
                 parameters.Add("step", ListaStepsDaVisualizzare);
                 parameters.Add("Giorno", Giorno);
                 parameters.Add("inizio", _inizio);
@@ -1016,6 +1016,9 @@ namespace MelroNex.ViewModels
                 IsVisibleCalendario = false;
                 IsVisibleNotifica = false;
             }
+            // The calendar chosen in the calendar popup, which opens this page again with it.
+            if (parameters.ContainsKey("Calendario"))
+                NomeCalendarioScelto = parameters["Calendario"].ToString();
             if (parameters.ContainsKey("Frequenza"))
             {
                 frequenza = (int)parameters["Frequenza"];

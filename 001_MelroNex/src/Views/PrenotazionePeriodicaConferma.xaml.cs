@@ -1,16 +1,32 @@
 using System.Collections.Generic;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using MelroNex.Models;
+using MelroNex.ViewModels;
 
 namespace MelroNex.Views
 {
 	public partial class PrenotazionePeriodicaConferma : ContentPage
 	{
+        public PrenotazionePeriodicaConferma()
+        {
+            InitializeComponent();
+            BindableLayout.SetItemTemplate(Steps, new DataTemplate(new StepTemplate().LoadDataTemplate));
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            // As on the other pages of the booking, the view model's GoBack leaves the page.
+            (BindingContext as PrenotazionePeriodicaConfermaViewModel).GoBack();
+            return true;
+        }
+
         private sealed partial class StepTemplate
         {
+            /// <summary>The elements around the template whose resources come first; none here.</summary>
+            private object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var grid = new Grid
@@ -42,7 +58,7 @@ namespace MelroNex.Views
                 Grid.SetRow(caption, 1);
                 // Resources are read once when the template builds, not looked up live, so a later
                 // change to a dictionary entry does not reach captions already built.
-                caption.FontFamily = (string)FindResource("HelveticaNeue");
+                caption.FontFamily = (OnPlatform<string>)FindResource("HelveticaNeue");
                 caption.FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label));
                 // With MaxLines of 2, longer text is cut with an ellipsis to keep every step the
                 // same height.
