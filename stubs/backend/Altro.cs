@@ -69,7 +69,7 @@ public static class Altro
     /// listino "1" (the price list: nothing for a shop that does not show one); id (one service only).
     /// Reply: a JSON array of Prestazione {ID, Descrizione, DescrizioneLunga, NMinuti, Prezzo,
     /// Caparra, Categoria {ID, Descrizione}, Immagine (the photo's address, empty without one),
-    /// Settimanale}; [] for an unknown shop.
+    /// Settimanale, ID_PostazionePerRiga, ID_PrestazionePacchetto, TipoBTA (a package's service)}; [] for an unknown shop.
     /// </summary>
     public static Risposta ListaPrestazioni(Richiesta r)
     {
@@ -90,6 +90,9 @@ public static class Altro
                 Categoria = new { ID = categorie.IndexOf(p.Categoria ?? "") + 1, Descrizione = p.Categoria ?? "" },
                 Immagine = string.IsNullOrEmpty(p.Foto) ? "" : "https://storage.example/barbershop/" + p.Foto,
                 p.Settimanale,
+                ID_PostazionePerRiga = p.IdPostazionePerRiga,
+                ID_PrestazionePacchetto = p.IdPrestazionePacchetto,
+                TipoBTA = p.TipoBta ?? "",
             }).ToList());
     }
 

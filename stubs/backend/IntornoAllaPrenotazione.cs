@@ -1,6 +1,7 @@
 // Stands in for the shop's server: the endpoints around a booking's confirmation that
 // PrenotaConfermaViewModel (and PrenotazionePeriodicaConfermaViewModel) call: the client's missing
-// phone number or name, the payment made online; and the waiting-list request of PopUpSeSiLibera. Each handler reads the keys the app sends and
+// phone number or name, the payment made online, a package's booking; and the waiting-list request
+// of PopUpSeSiLibera. Each handler reads the keys the app sends and
 // answers in the form its caller parses; see the comment of each.
 namespace MelroNex.Backend;
 
@@ -130,5 +131,24 @@ public static class IntornoAllaPrenotazione
         }
         Console.WriteLine($"{DateTime.Now:HH:mm:ss} cliente {cliente.IdCliente}: {fatte} richieste se si libera presso il negozio {b.IdBarbiere}");
         return Risposta.Testo($"OK|{fatte}");
+    }
+
+    private static int _ultimoPacchetto;
+
+    /// <summary>
+    /// CreaPrenotazionePacchetto (PrenotaConfermaViewModel.ScriviPrenotazionePacchetto2), before
+    /// the package's services are booked one by one (CreaPrenotazione with id_prenotazionepacchetto).
+    /// Key: id_prestazionepacchetto (the package). Reply: "OK|id" (the new package booking's id);
+    /// "KO" when no shop has that package.
+    /// </summary>
+    public static Risposta CreaPrenotazionePacchetto(Richiesta r)
+    {
+        int pacchetto = r.Intero("id_prestazionepacchetto");
+        if (pacchetto <= 0 || !Dati.Barbieri.Any(b => b.Prestazioni.Any(p => p.IdPrestazionePacchetto == pacchetto)))
+        {
+            return Risposta.Testo("KO");
+        }
+        _ultimoPacchetto = Math.Max(_ultimoPacchetto, Dati.Prenotazioni.Select(p => p.IdPacchetto).DefaultIfEmpty(0).Max()) + 1;
+        return Risposta.Testo($"OK|{_ultimoPacchetto}");
     }
 }

@@ -186,7 +186,7 @@ public static class Prenotazioni
     /// <summary>
     /// CreaPrenotazione (PrenotaConfermaViewModel.ScriviConferma2). Keys: id_cliente (the shop's
     /// client), prestazioni ("id|id") or id_prestazione, id_disponibilita ("id|id": the slot's station
-    /// and start, one per station that was free), note, qualunque, tipo, creatore. Books the services
+    /// and start, one per station that was free), id_prenotazionepacchetto (its package), note, qualunque, tipo, creatore. Books the services
     /// one after the other at the first of those stations still free for their minutes, and tells the
     /// day's channel ("NP"). Reply: "OK|id" (the first service's booking); "GiaPresente" when no
     /// station of the slot is free any more (booked meanwhile); "KO" for an unknown client, service or slot.
@@ -220,6 +220,7 @@ public static class Prenotazioni
                 Inizio = ora,
                 Minuti = p.Minuti,
                 Note = r.Testo("note"),
+                IdPacchetto = r.Intero("id_prenotazionepacchetto"),
             };
             Dati.Prenotazioni.Add(nuova);
             if (primo == 0) primo = nuova.IdPrenotazione;

@@ -189,6 +189,7 @@ namespace MelroNex.Backend
             ["ModificaCliente"] = IntornoAllaPrenotazione.ModificaCliente,
             ["PrenotazionePagata"] = IntornoAllaPrenotazione.PrenotazionePagata,
             ["CreaRichiesta"] = IntornoAllaPrenotazione.CreaRichiesta,
+            ["CreaPrenotazionePacchetto"] = IntornoAllaPrenotazione.CreaPrenotazionePacchetto,
 
             // Recurring booking (PrenotazionePeriodica...)
             ["ChiediFascePeriodiche"] = Periodiche.ChiediFascePeriodiche,

@@ -125,5 +125,27 @@ namespace MelroNex.Tests
                 Assert.Equal("+39 3100000077", await risposta.Content.ReadAsStringAsync());
             }
         }
+
+        [Fact]
+        public async Task PrenotoUnPacchettoUnServizioDopoLAltroNelleSuePostazioni()
+        {
+            Telefono.Nuovo();
+            await ScriviLeggiDatiLocali.ScriviID_ClienteNeutro(105);
+            await ScriviLeggiDatiLocali.ScriviID_Cliente(1005);
+            await ScriviLeggiDatiLocali.ScriviID_Barbiere(7);
+            await ScriviLeggiDatiLocali.ScriviGUID_Barbiere("7c3e1a95-2b4d-4e6f-9a08-b1c2d3e40707");
+            App.OrdinePrenotazione = null;
+            App.ElencoPostazioni = null;
+
+            // "+", Shampoo (at the basin) and Taglio (in the chair), Avanti, any station, tomorrow, 09:00, Conferma; my bookings
+            string schermo = Telefono.Usa("tap 10", "tap 6", "tap 7", "tap 8", "tap 2", "tap 3", "tap 4", "tap 11", "tap 3");
+
+            string ore = schermo.Substring(schermo.IndexOf("== PrenotaOra"));
+            Assert.Contains("[13] Button \"11:15\"", ore);
+            Assert.DoesNotContain("Button \"11:30\"", ore);
+            string mie = schermo.Substring(schermo.LastIndexOf("> tap 3"));
+            Assert.Contains("| 09:00 | Shampoo | Lavaggio", mie);
+            Assert.Contains("| 09:15 | Taglio | Poltrona di Luca", mie);
+        }
     }
 }
