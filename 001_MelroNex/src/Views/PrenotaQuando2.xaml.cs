@@ -3,15 +3,11 @@ using Xamarin.Forms.Xaml;
 using Syncfusion.SfCalendar.XForms;
 using System.Timers;
 using Xamarin.Essentials;
-using TheChat.Core.Messages;
-using TheChatClient.Messages;
 using MelroNex.Helpers;
 using MelroNex.Models;
 using MelroNex.ViewModels;
 using Unity;
 using Unity.Resolution;
-using Syncfusion.Core;
-using Id = Plugin.LocalNotification.AndroidOption.AndroidOptionId;
 
 namespace MelroNex.Views
 {
