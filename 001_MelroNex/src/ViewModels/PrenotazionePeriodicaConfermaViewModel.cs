@@ -328,7 +328,7 @@ namespace MelroNex.ViewModels
                             {
                                 Helpers.Settings.NMinutiAvviso = NMinutiNotifica;
                                 string title = AppResources.Prenotazione + " " + Helpers.Settings.NomeBarbiere;
-                                string description = AppResources.Tra + " " + _nMinutiNotifica.ToString() + " min. " + Helpers.Settings.NomeBarbiere + AppResources.TiAspettaPer + " " + PrestazioneScelta;
+                                string description = AppResources.Tra + " " + _nMinutiNotifica.ToString() + " min. " + Helpers.Settings.NomeBarbiere + " " + AppResources.TiAspettaPer + " " + PrestazioneScelta;
                                 // The time comes from the slot, not from the booking. With a slot
                                 // at 15:30 and 30 minutes, the reminder fires at 15:00 on the
                                 // booking day.
