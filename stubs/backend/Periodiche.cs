@@ -84,7 +84,6 @@ public static class Periodiche
             }
             Prenotazioni.AvvisaCanale(b, data, "NP");
             fatte.Add(new { ID = primo, DataOra = data });
-            Prenotazioni.AvvisaCanale(b, data, "NP");
         }
         return Risposta.Json(fatte);
     }
