@@ -135,6 +135,7 @@ namespace MelroNex
             containerRegistry.RegisterForNavigation<PrenotaData, PrenotaDataViewModel>();
             containerRegistry.RegisterForNavigation<PrenotaOra, PrenotaOraViewModel>();
             containerRegistry.RegisterForNavigation<PrenotaQuando5, PrenotaQuando5ViewModel>();
+            Prism.Mvvm.ViewModelLocationProvider.Register<PrenotaQuando, PrenotaQuando5ViewModel>();
             containerRegistry.RegisterForNavigation<PrenotaConferma, PrenotaConfermaViewModel>();
 
             // Around the booking (reminder, calendar, payment, waiting list, packages)

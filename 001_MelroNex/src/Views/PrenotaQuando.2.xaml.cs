@@ -11,11 +11,6 @@ namespace MelroNex.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrenotaQuando : ContentPage
     {
-        public PrenotaQuando()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one station cell in code: a horizontal strip holding a 3-column grid (left rule,
         /// content, right rule) over 2 rows (dot, then texts); it reads its bound values from the
@@ -50,10 +45,10 @@ namespace MelroNex.Views
 
             var tap = new TapGestureRecognizer();
             // The command lives on the page view model, not on the item, so the binding climbs to
-            // the nearest ancestor whose context is a PrenotaQuandoViewModel; without such an
+            // the nearest ancestor whose context is a PrenotaQuando5ViewModel; without such an
             // ancestor the tap does nothing.
             tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("SelectPostazioneCommand",
-                source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PrenotaQuandoViewModel))));
+                source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PrenotaQuando5ViewModel))));
             // "." passes the whole bound station as the parameter, so the command receives the
             // item rather than a field of it.
             tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));

@@ -9,7 +9,7 @@ namespace MelroNex.Views
         {
             // Subscribed before InitializeComponent so it also fires when the autowired view model
             // is assigned.
-            BindingContextChanged += (s, e) => { try { BindingContext = ((PrenotaQuandoViewModel)this.BindingContext); } catch { return; } };
+            BindingContextChanged += (s, e) => { try { BindingContext = ((PrenotaQuando5ViewModel)this.BindingContext); } catch { return; } };
             InitializeComponent();            
         }
     }

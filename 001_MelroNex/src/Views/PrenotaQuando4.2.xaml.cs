@@ -41,7 +41,7 @@ namespace MelroNex.Views
                 {
                     Margin = new Thickness(0, 5, 0, 0),
                     HorizontalTextAlignment = TextAlignment.Center,
-                    FontFamily = (string)GetStaticResource("HelveticaNeue"),
+                    FontFamily = (OnPlatform<string>)GetStaticResource("HelveticaNeue"),
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                     LineBreakMode = LineBreakMode.TailTruncation,
                     MaxLines = 2,

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrenotaQuando4 : ContentPage
     {
         /// <summary>
@@ -77,10 +76,10 @@ namespace MelroNex.Views
                 chipGroup.ChipTextSize = Device.GetNamedSize(NamedSize.Medium, chipGroup);
                 chipGroup.SetValue(CustomChipGroup.CornerRadiusProperty, new Thickness(0));
                 // The chip command is bound to the page's view model, found by walking up to the
-                // nearest ancestor whose binding context is PrenotaQuando4ViewModel. The chip's
+                // nearest ancestor whose binding context is PrenotaQuando5ViewModel. The chip's
                 // own context is only a slot item, which has no ChipsCommand.
                 chipGroup.SetBinding(SfChipGroup.CommandProperty, new Binding("ChipsCommand",
-                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PrenotaQuando4ViewModel))));
+                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PrenotaQuando5ViewModel))));
                 chipGroup.SetBinding(SfChipGroup.ItemsSourceProperty, "DataListaDisponibili");
                 // Chips wrap into centred rows, so a narrow 100-unit cell still shows every slot.
                 chipGroup.ChipLayout = new FlexLayout
@@ -129,7 +128,7 @@ namespace MelroNex.Views
                 // item itself as the parameter, so the command knows which workstation the
                 // customer tapped.
                 seSiLiberaTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("SeSiLiberaCommand",
-                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PrenotaQuando4ViewModel))));
+                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PrenotaQuando5ViewModel))));
                 seSiLiberaTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                 seSiLiberaLabel.GestureRecognizers.Add(seSiLiberaTap);
 

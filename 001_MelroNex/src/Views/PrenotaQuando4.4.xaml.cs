@@ -5,8 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\Prenotazione\\PrenotaQuando4.xaml")]
     public partial class PrenotaQuando4 : ContentPage
     {
         string DelegateName;

@@ -14,6 +14,8 @@ namespace MelroNex.Views
 	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class PrenotaQuando4 : ContentPage
 	{
+		AnimationView Animation;
+
 		public PrenotaQuando4 ()
 		{
 			InitializeComponent ();
@@ -163,7 +165,7 @@ namespace MelroNex.Views
 			var timerLabel = new Label
 			{
 				HorizontalTextAlignment = TextAlignment.Center,
-				FontFamily = (string)resources["HelveticaNeue"]
+				FontFamily = (OnPlatform<string>)resources["HelveticaNeue"]
 			};
 			timerLabel.SetBinding (Label.TextColorProperty, new Binding ("ColoreTestoTimer"));
 			// The format appends a double quote after the value, so a Time of 30 reads as 30".
@@ -226,6 +228,21 @@ namespace MelroNex.Views
 
 			rootGrid.Children.Add (contentGrid);
 			Content = rootGrid;
+		}
+
+		/// <summary>The loaders of the step and station-day item templates: each builds its item from the page's template.</summary>
+		class StepItemTemplate
+		{
+			public PrenotaQuando4 root;
+			public object[] parentValues;
+			public object LoadDataTemplate () => root.CreateStepTemplate ().CreateContent ();
+		}
+
+		class DataPostazioneItemTemplate
+		{
+			public PrenotaQuando4 root;
+			public object[] parentValues;
+			public object LoadDataTemplate () => root.CreateDataPostazioneTemplate ().CreateContent ();
 		}
 	}
 }
