@@ -165,13 +165,15 @@ public static class Clienti
     /// <summary>
     /// InviaPasswordCliente (FirstPageViewModel.8.cs RecuperaPassword). Keys: prefissoncellulare,
     /// ncellulare, nomeapp, emailrisposta. Reply: "OK" when the number and the email belong to the
-    /// same client (the caller reads any reply containing "OK" as sent), else "KO". Nothing is sent.
+    /// same client (the caller reads any reply containing "OK" as sent): the client's password is
+    /// emailed to that address (a line in outbox.log); else "KO" and nothing is sent.
     /// </summary>
     public static Risposta InviaPasswordCliente(Richiesta r)
     {
         var c = Dati.PerCellulare(r.Testo("prefissoncellulare"), r.Testo("ncellulare"));
         string email = r.Testo("emailrisposta");
         bool ok = c != null && email != "" && string.Equals(c.Email?.Trim(), email, StringComparison.OrdinalIgnoreCase);
+        if (ok) Dati.InviaEmail(email, $"la tua password è {c.Password}");
         return Risposta.Testo(ok ? "OK" : "KO");
     }
 

@@ -109,6 +109,7 @@ namespace MelroNex.Tests
 
             Assert.Contains("!! ALERT Recupero password: Inserisci il numero di cellulare.", schermo);
             Assert.Contains("!! ALERT Recupero password: Ti abbiamo inviato la password per email.", schermo);
+            Assert.EndsWith("EMAIL marco.rossi@example.com: la tua password è 482913", File.ReadAllLines(Outbox).Last());
         }
 
         [Fact]
