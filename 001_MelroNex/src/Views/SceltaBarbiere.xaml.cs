@@ -10,7 +10,7 @@ namespace MelroNex.Views
             InitializeComponent();
 
             ListaCaricamento.ItemTemplate = CreaTemplateCaricamento();
-            ListaBarbieri.ItemTemplate = CreaTemplateBarbiere();
+            ListaBarbieri.ItemTemplate = new DataTemplate(() => new BarbiereItemTemplate().LoadDataTemplate());
             // One cell per sort choice; CellaOrdinamento is the last one made.
             BindableLayout.SetItemTemplate(ListaOrdinamento, new DataTemplate(() => CellaOrdinamento = (Grid)CreaCellaPeriodo()));
         }
