@@ -79,12 +79,15 @@ namespace MelroNex.Tests
         {
             Telefono.Nuovo();
             App.ID_ClienteNeutro = 0;
-            Telefono.Usa("tap 8", "Francesca Romano", "Francesca", "Romano", "francesca.romano@example.com", "10158822334455667", "");
+            string facebook = Telefono.Usa("tap 8", "Francesca Romano", "Francesca", "Romano", "francesca.romano@example.com", "10158822334455667", "");
             Assert.Equal(4, App.ID_ClienteNeutro);
+            // once logged in, the sign-in is not asked again
+            Assert.Single(facebook.Split("Facebook: name").Skip(1));
 
             App.ID_ClienteNeutro = 0;
-            Telefono.Usa("tap 9", "001234.5f2c9e7a1b3d4c6e8f0a2b4c6d8e0f12.1042", "", "", "", "");
+            string apple = Telefono.Usa("tap 9", "001234.5f2c9e7a1b3d4c6e8f0a2b4c6d8e0f12.1042", "", "", "", "");
             Assert.Equal(4, App.ID_ClienteNeutro);
+            Assert.Single(apple.Split("Apple: Identificativo").Skip(1));
 
             App.ID_ClienteNeutro = 0;
             Telefono.Usa("tap 10", "giulia.bianchi@example.com", "", "135790");

@@ -94,6 +94,21 @@ namespace MelroNex.Tests
         }
 
         [Fact]
+        public async Task GalleriaSenzaConnessioneMostraLeFotoTrovate()
+        {
+            await ClienteNelSalone(130, 1300, 1, DaNino, "Barberia Da Nino");
+
+            // the storage stops answering after the first photo
+            string schermo;
+            using (new Rete("Foto-01.jpg", Enumerable.Repeat<Func<Exception>>(Rete.Caduta, 10).ToArray()))
+                schermo = Telefono.Usa("tap 1", "tap 27", "wait 30000", "screen");
+
+            Assert.Contains("     • Image https://storage.example/barbershop/f7185c04-832c-42b3-b96f-b10679b984f2/Foto-00.jpg", schermo);
+            Assert.DoesNotContain("Foto-01.jpg", schermo);
+            Assert.False(((Acr.UserDialogs.UserDialogsImpl)Acr.UserDialogs.UserDialogs.Instance).IsLoading);
+        }
+
+        [Fact]
         public async Task BachecaEChatMostranoLePagineDelSalone()
         {
             await ClienteNelSalone(130, 1300, 1, DaNino, "Barberia Da Nino");
@@ -131,6 +146,19 @@ namespace MelroNex.Tests
             Assert.Single(schermo.Split("!! ALERT").Skip(1));
             Assert.Contains("!! ALERT Invio Problema: Grazie, il testo è stato inviato. [OK]", schermo);
             Assert.IsType<MainPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
+        }
+
+        [Fact]
+        public async Task SuggerimentoInviatoAncheSeLaConnessioneCadeUnaVolta()
+        {
+            await ClienteNelSalone(130, 1300, 1, DaNino, "Barberia Da Nino");
+
+            string schermo;
+            using (new Rete("InviaSuggerimento", Rete.Caduta))
+                schermo = Telefono.Usa("tap 1", "tap 34", "type 6 La porta cigola", "tap 7", "ok");
+
+            Assert.Single(schermo.Split("!! ALERT").Skip(1));
+            Assert.Contains("!! ALERT Invio Suggerimento: Grazie, il testo è stato inviato. [OK]", schermo);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using MelroNex.Helpers;
 using MelroNex.ViewModels;
@@ -49,6 +50,19 @@ namespace MelroNex.Tests
         }
 
         [Fact]
+        public async Task MieiDocumentiSenzaConnessioneNonSiChiude()
+        {
+            await Cliente(1, 101, "391b24d7-43d8-4ee6-9777-d26ee0ee700f");
+
+            // the storage does not answer the listing
+            using (new Rete("documents", Enumerable.Repeat<Func<Exception>>(Rete.Caduta, 10).ToArray()))
+                Telefono.Usa("tap 16", "wait 30000");
+
+            Assert.IsType<MieiDocumenti>(Corrente);
+            Assert.Empty(PaginaCorrente<MieiDocumentiViewModel>().ListaElementiDaVisualizzare);
+        }
+
+        [Fact]
         public async Task GiftCardCercaEBloccoCambiaIcona()
         {
             await Sara();
@@ -61,6 +75,20 @@ namespace MelroNex.Tests
             var vm = PaginaCorrente<ElencoGiftCardViewModel>();
             Assert.Single(vm.ListaDaVisualizzare);
             Assert.True(vm.LockIsVisible);
+        }
+
+        [Fact]
+        public async Task PrenotazioniDellaGiftCardNonLettePoiCercaESvuota()
+        {
+            await Sara();
+
+            string schermo;
+            using (new Rete("ListaPrenotazioniGiftCardAbbonamento", Rete.Scaduta))
+                schermo = Telefono.Usa(Menu, "tap 24", "tap 6", "ok", "type 3 taglio", "type 3");
+
+            Assert.Contains("!! ALERT Elenco prenotazioni associate per carta regalo: Ci sono stati dei problemi con la creazione dell'elenco. [OK]", schermo);
+            Assert.IsType<ListaPrenotazioniAssociateGiftCard>(Corrente);
+            Assert.Empty(PaginaCorrente<ListaPrenotazioniAssociateGiftCardViewModel>().ListaDaVisualizzare);
         }
 
         [Fact]

@@ -62,6 +62,23 @@ namespace MelroNex.Tests
         }
 
         [Fact]
+        public async Task LaConfermaSenzaRispostaSiPuoRipetere()
+        {
+            await NelSalone(102, 1002);
+
+            // "+", Barba, Avanti, the station, in four days, 09:00, Conferma: the request times out;
+            // Conferma again: the connection drops once, and the call is tried again
+            string schermo;
+            using (new Rete("CreaPrenotazione", Rete.Scaduta, Rete.Caduta))
+                schermo = Telefono.Usa("tap 10", "tap 6", "tap 8", "tap 2", "tap 6", "tap 4", "tap 11", "ok", "tap 11", "wait 3000");
+
+            Assert.Contains("!! ALERT Conferma prenotazione: Non è stato possibile inviare la richiesta. Riprova. [OK]", schermo);
+            Assert.IsType<MainPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
+            Assert.Contains(await LocalNotificationCenter.Current.GetPendingNotificationList(),
+                n => n.Schedule.NotifyTime == DateTime.Today.AddDays(4).AddHours(9).AddMinutes(-Settings.NMinutiAvviso));
+        }
+
+        [Fact]
         public async Task IlPagamentoOnlineNonRiesceENonPrenota()
         {
             await NelSalone(101, 1001);
@@ -146,6 +163,47 @@ namespace MelroNex.Tests
             string mie = schermo.Substring(schermo.LastIndexOf("> tap 3"));
             Assert.Contains("| 09:00 | Shampoo | Lavaggio", mie);
             Assert.Contains("| 09:15 | Taglio | Poltrona di Luca", mie);
+        }
+
+        [Fact]
+        public async Task IlPacchettoSenzaRispostaNonHaOrari()
+        {
+            Telefono.Nuovo();
+            await ScriviLeggiDatiLocali.ScriviID_ClienteNeutro(105);
+            await ScriviLeggiDatiLocali.ScriviID_Cliente(1005);
+            await ScriviLeggiDatiLocali.ScriviID_Barbiere(7);
+            await ScriviLeggiDatiLocali.ScriviGUID_Barbiere("7c3e1a95-2b4d-4e6f-9a08-b1c2d3e40707");
+            App.OrdinePrenotazione = null;
+            App.ElencoPostazioni = null;
+
+            // the search of the day's free times gets no answer
+            string schermo;
+            using (new Rete("ChiediFascieDisponibili", Enumerable.Repeat<Func<Exception>>(Rete.Scaduta, 5).ToArray()))
+                schermo = Telefono.Usa("tap 10", "tap 6", "tap 7", "tap 8", "tap 2", "tap 4");
+
+            string ore = schermo.Substring(schermo.LastIndexOf("> tap 4"));
+            Assert.Contains("     Nessun orario libero in questo giorno.", ore);
+            Assert.Contains("[4]  Button \"Riprova\"", ore);
+        }
+
+        [Fact]
+        public async Task IlPacchettoSuUnaPaginaSolaMostraGliOrariDelGiorno()
+        {
+            Telefono.Nuovo();
+            await ScriviLeggiDatiLocali.ScriviID_ClienteNeutro(106);
+            await ScriviLeggiDatiLocali.ScriviID_Cliente(1006);
+            await ScriviLeggiDatiLocali.ScriviID_Barbiere(12);
+            await ScriviLeggiDatiLocali.ScriviGUID_Barbiere("9d4f2b86-3c5e-4a71-8b29-e0f1a2b31212");
+            App.OrdinePrenotazione = null;
+            App.ElencoPostazioni = null;
+
+            // "+", Shampoo and Taglio, Avanti (the first station and day are chosen on opening), tomorrow
+            string schermo = Telefono.Usa("tap 10", "tap 6", "tap 7", "tap 8", "tap 6", "screen");
+
+            string domani = schermo.Substring(schermo.LastIndexOf("> screen"));
+            Assert.Contains("Button \"09:00\"", domani);
+            Assert.Contains("Button \"11:15\"", domani);
+            Assert.DoesNotContain("Button \"11:30\"", domani);
         }
     }
 }

@@ -25,6 +25,26 @@ namespace MelroNex.Tests
         }
 
         [Fact]
+        public void LaReteCadeMentreSiUnisceAlNegozio()
+        {
+            // The connection drops once: the call is tried again and the client joins the shop.
+            Telefono.Nuovo();
+            App.ID_Barbiere = 0;
+            using (new Rete("AssociaClienteConQRCode", Rete.Caduta))
+                Telefono.Usa(Luca, PinLuca, "tap 5", "tap 1", "sì", "scan f7185c04-832c-42b3-b96f-b10679b984f2", "wait 3000");
+            Assert.Equal(1, App.ID_Barbiere);
+
+            // A timeout is told, and the scanner reads the code again.
+            Telefono.Nuovo();
+            App.ID_Barbiere = 0;
+            string schermo;
+            using (new Rete("AssociaClienteConQRCode", Rete.Scaduta))
+                schermo = Telefono.Usa(Luca, PinLuca, "tap 5", "tap 1", "sì", "scan f7185c04-832c-42b3-b96f-b10679b984f2", "ok", "scan f7185c04-832c-42b3-b96f-b10679b984f2");
+            Assert.Contains("!! ALERT Codice QR: Il server non risponde. Riprova più tardi. [OK]", schermo);
+            Assert.Equal(1, App.ID_Barbiere);
+        }
+
+        [Fact]
         public void CodiceQRSconosciuto()
         {
             Telefono.Nuovo();

@@ -99,6 +99,22 @@ namespace MelroNex.Tests
         }
 
         [Fact]
+        public async Task ContaEPrenotaAncheSeLaConnessioneCadeUnaVolta()
+        {
+            // Every week on the weekday of the day in three weeks, at 09:00, for two weeks: two dates.
+            await Cliente(112, 1102);
+            var da = DateTime.Today.AddDays(20);
+
+            string schermo;
+            using (new Rete("ContaPossibiliPrenotazioni", Rete.Caduta))
+            using (new Rete("CreaPrenotazionePeriodica", Rete.Caduta))
+                schermo = Usa(Inizio, Giorno(1, da.AddDays(1)), Intervallo(da, da.AddDays(14)), new[] { "tap 3", "wait 3000", "tap 11", "wait 3000", "ok" });
+
+            Assert.Contains("!! ALERT Prenotazione periodica: Confermate 2 su 2 Prenotazioni!", schermo);
+            Assert.IsType<MainPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
+        }
+
+        [Fact]
         public async Task ContaLeDateLibereEPrenota()
         {
             // Every week on the weekday of Elena's booking 10 days from today, at 10:00 on Poltrona 1,

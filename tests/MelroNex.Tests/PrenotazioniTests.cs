@@ -87,6 +87,19 @@ namespace MelroNex.Tests
         }
 
         [Fact]
+        public async Task CancellaTutteAvvisaDellaBloccataPrimaDiTornareAllaHome()
+        {
+            await Accedi(86, 806, 1);
+
+            string schermo = Telefono.Usa("tap 3", "tap 10", "sì", "ok");
+
+            string dopo = schermo.Substring(schermo.LastIndexOf("> sì"));
+            Assert.Contains("!! ALERT Cancellazione: Questa prenotazione non si può cancellare dall'app: chiama il salone. [OK]", dopo);
+            Assert.DoesNotContain("== MainPage", dopo.Substring(0, dopo.IndexOf("!! ALERT")));
+            Assert.IsType<MainPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
+        }
+
+        [Fact]
         public async Task VedoLeMieRichieste()
         {
             await Accedi(83, 803, 2);

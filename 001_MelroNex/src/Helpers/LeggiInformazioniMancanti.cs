@@ -211,7 +211,8 @@ namespace MelroNex.Helpers
                             client.DefaultRequestHeaders.Add("x-functions-key", await RecuperaKey(url));
                             var content = new StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
                             var response = await client.PostAsync(url, content);
-                            return await response.Content.ReadAsStringAsync();
+                            // An error answer (its text) is no answer.
+                            return response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : "";
                         }
                     });
             }

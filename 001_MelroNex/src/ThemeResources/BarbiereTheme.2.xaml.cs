@@ -290,7 +290,7 @@ namespace MelroNex.ThemeResources
                     new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand },
                     new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center },
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.Transparent },
-                    new Setter { Property = Entry.FontFamilyProperty, Value = "HelveticaNeue" },
+                    new Setter { Property = Entry.FontFamilyProperty, Value = this["HelveticaNeue"] },
                     new Setter { Property = Entry.FontSizeProperty, Value = Device.GetNamedSize(NamedSize.Medium, typeof(Setter)) },
                     new Setter { Property = Entry.ReturnTypeProperty, Value = ReturnType.Next },
                     new Setter { Property = Entry.TextColorProperty, Value = this["ColoreTesto"] },

@@ -121,23 +121,32 @@ namespace MelroNex.ViewModels
 
             // Waits 2, 4, 8, 16 and 32 seconds between the five retries, up to 62 seconds in all
             // before the last attempt.
-            var jsonString = await Policy.Handle<WebException>()
+            var esito = await Policy.Handle<WebException>()
             .Or<HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(
             5, // Retry 5 times
             retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))) // Wait 2^retryAttempt seconds before retrying
-            .ExecuteAsync(async () =>
+            .ExecuteAndCaptureAsync(async () =>
             {
                 return await ScriviDati2();
             });
 
-            return jsonString;
+            if (esito.FinalException != null)
+            {
+                // The last retry failed too.
+                IsWaiting = false;
+                Analytics.TrackEvent("Feedback | Invia | KO");
+                await App.Current.MainPage.DisplayAlert(AppResources.Invio + _tipo, AppResources.InvioNonRiuscito, AppResources.AlertOK);
+                return "";
+            }
+
+            return esito.Result;
         }
 
         /// <summary>
-        /// Every exception is caught here and turned into an alert and an empty result, so nothing
-        /// from this method reaches the retry policy in ScriviDati.
+        /// A network error or a timeout is left to the retry policy in ScriviDati; any other
+        /// exception is turned here into an alert and an empty result.
         /// </summary>
         private async Task<string> ScriviDati2()
         {
@@ -181,7 +190,7 @@ namespace MelroNex.ViewModels
                     Risultato = resultcontent;
                 }
             }
-            catch (Exception error)
+            catch (Exception error) when (!(error is WebException || error is HttpRequestException || error is TimeoutException))
             {
                 ex = error;
             }

@@ -77,12 +77,12 @@ namespace MelroNex.ViewModels
 
         private async void OnNavigating(WebNavigatingEventArgs e)
         {
-            if (e.Url.Contains("ok.html"))
+            if (e.Url.StartsWith("http://www.payment-return.example/ok.html"))
             {
                 IsVisibleWebView = false;
                 await InviaOrdine(true);
             }
-            else if (e.Url.Contains("ko.html"))
+            else if (e.Url.StartsWith("http://www.payment-return.example/ko.html"))
             {
                 IsVisibleWebView = false;
                 Analytics.TrackEvent("FineOrdine | PayPal | KO");

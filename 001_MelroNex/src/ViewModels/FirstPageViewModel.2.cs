@@ -175,7 +175,8 @@ namespace MelroNex.ViewModels
 
 								await CloseAllPopup();
 								IsVisibleTouchFaceID = false;
-								FaiLogin(true, true, idc, true);
+								await FaiLogin(true, true, idc, true);
+								break;
 							}
 							else
 							{
@@ -189,7 +190,8 @@ namespace MelroNex.ViewModels
 							ChangeUIAlert = false;
 							await CloseAllPopup();
 							IsVisibleTouchFaceID = false;
-							FaiLogin(true, true, idc, true);
+							await FaiLogin(true, true, idc, true);
+							break;
 
 						}
 					}
@@ -227,7 +229,8 @@ namespace MelroNex.ViewModels
 
 								await CloseAllPopup();
 								IsVisibleTouchFaceID = false;
-								FaiLogin(true, true, idc, true);
+								await FaiLogin(true, true, idc, true);
+								break;
 							}
 							else
 							{
@@ -352,7 +355,8 @@ namespace MelroNex.ViewModels
 
 										await CloseAllPopup();
 										IsVisibleTouchFaceID = false;
-										FaiLogin(true, true, idc, true);
+										await FaiLogin(true, true, idc, true);
+										break;
 									}
 									else
                                     {
@@ -368,7 +372,8 @@ namespace MelroNex.ViewModels
 									ChangeUIAlert = false;
 									await CloseAllPopup();
 									IsVisibleTouchFaceID = false;
-									FaiLogin(true, true, idc, true);
+									await FaiLogin(true, true, idc, true);
+									break;
 
 								}
 							}
@@ -405,7 +410,8 @@ namespace MelroNex.ViewModels
 
 										await CloseAllPopup();
 										IsVisibleTouchFaceID = false;
-										FaiLogin(true, true, idc, true);
+										await FaiLogin(true, true, idc, true);
+										break;
 									}
 									else
 									{
@@ -484,7 +490,8 @@ namespace MelroNex.ViewModels
 
 											 await CloseAllPopup();
 											 IsVisibleTouchFaceID = false;
-											 FaiLogin(true, true, idc, true);
+											 await FaiLogin(true, true, idc, true);
+											 break;
 										 }
 										 else
 										 {
@@ -499,7 +506,8 @@ namespace MelroNex.ViewModels
 										 int idc = ID_ClienteProvasaltro;
 										 ChangeUIAlert = false;
 										 IsVisibleTouchFaceID = false;
-										 FaiLogin(true, true, idc, true);
+										 await FaiLogin(true, true, idc, true);
+										 break;
 									 }
 								}
 								else
@@ -536,7 +544,8 @@ namespace MelroNex.ViewModels
 
 											 await CloseAllPopup();
 											 IsVisibleTouchFaceID = false;
-											 FaiLogin(true, true, idc, true);
+											 await FaiLogin(true, true, idc, true);
+											 break;
 										 }
 										 else
 										 {
@@ -803,8 +812,6 @@ namespace MelroNex.ViewModels
             if (!string.IsNullOrWhiteSpace(risultato2))
             {
 
-                await ScriviLeggiDatiLocali.ScriviID_ClienteNeutro(NCellulare, Password);
-
 				ClienteNeutro ris;
                 ris = (ClienteNeutro)JsonConvert.DeserializeObject<ClienteNeutro>(risultato2);
 
@@ -821,6 +828,7 @@ namespace MelroNex.ViewModels
 				}
                 else
                 {
+                    await ScriviLeggiDatiLocali.ScriviID_ClienteNeutro(NCellulare, Password);
 
                     App.ID_ClienteNeutro = ris.Id_ClienteNeutro;
                     App.Nome = ris.Nome;
@@ -918,16 +926,24 @@ namespace MelroNex.ViewModels
 		async Task<String> Login(int ID_ClienteNeutroGiaTrovato)
 		{
 			Analytics.TrackEvent("Login | Login");
-			return await Policy.Handle<WebException>()
+			var esito = await Policy.Handle<WebException>()
 				.Or<HttpRequestException>()
 				.Or<TimeoutException>()
 				.WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)), (ex, time) =>
 			{
 			})
-						.ExecuteAsync(async () =>
+						.ExecuteAndCaptureAsync(async () =>
 						{
 							return await Login2(ID_ClienteNeutroGiaTrovato);
 						});
+			if (esito.FinalException != null)
+			{
+				// The last retry failed too.
+				IsWaiting = false;
+				Analytics.TrackEvent("Login2 | Login | KO");
+				return "";
+			}
+			return esito.Result;
 		}
 
 		async Task<String> Login2(int ID_ClienteNeutroGiaTrovato)
@@ -985,7 +1001,7 @@ namespace MelroNex.ViewModels
 					risultato = responseString;
 				}
 			}
-			catch (Exception e)
+			catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
 			{
 				error = e;
 			}
@@ -1604,7 +1620,7 @@ namespace MelroNex.ViewModels
 			{
 				string risultato = await CreaClienteN();
 
-                if (IsWaiting == false)
+                if (risultato != "")
 				{
 
 					Analytics.TrackEvent("Registra | CreaClienteN | OK");

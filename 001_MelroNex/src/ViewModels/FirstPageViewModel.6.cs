@@ -159,7 +159,7 @@ namespace MelroNex.ViewModels
                                 vsurName = "Apple";
 
                                 this.IsVisibleEmail = true; // rendo visibile cmq la mail
-                                emailUtenteFB = rndpwd + "@nomail.com";
+                                emailUtenteFB = Guid.NewGuid().ToString("N") + "@nomail.com";
                             }
                             else if (email2Apple == "|") /* secondo accesso ad Apple sign, perchè non ritorna nome, cognome e mail E NON DEVI PIU' CHIEDERLA */
                             {
@@ -170,14 +170,14 @@ namespace MelroNex.ViewModels
                                 vsurName = "Apple";
 
                                 this.IsVisibleEmail = true; // rendo visibile cmq la mail
-                                emailUtenteFB = rndpwd + "@nomail.com";
+                                emailUtenteFB = Guid.NewGuid().ToString("N") + "@nomail.com";
                             }
                             else
                             {
                                 int posiz = email2Apple.IndexOf("|");
                                 if (posiz > -1)
                                 {
-                                    emailUtenteFB = email2Apple.Substring(0, (posiz - 1));
+                                    emailUtenteFB = email2Apple.Substring(0, posiz);
                                     mMessaggioRitornato = email2Apple.Substring((posiz + 1));
                                 }
                                 else
@@ -189,7 +189,7 @@ namespace MelroNex.ViewModels
                                     vsurName = "Apple";
 
                                     this.IsVisibleEmail = true; // rendo visibile cmq la mail
-                                    emailUtenteFB = rndpwd + "@nomail.com";
+                                    emailUtenteFB = Guid.NewGuid().ToString("N") + "@nomail.com";
                                 }
                             }
                         }

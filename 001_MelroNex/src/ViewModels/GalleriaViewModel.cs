@@ -56,10 +56,9 @@ namespace MelroNex.ViewModels
         }
 
         /// <summary>
-        /// async void, so callers cannot await the gallery load and exceptions are not observed
-        /// here. ChiediSAS("R") must finish before App.StorageConnection is read, because the
-        /// container client is built from it. If there is no connection, ListaFoto stays null and
-        /// the gallery is hidden.
+        /// async void, so callers cannot await the gallery load. ChiediSAS("R") must finish before
+        /// App.StorageConnection is read, because the container client is built from it. If there
+        /// is no connection, ListaFoto stays null and the gallery is hidden.
         /// </summary>
         public async void Initialize(INavigationParameters parameters)
         {
@@ -91,7 +90,16 @@ namespace MelroNex.ViewModels
                     {
                         nomefoto = App.GUID_Barbiere + "-" + "Foto-" + i.ToString("00") + ".jpg";
                     }
-                    bool existFoto = await container.GetBlobClient(nomefoto).ExistsAsync();
+                    bool existFoto;
+                    try
+                    {
+                        existFoto = await container.GetBlobClient(nomefoto).ExistsAsync();
+                    }
+                    catch (Exception)
+                    {
+                        // The storage does not answer (offline): the photos found so far are shown.
+                        break;
+                    }
                     if (existFoto == true)
                     {
                         // The existence check uses the SAS container URI, but the image is loaded

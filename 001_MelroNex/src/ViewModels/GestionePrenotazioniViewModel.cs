@@ -386,12 +386,10 @@ namespace MelroNex.ViewModels
         {
             if (await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Cancellazione, AppResources.CancellazioneConfermaTutto, AppResources.Si, AppResources.No))
             {
-                // ScriviDati is not awaited, so every cancellation starts at once while this loop
-                // keeps going. Navigation to MainPage can then happen before the server calls
-                // finish.
+                // One cancellation at a time, and all of them before going to MainPage.
                 foreach (PrenotazioneInChiaro paramData in ListaDaVisualizzare)
                 {
-                    ScriviDati(paramData, true);
+                    await ScriviDati(paramData, true);
                 }
 
                 var navigationParameters = new NavigationParameters() {
@@ -523,6 +521,7 @@ namespace MelroNex.ViewModels
                     if (risultato.Contains("OK"))
                     {
                         LocalNotificationCenter.Current.Cancel(paramData.ID);
+                        LocalNotificationCenter.Current.Cancel(paramData.ID * -1);
 
                         // The preference is keyed by the booking ID and stores
                         // "calendarName|eventId". With the value "Work|abc123", the calendar name
@@ -565,9 +564,8 @@ namespace MelroNex.ViewModels
                         if (risultato.Contains("OK"))
                         {
                             LocalNotificationCenter.Current.Cancel(paramData.ID);
-                            // The single-booking path also cancels the notification whose ID is
-                            // the booking ID times -1. The cancel-all path above cancels only the
-                            // positive ID.
+                            // Also the notification whose ID is the booking ID times -1, as the
+                            // cancel-all path above does.
                             LocalNotificationCenter.Current.Cancel(paramData.ID * -1);
 
                             var valoreIDCal = Preferences.Get(paramData.ID.ToString(), "");
@@ -903,13 +901,12 @@ namespace MelroNex.ViewModels
                     ListaVuota = true;
                 }
 
-                // isWorking is reset only on the success path. After an exception it stays true,
-                // and every later CreateList and CreateListRichieste returns at once.
                 isWorking = false;
 
             }
             catch (Exception)
             {
+                isWorking = false;
 
                 // On any error loading requests, the screen navigates back to MainPage. iOS uses a
                 // relative path, while the other platforms use an absolute "/MainPage" that resets
@@ -1018,10 +1015,15 @@ namespace MelroNex.ViewModels
             }
             else
             {
-                // If the body is not valid JSON, this throws outside the try block. The exception
-                // reaches the retry policy only if it is one of the handled types, so otherwise it
-                // propagates to the caller.
-                return JsonConvert.DeserializeObject<ObservableCollection<PrenotazioneInChiaro>>(risultato);
+                // A body that is not the list (an error page) counts as a failed request.
+                try
+                {
+                    return JsonConvert.DeserializeObject<ObservableCollection<PrenotazioneInChiaro>>(risultato);
+                }
+                catch (JsonException)
+                {
+                    return null;
+                }
             }
         }
 

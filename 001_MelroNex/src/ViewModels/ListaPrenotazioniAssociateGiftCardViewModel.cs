@@ -129,9 +129,9 @@ namespace MelroNex.ViewModels
         }
 
         /// <summary>
-        /// async void, so any exception from CreateList is swallowed by the empty catch, and the
-        /// caller cannot await loading. Without an "id" parameter, id keeps its current value (0 on
-        /// first load) and is still sent to the function.
+        /// async void, so any exception from CreateList is caught here and shows the empty list,
+        /// and the caller cannot await loading. Without an "id" parameter, id keeps its current
+        /// value (0 on first load) and is still sent to the function.
         /// </summary>
         public async void OnNavigatedTo(INavigationParameters parameters)
         {
@@ -147,20 +147,21 @@ namespace MelroNex.ViewModels
             }
             catch (Exception)
             {
-                
+                ListaIsEmpty = true;
             }
         }
 
         /// <summary>
-        /// A null result (request error) and an empty list both end with ListaIsEmpty = true, and
-        /// ListaDaVisualizzare is left unchanged. A non-empty list always goes through Filtra, so
-        /// the displayed list and ImportoStringa are built in one place.
+        /// A null result (request error) is kept as an empty list, so a later search finds nothing;
+        /// both end with ListaIsEmpty = true, and ListaDaVisualizzare is left unchanged. A
+        /// non-empty list always goes through Filtra, so the displayed list and ImportoStringa are
+        /// built in one place.
         /// </summary>
         public async Task CreateList()
         {
             Analytics.TrackEvent("ElencoPrenotazioniAssociateGiftCard | CreateList ");
             //Costruisco l'elenco da visualizzare leggendo la lista delle prenotazioni associate alla carta regalo.
-            ListaDaVisualizzareCompleta = await LeggiListaPrenotazioniAssociateGiftCard();
+            ListaDaVisualizzareCompleta = await LeggiListaPrenotazioniAssociateGiftCard() ?? new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>();
             if (ListaDaVisualizzareCompleta != null)
             {
                 if (ListaDaVisualizzareCompleta.Count > 0)
@@ -196,9 +197,8 @@ namespace MelroNex.ViewModels
                     try
                     {
                         // The match is a case-insensitive substring: "tag" matches "Taglio uomo".
-                        // An item with null Descrizione throws inside the lambda; the catch then
-                        // leaves the previous list and ListaIsEmpty as they were.
-                        ListaDaVisualizzare = new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>(ListaDaVisualizzareCompleta.Where(item => item.Descrizione.ToLower().Contains(TestoRicerca.ToLower())));
+                        // An item with no Descrizione does not match.
+                        ListaDaVisualizzare = new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>(ListaDaVisualizzareCompleta.Where(item => (item.Descrizione ?? "").ToLower().Contains(TestoRicerca.ToLower())));
                         if (ListaDaVisualizzare.Count == 0)
                         {
                             ListaIsEmpty = true;
@@ -255,7 +255,14 @@ namespace MelroNex.ViewModels
             var tag = "LeggiListaPrenotazioniAssociateGiftCard|" + App.ID_Barbiere.ToString();
             Barrel.Current.Empty(key: tag);
             //Ricarico l'elenco
-            await CreateList();
+            try
+            {
+                await CreateList();
+            }
+            catch (Exception)
+            {
+                ListaIsEmpty = true;
+            }
             IsRefreshing = false;
         }
 
@@ -267,8 +274,8 @@ namespace MelroNex.ViewModels
             // Up to 5 retries after the first attempt, waiting 2^n seconds: 2, 4, 8, 16, 32, so
             // about 62 s in total before the last try. Only WebException, HttpRequestException and
             // TimeoutException that escape the call trigger a retry. Request errors inside
-            // LeggiListaPrenotazioniAssociateGiftCard2 are caught there and return null, so they
-            // do not reach the policy.
+            // LeggiListaPrenotazioniAssociateGiftCard2, and an answer that is not a success, are
+            // caught there and return null, so they do not reach the policy.
             Lista = await Policy.Handle<System.Net.WebException>()
                          .Or<HttpRequestException>()
                          .Or<TimeoutException>()
@@ -291,9 +298,10 @@ namespace MelroNex.ViewModels
 
 
         /// <summary>
-        /// Returns null after showing an alert when the request throws. Otherwise it returns
-        /// whatever the body deserializes to; a body of "null" also gives null. IsWaiting is reset
-        /// before the alert is shown, so the spinner does not stay up behind it.
+        /// Returns null after showing an alert when the request throws or is not answered with
+        /// success. Otherwise it returns whatever the body deserializes to; a body of "null" also
+        /// gives null. IsWaiting is reset before the alert is shown, so the spinner does not stay
+        /// up behind it.
         /// </summary>
         private async Task<ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>> LeggiListaPrenotazioniAssociateGiftCard2()
         {
@@ -322,6 +330,7 @@ namespace MelroNex.ViewModels
                     //Eseguo la chiamata alla function
                     var uri = string.Format(url);
                     HttpResponseMessage response = await _client.PostAsync(uri, content);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }

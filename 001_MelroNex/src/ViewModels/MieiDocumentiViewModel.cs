@@ -264,8 +264,15 @@ namespace MelroNex.ViewModels
                 IsVisibleList = false;
                 _listaElementiCompleta = new ObservableCollection<ElementoBlob>();
                 // Lists from the barber-GUID/client-GUID root. The recursion fills
-                // _listaElementiCompleta, so it must finish before Filtra runs.
-                await this.ListBlobsHierarchicalListing(containerClient, App.GUIDBarbierePerPdf + "/" + App.GUIDClienteNeutroPerPdf, null);
+                // _listaElementiCompleta, so it must finish before Filtra runs. A listing that fails
+                // (an expired SAS, no connection) shows what was read until then.
+                try
+                {
+                    await this.ListBlobsHierarchicalListing(containerClient, App.GUIDBarbierePerPdf + "/" + App.GUIDClienteNeutroPerPdf, null);
+                }
+                catch (Exception)
+                {
+                }
                 CurrentFolder = "/";
                 this.CurrentFolderToDisplay = CurrentFolder.Replace("/", " > ");
                 Filtra();
@@ -276,7 +283,7 @@ namespace MelroNex.ViewModels
         }
 
         /// <summary>
-        /// Sets App.StorageConnection only when the call succeeds and the reply is longer than 2
+        /// Sets App.StorageConnection only when the call succeeds with a reply longer than 2
         /// characters. Without a connection, or when an error occurs, it is left unchanged.
         /// </summary>
         private async Task ChiediSAS(string TipoAccesso, string GUID)
@@ -296,9 +303,10 @@ namespace MelroNex.ViewModels
                             { "tipo",TipoAccesso}
                         };
                         var stringContent = new StringContent(JsonConvert.SerializeObject(newPost), System.Text.Encoding.UTF8, "application/json");
-                        // The status code is not checked: any body longer than 2 characters is
-                        // taken as the container address.
-                        risultato = await (await client.PostAsync(string.Format(uri), stringContent)).Content.ReadAsStringAsync();
+                        // Only a successful answer is taken as the container address.
+                        var risposta = await client.PostAsync(string.Format(uri), stringContent);
+                        if (risposta.IsSuccessStatusCode)
+                            risultato = await risposta.Content.ReadAsStringAsync();
                     }
                 }
                 catch (Exception ex)

@@ -541,13 +541,13 @@ namespace MelroNex.ViewModels
 
         private void OnNavigating(string url)
         {
-            if (url.Contains("ok.html"))
+            if (url.StartsWith("http://www.payment-return.example/ok.html"))
             {
                 IsVisibleWebView = false;
                 _pagatoPayPal = true;
                 DoConferma();
             }
-            else if (url.Contains("ko.html"))
+            else if (url.StartsWith("http://www.payment-return.example/ko.html"))
             {
                 IsVisibleWebView = false;
                 Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Pagamento Ordine", "C'è stato un errore nel pagamento, oppure è stato annullato.", "OK");
@@ -847,6 +847,15 @@ namespace MelroNex.ViewModels
                                 return;
                             }
                         }
+                        else
+                        {
+                            IsWaiting = false;
+                            if (Device.RuntimePlatform == Device.iOS)
+                                await _navigationService.NavigateAsync("MainPage");
+                            else
+                                await _navigationService.NavigateAsync("/MainPage");
+                            return;
+                        }
                     }
                     else
                     {
@@ -857,6 +866,14 @@ namespace MelroNex.ViewModels
                             IsWaiting = false;
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.ConfermaPrenotazione, AppResources.ScegliUnAltraFasciaOrariaPerPrenotare, AppResources.AlertOK);
                             IsVisibleSceltiAltroOrario = true;
+                        }
+                        else
+                        {
+                            // The booking was not written (no answer, or a refusal): it can be confirmed again.
+                            IsWaiting = false;
+                            _confermaEffettuato = false;
+                            IsEnabledConferma = true;
+                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.ConfermaPrenotazione, AppResources.RichiestaNonInviata, AppResources.AlertOK);
                         }
                     }
                 }
@@ -873,13 +890,20 @@ namespace MelroNex.ViewModels
                                                   int ID_PrenotazionePacchetto)
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaConferma | ScriviConferma");
-            string resultString =
+            var esito =
                  await Policy.Handle<WebException>()
                     .Or<HttpRequestException>()
                     .Or<TimeoutException>()
                     .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                    .ExecuteAsync(async () => await ScriviConferma2(nomeChiave,valoreCampo,elencoDisponibilita, InizioMezzaFascia, ID_PrenotazionePacchetto));
-            return resultString;
+                    .ExecuteAndCaptureAsync(async () => await ScriviConferma2(nomeChiave,valoreCampo,elencoDisponibilita, InizioMezzaFascia, ID_PrenotazionePacchetto));
+            if (esito.FinalException != null)
+            {
+                // The last retry failed too: no answer.
+                IsEnabledAnnulla = true;
+                Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaConferma | Conferma | KO");
+                return "";
+            }
+            return esito.Result;
         }
 
         private async Task<string> ScriviConferma2(string nomeChiave,
@@ -936,7 +960,7 @@ namespace MelroNex.ViewModels
                     risultato = key;
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
             {
                 error = e;
             }
@@ -955,13 +979,20 @@ namespace MelroNex.ViewModels
         private async Task<string> ScriviPrenotazionePacchetto(int ID_PrestazionePacchetto)
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaConferma | ScriviPrenotazionePacchetto");
-            string resultString =
+            var esito =
                  await Policy.Handle<WebException>()
                     .Or<HttpRequestException>()
                     .Or<TimeoutException>()
                     .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                    .ExecuteAsync(async () => await ScriviPrenotazionePacchetto2(ID_PrestazionePacchetto));
-            return resultString;
+                    .ExecuteAndCaptureAsync(async () => await ScriviPrenotazionePacchetto2(ID_PrestazionePacchetto));
+            if (esito.FinalException != null)
+            {
+                // The last retry failed too: no answer.
+                IsEnabledAnnulla = true;
+                Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaConferma | ScriviPrenotazionePacchetto2 | KO");
+                return "";
+            }
+            return esito.Result;
         }
         private async Task<string> ScriviPrenotazionePacchetto2(int ID_PrestazionePacchetto)
         {
@@ -995,7 +1026,7 @@ namespace MelroNex.ViewModels
                     risultato = key;
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
             {
                 error = e;
             }
@@ -1292,7 +1323,7 @@ namespace MelroNex.ViewModels
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente2 | KO");
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente, AppResources.AssociaClienteMsg, AppResources.AlertOK);
-                return "";
+                return null;
             }
             else
             {
@@ -1514,6 +1545,7 @@ namespace MelroNex.ViewModels
                 if (ElencoPrestazioni.Count == 0)
                 {
                     await _navigationService.GoBackAsync();
+                    return;
                 }
                 else if (ElencoPrestazioni.Count == 1)
                 {
@@ -1535,6 +1567,7 @@ namespace MelroNex.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando"))
@@ -1542,6 +1575,7 @@ namespace MelroNex.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Data"))
@@ -1572,6 +1606,7 @@ namespace MelroNex.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Fascia"))
@@ -1582,6 +1617,7 @@ namespace MelroNex.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Nome_ClienteCheStaPrenotando"))
@@ -1659,7 +1695,8 @@ namespace MelroNex.ViewModels
 
             IsWaiting = false;
             string risultato = await VerificaNCellularePresente1();
-            if (string.IsNullOrEmpty(risultato))
+            // null: the check failed, the number on record is kept.
+            if (risultato == "")
             {
                 var verificato = false;
                 do
@@ -1764,7 +1801,7 @@ namespace MelroNex.ViewModels
                         ColoreTestoTimer = Color.White;
                         IsVisibleClockBlack = false;
                     }
-                    if (Time == 0)
+                    if (Time <= 0)
                     {
                         Stopwatch.Reset();
                         GoBack();

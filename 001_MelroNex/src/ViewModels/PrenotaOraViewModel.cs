@@ -57,8 +57,8 @@ namespace MelroNex.ViewModels
         int _nSeconds;
         /// <summary>
         /// Static, so every instance of this page shares one connection-check timer. StartTimer
-        /// starts a new tick loop only when it is stopped, and SignalRExit stops it, which ends
-        /// that loop on its next tick.
+        /// starts a new tick loop, with a new stopwatch, only when it is stopped, and SignalRExit
+        /// stops it, which ends that loop on its next tick.
         /// </summary>
         static Stopwatch _stopwatch = new Stopwatch();
         private int _ID_ClienteCheStaPrenotando;
@@ -221,14 +221,15 @@ namespace MelroNex.ViewModels
         {
             if (!_stopwatch.IsRunning)
             {
-                _stopwatch.Start();
-                // The callback runs every second and keeps going while the shared stopwatch runs.
+                var stopwatch = _stopwatch = Stopwatch.StartNew();
+                // The callback runs every second and keeps going while its own stopwatch runs, so
+                // a loop stopped by SignalRExit ends even when the next day starts another one.
                 // LeggiStatoConnessione is started without being awaited, so slow checks can
                 // overlap.
                 Device.StartTimer(TimeSpan.FromMilliseconds(1000), () =>
                 {
                     LeggiStatoConnessione();
-                    return (_stopwatch.IsRunning);
+                    return (stopwatch.IsRunning);
                 });
             }
         }
@@ -613,7 +614,16 @@ namespace MelroNex.ViewModels
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
-            return await retryCachePolicy.ExecuteAsync(async () => await LeggiFasceDisponibili2(mostratutto));
+            var esito = await retryCachePolicy.ExecuteAndCaptureAsync(async () => await LeggiFasceDisponibili2(mostratutto));
+            if (esito.FinalException != null)
+            {
+                // The last retry failed too.
+                IsWaiting = false;
+                Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
+                IsVisibleRileggi = true;
+                return null;
+            }
+            return esito.Result;
         }
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili2(bool mostratutto)
         {
@@ -679,7 +689,7 @@ namespace MelroNex.ViewModels
                     risultato = content;
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
             {
                 error = e;
             }
@@ -775,8 +785,7 @@ namespace MelroNex.ViewModels
                             // The true flag asks for every slot, even ones normally hidden, since
                             // the follow-on service may need a start time that the plain list
                             // leaves out. Responses are cached per day, service and workstation,
-                            // so the many calls in this loop mostly hit the cache. A null response
-                            // would throw here.
+                            // so the many calls in this loop mostly hit the cache.
                             FasciaConNPostazioni itemPP = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
                             if (itemPP == null)
                             {
@@ -906,7 +915,7 @@ namespace MelroNex.ViewModels
                     // taken from the bookable list by matching duration. If none matches, the ID
                     // stays 0.
                     ObservableCollection<Prestazione> temp = await LeggiPrestazioni(0, false);
-                    Prestazione y = temp.FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
+                    Prestazione y = temp?.FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
                     if (y != null)
                     {
                         indiceT = y.ID;
@@ -1088,7 +1097,8 @@ namespace MelroNex.ViewModels
                 {
                     _elencoKeyPacchettoDaCancellare.Add(key);
                 }
-                return lista;
+                // A failed search (null) has no slot: the chain below then finds none.
+                return lista ?? new ObservableCollection<FasciaConNPostazioni>();
 
             }
 
@@ -1434,16 +1444,17 @@ namespace MelroNex.ViewModels
             if (parameters.ContainsKey("Prestazioni"))
             {
                 ElencoPrestazioni = (ObservableCollection<Prestazione>)parameters["Prestazioni"];
-                // An empty or missing service list sends the user back. Execution still continues
-                // below after GoBackAsync returns.
+                // An empty or missing service list sends the user back.
                 if (ElencoPrestazioni.Count == 0)
                 {
                     await _navigationService.GoBackAsync();
+                    return;
                 }
             }
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando"))
             {
@@ -1452,6 +1463,7 @@ namespace MelroNex.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
             if (parameters.ContainsKey("Data"))
             {
@@ -1543,9 +1555,8 @@ namespace MelroNex.ViewModels
             {
                 _stopwatchRefresh.Start();
                 TimerTextColor = Color.FromHex("#FFFFFF");
-                // Ticks every 100 ms so the whole-second value reaches exactly 0 on some tick.
-                // Under 6 seconds the display turns red, and at 0 the stopwatch restarts and the
-                // slots reload.
+                // Ticks every 100 ms. Under 6 seconds the display turns red, and at 0 (or past it,
+                // after a late tick) the stopwatch restarts and the slots reload.
                 Device.StartTimer(TimeSpan.FromMilliseconds(100), () =>
                 {
                     Time = _nSeconds - (int)_stopwatchRefresh.Elapsed.TotalSeconds;
@@ -1555,7 +1566,7 @@ namespace MelroNex.ViewModels
                         ColoreTestoTimer = Color.White;
                         IsVisibleClockBlack = false;
                     }
-                    if (Time == 0)
+                    if (Time <= 0)
                     {
                         TimerTextColor = Color.FromHex("#FFFFFF");
                         ColoreTestoTimer = Color.Black;

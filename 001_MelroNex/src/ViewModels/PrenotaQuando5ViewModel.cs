@@ -361,6 +361,11 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("PrenotaQuando5 | Chips", null);
 
+            if (TimerIsActive)
+            {
+                Stopwatch.Stop();
+            }
+
             // Cached package availability is dropped before moving on, so a return to this screen
             // queries the server again instead of reusing slots that may now be taken.
             foreach (string k in _elencoKeyPacchettoDaCancellare)
@@ -661,17 +666,18 @@ namespace MelroNex.ViewModels
         }
 
         /// <summary>
-        /// The flag is checked here but never set in this method, so overlapping calls from the
-        /// timer and from selections can still run together.
+        /// The flag keeps a call from the timer or from a selection from running while another
+        /// one swaps B and T in the shared list. Nothing is asked before a day is chosen.
         /// </summary>
         public async Task ChiediFasceDisponibiliPacchetto()
         {
             Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibiliPacchetto", null);
 
-            if (ChiediFasceDisponibiliPacchettoInCorso)
+            if (ChiediFasceDisponibiliPacchettoInCorso || DataSelezionata == null)
             {
                 return;
             }
+            ChiediFasceDisponibiliPacchettoInCorso = true;
 
             // With both a "B" and a "T" service, the package is tried in both orders: the list as
             // given, then with B and T swapped. Slots from either order are merged by Descrizione,
@@ -835,7 +841,7 @@ namespace MelroNex.ViewModels
                 }
                 else
                 {
-                    Prestazione _temp2 = (await LeggiPrestazioni(0, false)).FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
+                    Prestazione _temp2 = (await LeggiPrestazioni(0, false))?.FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
                     if (_temp2 != null)
                     {
                         indiceT2 = _temp2.ID;
@@ -887,6 +893,7 @@ namespace MelroNex.ViewModels
 
                 ListaDaVisualizzareCompleta = new ObservableCollection<FasciaConNPostazioni>(ListaDaVisualizzareCompleta.Where(p => p.Attiva == true));
             }
+            ChiediFasceDisponibiliPacchettoInCorso = false;
 
             if (ListaDaVisualizzareCompleta != null)
             {
@@ -972,7 +979,8 @@ namespace MelroNex.ViewModels
                     _elencoKeyPacchettoDaCancellare.Add(key);
                 }
 
-                return risultato;
+                // A failed search (null) has no slot: the chain then finds none.
+                return risultato ?? new ObservableCollection<FasciaConNPostazioni>();
             }
         }
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibiliPacchetto2(int id_prestazione, int id_postazione, bool mostratutto = false)
@@ -1127,8 +1135,8 @@ namespace MelroNex.ViewModels
                 Device.StartTimer(TimeSpan.FromMilliseconds(1000), () =>
                 {
                     // Elapsed time is measured by the stopwatch and not by counting ticks, so late
-                    // ticks do not drift. Because of that, a tick can skip 0 and go negative, and
-                    // the color stays red in that case.
+                    // ticks do not drift. Because of that, a tick can skip 0 and go negative,
+                    // which counts as 0.
                     Time = _nSeconds - (int)Stopwatch.Elapsed.TotalSeconds;
 
                     if (Time < 6)
@@ -1138,7 +1146,7 @@ namespace MelroNex.ViewModels
                         IsVisibleClockBlack = false;
                     }
 
-                    if (Time == 0)
+                    if (Time <= 0)
                     {
                         TimerTextColor = Color.FromHex("#FFFFFF");
                         ColoreTestoTimer = Color.Black;
@@ -1184,19 +1192,20 @@ namespace MelroNex.ViewModels
                 ListaStepsDaVisualizzare = (ObservableCollection<Step>)parameters["step"];
             }
 
-            // A missing or empty service list sends the user back. Execution still goes on after
-            // GoBackAsync, so the later code must tolerate that.
+            // A missing or empty service list sends the user back.
             if (parameters.ContainsKey("Prestazioni"))
             {
                 ElencoPrestazioni = (ObservableCollection<Prestazione>)parameters["Prestazioni"];
                 if (ElencoPrestazioni.Count == 0)
                 {
                     await _navigationService.GoBackAsync();
+                    return;
                 }
             }
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando"))
@@ -1206,6 +1215,7 @@ namespace MelroNex.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Nome_ClienteCheStaPrenotando"))
@@ -1261,8 +1271,8 @@ namespace MelroNex.ViewModels
                 }
             }
 
-            // Selects the first station and day without awaiting. Both start loading slots, so the
-            // same query can run twice at the same time. The first station must exist.
+            // Selects the first station and day without awaiting; the slots load once both are
+            // chosen. The first station must exist.
             SceltaPostazioneEffettuata(PostazioniDaVisualizzare[0]);
 
             // With no days, DataSelezionata stays null and slot queries are skipped.

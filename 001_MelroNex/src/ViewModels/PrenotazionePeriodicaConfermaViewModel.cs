@@ -285,15 +285,14 @@ namespace MelroNex.ViewModels
         /// <summary>
         /// Creates the bookings on the server, then, only when the person booking is the signed-in
         /// customer, schedules a local reminder and writes a calendar event for each booking
-        /// returned. Nothing happens after a failed call, because the creation call then returns
-        /// null.
+        /// returned. A failed call (null) is told to the user, who stays on the page.
         /// </summary>
         private async Task ScriviDati()
         {
             Analytics.TrackEvent("PrenotazionePeriodicaConferma | ScriviDati");
 
-            // Null means the call failed. An empty list means the server created nothing. Neither
-            // case shows an alert or navigates away.
+            // Null means the call failed, which is told. An empty list means the server created
+            // nothing. Neither case navigates away.
             var _prenotazioniCreate = await CreaPrenotazioni();
 
             if(_prenotazioniCreate != null)
@@ -368,6 +367,10 @@ namespace MelroNex.ViewModels
                     }
                 }
             }
+            else
+            {
+                await Application.Current.MainPage.DisplayAlert(AppResources.PrenotazionePeriodica, AppResources.RichiestaNonInviata, AppResources.AlertOK);
+            }
         }
 
         /// <summary>
@@ -379,20 +382,29 @@ namespace MelroNex.ViewModels
 
             Analytics.TrackEvent("PrenotazionePeriodicaConferma | CreaPrenotazioni");
             List<PrenotazioneSemplice> Prenotazioni = new List<PrenotazioneSemplice>();
-            return await Policy
+            var esito = await Policy
                             .Handle<System.Net.WebException>()
                             .Or<System.Net.Http.HttpRequestException>()
                             .Or<TimeoutException>()
                             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                            .ExecuteAsync(async () =>
+                            .ExecuteAndCaptureAsync(async () =>
                             {
                                 return await CreaPrenotazioni2();
 
                             });
+            if (esito.FinalException != null)
+            {
+                // The last retry failed too.
+                IsWaiting = false;
+                Analytics.TrackEvent("PrenotazionePeriodicaConferma | CreaPrenotazioni2 | KO");
+                return null;
+            }
+            return esito.Result;
         }
         /// <summary>
-        /// Posts the whole series to the server and returns the bookings it created, or null on any
-        /// error. IsWaiting drives the busy indicator for the length of the call.
+        /// Posts the whole series to the server and returns the bookings it created, or null on an
+        /// error; a network error or a timeout is left to the retry policy in CreaPrenotazioni.
+        /// IsWaiting drives the busy indicator for the length of the call.
         /// </summary>
         private async Task<List<PrenotazioneSemplice>> CreaPrenotazioni2()
         {
@@ -453,7 +465,7 @@ namespace MelroNex.ViewModels
                     risultato = content;
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -495,20 +507,29 @@ namespace MelroNex.ViewModels
         private async Task<string> LeggiPossibiliPrenotazioni()
         {
             Analytics.TrackEvent("PrenotazionePeriodicaConferma | LeggiPossibiliPrenotazioni");
-            return await Policy
+            var esito = await Policy
                             .Handle<System.Net.WebException>()
                             .Or<System.Net.Http.HttpRequestException>()
                             .Or<TimeoutException>()
                             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                            .ExecuteAsync(async () =>
+                            .ExecuteAndCaptureAsync(async () =>
                             {
                                 return await LeggiPossibiliPrenotazioni2();
 
                             });
+            if (esito.FinalException != null)
+            {
+                // The last retry failed too.
+                IsWaiting = false;
+                Analytics.TrackEvent("PrenotazionePeriodicaConferma | LeggiPossibiliPrenotazioni2 | KO");
+                return "";
+            }
+            return esito.Result;
         }
         /// <summary>
         /// Sends the same parameters as the creation call, minus client, creator and note. The
-        /// count then matches what creation would attempt. On error, returns an empty string.
+        /// count then matches what creation would attempt. On error, returns an empty string; a
+        /// network error or a timeout is left to the retry policy in LeggiPossibiliPrenotazioni.
         /// </summary>
         private async Task<string> LeggiPossibiliPrenotazioni2()
         {
@@ -556,7 +577,7 @@ namespace MelroNex.ViewModels
                     risultato = content;
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -765,16 +786,24 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente1");
 
-            return await Policy
+            var esito = await Policy
                             .Handle<System.Net.WebException>()
                             .Or<System.Net.Http.HttpRequestException>()
                             .Or<TimeoutException>()
                             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                            .ExecuteAsync(async () =>
+                            .ExecuteAndCaptureAsync(async () =>
                             {
                                 return await VerificaNCellularePresente2();
 
                             });
+            if (esito.FinalException != null)
+            {
+                // The last retry failed too.
+                IsWaiting = false;
+                await Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente, AppResources.AssociaClienteMsg, AppResources.AlertOK);
+                return "";
+            }
+            return esito.Result;
         }
 
         /// <summary>
@@ -800,7 +829,7 @@ namespace MelroNex.ViewModels
                     risultato = content;
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -906,6 +935,7 @@ namespace MelroNex.ViewModels
                 if (ElencoPrestazioni.Count == 0)
                 {
                     _navigationService.GoBackAsync().Await();
+                    return;
                 }
                 else if (ElencoPrestazioni.Count == 1)
                 {
@@ -920,6 +950,7 @@ namespace MelroNex.ViewModels
             else
             {
                 _navigationService.GoBackAsync();
+                return;
             }
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando"))
             {

@@ -102,9 +102,8 @@ namespace MelroNex.ViewModels
 
         private void OnBarcodeScanned()
         {
-            // _isProcessing blocks new scans while one is being handled. It is reset only when the
-            // text is not a GUID, so after a call that ends without navigation, scanning stays
-            // stopped.
+            // _isProcessing blocks new scans while one is being handled. It is reset when the text
+            // is not a GUID, and after a call that ends without navigation.
             if (!_isProcessing)
             {
                 _deviceService.BeginInvokeOnMainThread(async () =>
@@ -177,7 +176,7 @@ namespace MelroNex.ViewModels
                         }
 
                         // Links are saved only when both ids are positive and the name is not
-                        // empty. Otherwise nothing happens and the page stays on screen.
+                        // empty. Otherwise the page stays on screen and scans again.
                         if (_id_Barbiere > 0 && _nomeBarbiere != "" && _id_Cliente > 0)
                         {
                             await ScriviLeggiDatiLocali.ScriviID_Cliente(_id_Cliente);
@@ -187,6 +186,7 @@ namespace MelroNex.ViewModels
                             App.BarbiereIndirizzo = _indirizzoBarbiere;
                             Microsoft.AppCenter.AppCenter.SetUserId("C" + _id_Cliente.ToString());
                             await _navigationService.NavigateAsync("/MainPage");
+                            return;
                         }
                     }
                     else
@@ -196,9 +196,17 @@ namespace MelroNex.ViewModels
                         NavigationParameters parameters = new NavigationParameters();
                         parameters.Add("refresh", true);
                         await _navigationService.NavigateAsync("/SceltaBarbiere", parameters);
+                        return;
                     }
                 }
+                else
+                {
+                    await App.Current.MainPage.DisplayAlert(Resources.AppResources.AlertQrCode, Resources.AppResources.AssociaClienteMsg, Resources.AppResources.AlertOK);
+                }
             }
+            _isProcessing = false;
+            _isAnalyzing = true;
+            RaisePropertyChanged("IsAnalyzing");
         }
 
         private async Task<string> ChiediAssociazioneClienteConQRCode(string _codiceBarbiere)
@@ -206,14 +214,19 @@ namespace MelroNex.ViewModels
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("ScannerPage | RegistraConQRCode | ChiediAssociazioneClienteConQRCode");
             string risultato = "";
             // Retries 5 times after the first try, waiting 2^n seconds (2, 4, 8, 16, 32), for up
-            // to 62 seconds in all. ChiediAssociazioneClienteConQRCode2 catches every exception,
-            // though, so in that code path the policy never sees one.
-            await Policy.Handle<WebException>()
+            // to 62 seconds in all, on the network errors that ChiediAssociazioneClienteConQRCode2
+            // lets through; after the last one the result stays "".
+            var esito = await Policy.Handle<WebException>()
                     .Or<HttpRequestException>()
-                    .Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () =>
+                    .Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () =>
                     {
                         risultato = await ChiediAssociazioneClienteConQRCode2(_codiceBarbiere);
                     });
+            if (esito.FinalException != null)
+            {
+                IsWaiting = false;
+                Microsoft.AppCenter.Analytics.Analytics.TrackEvent("ScannerPage | RegistraConQRCode | KO");
+            }
             return risultato;
         }
 
@@ -239,12 +252,12 @@ namespace MelroNex.ViewModels
                     risultato = await responsem.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
             IsWaiting = false;
-            // A failure returns "", which RegistraConQRCode ignores without any message.
+            // A failure returns "", for which RegistraConQRCode shows a message.
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("ScannerPage | RegistraConQRCode | KO");

@@ -16,7 +16,7 @@ namespace MelroNex.Views
             // Replaces any item template set in the markup; each row shows photo, name and job.
             lvToDoList.ItemTemplate = CreatePersonaTemplate();
 
-            lvToDoList.SetBinding(ListView.ItemsSourceProperty, new Binding(path: ".", source: RelativeBindingSource.TemplatedParent));
+            lvToDoList.SetBinding(ListView.ItemsSourceProperty, new Binding(path: nameof(MelroNex.ViewModels.AboutViewModel.PersoneInAzienda)));
 
             tappedAnyListItem.Command = new Command(async () =>
             {

@@ -108,8 +108,8 @@ namespace MelroNex.Views {
 
             var lockPanel = new Xamarin.Forms.PancakeView.PancakeView();
             lockPanel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsPersonalizzata", converter: new NotBooleanConverter()));
+            Grid.SetColumn(lockPanel, 1);
             var lockIcon = new SvgCachedImage();
-            Grid.SetColumn(lockIcon, 1);
             lockIcon.SetBinding(VisualElement.IsVisibleProperty, "LockIsVisible");
             lockIcon.Style = (Style)Application.Current.Resources["lock"];
             lockIcon.WidthRequest = 30;
@@ -121,8 +121,8 @@ namespace MelroNex.Views {
 
             var customLockPanel = new Xamarin.Forms.PancakeView.PancakeView();
             customLockPanel.SetBinding(VisualElement.IsVisibleProperty, "IsPersonalizzata");
+            Grid.SetColumn(customLockPanel, 1);
             var customLockIcon = new SvgCachedImage();
-            Grid.SetColumn(customLockIcon, 1);
             customLockIcon.SetBinding(VisualElement.IsVisibleProperty, "LockIsVisible");
             customLockIcon.Style = (Style)Application.Current.Resources["lock"];
             customLockIcon.WidthRequest = 30;

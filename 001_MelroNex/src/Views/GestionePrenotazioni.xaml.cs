@@ -17,9 +17,14 @@ namespace MelroNex.Views
 
         void NuovaPrenotazioneDaGestionePrenotazioni_Tapped(System.Object sender, System.EventArgs e)
         {
-            // Nothing here re-enables the icon; only a newly constructed page starts with it
-            // enabled.
+            // Off until the page shows again, so that a second tap does not start a second booking.
             NuovaPrenotazioneDaGestionePrenotazioni.IsEnabled = false;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NuovaPrenotazioneDaGestionePrenotazioni.IsEnabled = true;
         }
 
         protected override bool OnBackButtonPressed()

@@ -48,7 +48,7 @@ namespace MelroNex.Views
                     // days; with 2, a call on the 10th gives the 12th.
                     selectedDay = DateTime.Now.Date.AddDays(MainViewModel.GetInstance().LocalConfigSkinApp.OpzioniGeneraliAppCliente.NumeroGiorniPrenotazione);
                 }
-                if (MainViewModel.GetInstance().LocalConfigSkinApp.OpzioniGeneraliAppCliente.FunzionalitaAbonamenti)
+                if (MainViewModel.GetInstance().LocalConfigSkinApp?.OpzioniGeneraliAppCliente.FunzionalitaAbonamenti == true)
                 {
                     // The subscription counts as valid while its expiry is on or after the first
                     // bookable day, not today's date.
@@ -89,7 +89,7 @@ namespace MelroNex.Views
             base.OnDisappearing();
         }
 
-        public Prenota()
+        public void PrenotaDaCodice()
         {
             try
             {

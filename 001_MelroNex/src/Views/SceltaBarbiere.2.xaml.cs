@@ -53,6 +53,7 @@ namespace MelroNex.Views
             var ordinamentoPicker = new Picker();
             ordinamentoPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(SceltaBarbiereViewModel.ConoscoPosizioneCliente));
             ordinamentoPicker.SetBinding(Picker.ItemsSourceProperty, nameof(SceltaBarbiereViewModel.ListaOrdinamentoDisponibile));
+            ordinamentoPicker.SelectedIndexChanged += (s, e) => (BindingContext as SceltaBarbiereViewModel)?.SelectOrdinamentoCommand.Execute(ordinamentoPicker.SelectedItem as OrdinamentoBarbieri);
 
             var barraFiltri = new StackLayout
             {
