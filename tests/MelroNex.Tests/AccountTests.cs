@@ -95,6 +95,19 @@ namespace MelroNex.Tests
         }
 
         [Fact]
+        public void DopoGoogleNonRiuscitoAccedeConIlCellulare()
+        {
+            Telefono.Nuovo();
+            App.ID_ClienteNeutro = 0;
+
+            // Google with a mistyped e-mail, then the phone and the password
+            string schermo = Telefono.Usa("tap 10", "marco.rosi@example.com", "", "482913", "ok", "type 3 3331234567", "type 4 482913", "tap 5");
+
+            Assert.Single(schermo.Split("!! ALERT Cellulare non valido").Skip(1));
+            Assert.Equal(1, App.ID_ClienteNeutro);
+        }
+
+        [Fact]
         public void FacebookSconosciutoApreLaRegistrazioneCompilata()
         {
             Telefono.Nuovo();

@@ -85,6 +85,30 @@ namespace MelroNex.Tests
         }
 
         [Fact]
+        public async Task IndietroDallaPostazioneEDiNuovoIlGiornoHaLePostazioni()
+        {
+            await DavideNelSalone(901, 2, "893308ec-5276-491e-9d00-83e8eafaf118", "Salone Gentiluomo");
+
+            // "Taglio classico", Avanti, a day, back to the days, the day again
+            string schermo = Telefono.Usa("tap 10", "tap 8", "tap 9", "tap 4", "back", "tap 4");
+
+            string postazioni = schermo.Substring(schermo.LastIndexOf("> tap 4"));
+            Assert.Contains("== PrenotaSceltaPostazione (PrenotaSceltaPostazioneViewModel) ==", postazioni);
+            Assert.Contains("[3]  • Poltrona 1", postazioni);
+        }
+
+        [Fact]
+        public async Task DalBarbiereDellaPrenotazionePeriodicaIndietroFinoAllaHome()
+        {
+            await DavideNelSalone(903, 4, "5b0f3c2e-9d41-4a7e-8c13-2f6a9e4d7b10", "Barber Studio Navigli");
+
+            // the menu's "Prenotazione periodica", Andrea, then back three times
+            Telefono.Usa("tap 1", "tap 36", "tap 6", "back", "back", "back");
+
+            Assert.IsType<MainPage>(((NavigationPage)Application.Current.MainPage).CurrentPage);
+        }
+
+        [Fact]
         public async Task OrarioPrenotatoIntantoDaUnAltroCliente()
         {
             await DavideNelSalone(904, 5, "c3e8a1d4-6b2f-4f90-a5e7-91d2b4c6e803", "Barbiere Express");

@@ -729,6 +729,8 @@ namespace MelroNex.ViewModels
 
         public  void Entra()
 		{
+			// The phone and password typed, not the e-mail of an outside sign-in tried before.
+			emailDaAltroProvider = null;
 
 			FaiLogin(false, false, 0, false);
         }

@@ -57,9 +57,10 @@ namespace MelroNex.ViewModels
 
         public  void GoBack()
         {
-            // Clears the current step and steps the index back by one. When the list is null the
-            // index is left unchanged.
-            if (ListaStepsDaVisualizzare != null)
+            // Clears the current step and steps the index back by one. When the list is null, or
+            // the index is already before the first step (back again after leaving the booking in
+            // the "CHCOQUOR" order), the index is left unchanged.
+            if (ListaStepsDaVisualizzare != null && App.NStepPrenotazione >= 0)
             {
                 ListaStepsDaVisualizzare[App.NStepPrenotazione].Descrizione = "";
                 ListaStepsDaVisualizzare[App.NStepPrenotazione].Colore = Color.White;
@@ -73,6 +74,8 @@ namespace MelroNex.ViewModels
             param.Add("ID_ClienteCheStaPrenotando", _ID_ClienteCheStaPrenotando);
             param.Add("Nome_ClienteCheStaPrenotando", _Nome_ClienteCheStaPrenotando);
             param.Add("step", ListaStepsDaVisualizzare);
+            // The stations go back too: the day's page hands them on to this screen again.
+            param.Add("elencoPP", ListaDaVisualizzare);
             // "SceltaPostazione" is always sent as true, even though this screen only reads it
             // when it arrives.
             param.Add("SceltaPostazione", true);
