@@ -22,15 +22,15 @@ namespace MelroNex.Tests
     {
         private static readonly DateTime Domani = DateTime.Today.AddDays(1);
 
-        /// <summary>A phone where the client (neutral id, registration id) is logged in at shop 6.</summary>
-        private static async Task NelSalone(int idClienteNeutro, int idCliente)
+        /// <summary>A phone where the client (neutral id, registration id) is logged in at shop 6, or at the shop given.</summary>
+        private static async Task NelSalone(int idClienteNeutro, int idCliente, int idBarbiere = 6, string guid = "5b2d9c41-7e6a-4f3b-8c10-d6a4e2f90606", string nome = "Barberia Ponte Vecchio")
         {
             Telefono.Nuovo();
             await ScriviLeggiDatiLocali.ScriviID_ClienteNeutro(idClienteNeutro);
             await ScriviLeggiDatiLocali.ScriviID_Cliente(idCliente);
-            await ScriviLeggiDatiLocali.ScriviID_Barbiere(6);
-            await ScriviLeggiDatiLocali.ScriviGUID_Barbiere("5b2d9c41-7e6a-4f3b-8c10-d6a4e2f90606");
-            Settings.NomeBarbiere = "Barberia Ponte Vecchio";
+            await ScriviLeggiDatiLocali.ScriviID_Barbiere(idBarbiere);
+            await ScriviLeggiDatiLocali.ScriviGUID_Barbiere(guid);
+            Settings.NomeBarbiere = nome;
             // The step order and the stations are read once per app run: this run is a new shop's.
             App.OrdinePrenotazione = null;
             App.ElencoPostazioni = null;
@@ -168,13 +168,7 @@ namespace MelroNex.Tests
         [Fact]
         public async Task IlPacchettoSenzaRispostaNonHaOrari()
         {
-            Telefono.Nuovo();
-            await ScriviLeggiDatiLocali.ScriviID_ClienteNeutro(105);
-            await ScriviLeggiDatiLocali.ScriviID_Cliente(1005);
-            await ScriviLeggiDatiLocali.ScriviID_Barbiere(7);
-            await ScriviLeggiDatiLocali.ScriviGUID_Barbiere("7c3e1a95-2b4d-4e6f-9a08-b1c2d3e40707");
-            App.OrdinePrenotazione = null;
-            App.ElencoPostazioni = null;
+            await NelSalone(105, 1005, 7, "7c3e1a95-2b4d-4e6f-9a08-b1c2d3e40707", "Salone Duomo");
 
             // the search of the day's free times gets no answer
             string schermo;
@@ -189,13 +183,7 @@ namespace MelroNex.Tests
         [Fact]
         public async Task IlPacchettoSuUnaPaginaSolaMostraGliOrariDelGiorno()
         {
-            Telefono.Nuovo();
-            await ScriviLeggiDatiLocali.ScriviID_ClienteNeutro(106);
-            await ScriviLeggiDatiLocali.ScriviID_Cliente(1006);
-            await ScriviLeggiDatiLocali.ScriviID_Barbiere(12);
-            await ScriviLeggiDatiLocali.ScriviGUID_Barbiere("9d4f2b86-3c5e-4a71-8b29-e0f1a2b31212");
-            App.OrdinePrenotazione = null;
-            App.ElencoPostazioni = null;
+            await NelSalone(106, 1006, 12, "9d4f2b86-3c5e-4a71-8b29-e0f1a2b31212", "Salone Santa Croce");
 
             // "+", Shampoo and Taglio, Avanti (the first station and day are chosen on opening), tomorrow
             string schermo = Telefono.Usa("tap 10", "tap 6", "tap 7", "tap 8", "tap 6", "screen");
