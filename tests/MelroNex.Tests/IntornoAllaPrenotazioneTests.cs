@@ -192,6 +192,12 @@ namespace MelroNex.Tests
             Assert.Contains("Button \"09:00\"", domani);
             Assert.Contains("Button \"11:15\"", domani);
             Assert.DoesNotContain("Button \"11:30\"", domani);
+
+            // the search of the day's free times gets no answer: no times
+            await NelSalone(106, 1006, 12, "9d4f2b86-3c5e-4a71-8b29-e0f1a2b31212", "Salone Santa Croce");
+            using (new Rete("ChiediFascieDisponibili", Enumerable.Repeat<Func<Exception>>(Rete.Scaduta, 4).ToArray()))
+                schermo = Telefono.Usa("tap 10", "tap 6", "tap 7", "tap 8", "tap 6", "screen");
+            Assert.DoesNotContain("Button", schermo.Substring(schermo.LastIndexOf("> screen")));
         }
     }
 }
