@@ -161,7 +161,7 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("ElencoPrenotazioniAssociateGiftCard | CreateList ");
             //Costruisco l'elenco da visualizzare leggendo la lista delle prenotazioni associate alla carta regalo.
-            ListaDaVisualizzareCompleta = await LeggiListaPrenotazioniAssociateGiftCard() ?? new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>();
+            ListaDaVisualizzareCompleta = await LeggiListaPrenotazioniAssociateGiftCard();
             if (ListaDaVisualizzareCompleta != null)
             {
                 if (ListaDaVisualizzareCompleta.Count > 0)
@@ -176,6 +176,7 @@ namespace MelroNex.ViewModels
             }
             else
             {
+                ListaDaVisualizzareCompleta = new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>();
                 ListaIsEmpty = true;
             }
         }
