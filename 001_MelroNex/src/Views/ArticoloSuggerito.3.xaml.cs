@@ -7,7 +7,7 @@ namespace MelroNex.Views
 {
     public partial class ArticoloSuggerito : global::Xamarin.Forms.ContentPage
     {
-        private sealed partial class ba
+        private sealed partial class PagamentoMerceTemplate
         {
             internal object LoadDataTemplate()
             {

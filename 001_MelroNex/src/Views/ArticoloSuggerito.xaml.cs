@@ -9,7 +9,7 @@ namespace MelroNex.Views
         public ArticoloSuggerito()
         {
             InitializeComponent();
-            BindableLayout.SetItemTemplate(ListaPagamenti, new DataTemplate(() => new ba { parentValues = new object[] { this } }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(ListaPagamenti, new DataTemplate(() => new PagamentoMerceTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
         }
 
         protected override bool OnBackButtonPressed()
@@ -19,7 +19,7 @@ namespace MelroNex.Views
             return true;
         }
 
-        private sealed partial class ba
+        private sealed partial class PagamentoMerceTemplate
         {
             internal object[] parentValues;
         }

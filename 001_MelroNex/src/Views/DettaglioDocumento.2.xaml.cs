@@ -95,7 +95,7 @@ namespace MelroNex.Views {
             righeView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("ListaDaVisualizzare"));
 
             var righeTemplate = new DataTemplate();
-            var righeTemplateLoader = new DettaglioDocumento.bc();
+            var righeTemplateLoader = new DettaglioDocumento.RigaDocumentoTemplate();
             righeTemplateLoader.parentValues = new object[] {
                     righeTemplate,
                     righeView,

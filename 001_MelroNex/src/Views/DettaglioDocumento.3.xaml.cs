@@ -4,7 +4,7 @@ namespace MelroNex.Views
 {
     public partial class DettaglioDocumento : ContentPage
     {
-        private sealed partial class bc
+        private sealed partial class RigaDocumentoTemplate
         {
             /// <summary>
             /// The template, then its holders from the list up to the page, as the page sets them.

@@ -159,7 +159,7 @@ namespace MelroNex.Views {
             abbonamentiView.SetBinding(ItemsView.ItemsSourceProperty, "ListaDaVisualizzare");
             abbonamentiView.ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical);
 
-            var templateLoader = new ElencoAbbonamenti.ak();
+            var templateLoader = new ElencoAbbonamenti.AbbonamentoTemplate();
             var abbonamentoTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
             templateLoader.parentValues = new object[] { abbonamentoTemplate, abbonamentiView, listGrid, refreshView, contentGrid, rootGrid, this };
             templateLoader.root = this;

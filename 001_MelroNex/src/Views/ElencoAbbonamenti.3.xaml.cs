@@ -11,7 +11,7 @@ namespace MelroNex.Views
         /// <summary>
         /// The list's item template loader: each item gets a new row from CreaElementoAbbonamento.
         /// </summary>
-        private sealed class ak
+        private sealed class AbbonamentoTemplate
         {
             /// <summary>
             /// The template, then its holders from the list up to the page, as the page sets them.

@@ -10,7 +10,7 @@ namespace MelroNex.Views
 {
     public partial class MainPage : ContentPage
     {
-        private sealed partial class av
+        private sealed partial class VoceMenuTemplate
         {
             /// <summary>
             /// Builds one side-menu row. The data context is a single menu entry, and it supplies

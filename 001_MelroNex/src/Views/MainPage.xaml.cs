@@ -21,7 +21,7 @@ namespace MelroNex.Views
         {
             InitializeComponent();
             var MyContext = this.BindingContext;
-            ListaMenu.ItemTemplate = new DataTemplate(() => new av().LoadDataTemplate());
+            ListaMenu.ItemTemplate = new DataTemplate(() => new VoceMenuTemplate().LoadDataTemplate());
 
             Execute = true;
 

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace MelroNex.Views {
     public partial class ProfiloDestinatario : global::Xamarin.Forms.ContentPage {
 
-        private sealed partial class cw
+        private sealed partial class PagamentoMerceTemplate
         {
             internal object LoadDataTemplate()
             {

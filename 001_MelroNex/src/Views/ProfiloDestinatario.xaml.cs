@@ -22,9 +22,9 @@ namespace MelroNex.Views
         /// <summary>
         /// A way to pay of the strip: the option template of ProfiloDestinatario.3.
         /// </summary>
-        private object CreaTemplatePagamento() => new cw { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object CreaTemplatePagamento() => new PagamentoMerceTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
-        private sealed partial class cw
+        private sealed partial class PagamentoMerceTemplate
         {
             internal object[] parentValues;
         }
