@@ -8,7 +8,7 @@ namespace MelroNex.Backend;
 public static class Clienti
 {
     /// <summary>
-    /// LoginCliente (FirstPageViewModel.2.cs Login2(int)).
+    /// LoginCliente (FirstPageViewModel.AccessoERegistrazione.cs Login2(int)).
     /// Keys: nomeapp; id_clienteneutrogiatrovato (an id already found: no password) or
     /// prefissoncellulare + password + ncellulare (or email); id_barbiere when the app is a shop's own.
     /// Reply: the JSON of ClienteNeutro {Id_ClienteNeutro, Nome, Cognome, NCellulare,
@@ -61,14 +61,14 @@ public static class Clienti
     }
 
     /// <summary>
-    /// CreaClienteNeutro (FirstPageViewModel.2.cs CreaClienteN2).
+    /// CreaClienteNeutro (FirstPageViewModel.AccessoERegistrazione.cs CreaClienteN2).
     /// Keys: prefissoncellulare, ncellulare, descrizione ("Nome Cognome"; nome and cognome are read
     /// first when sent), nomeapp, marketing ("1"/"0"); email; id_barbiere + visualizzancellulare
     /// ("X") from a shop's own app, which also registers the client there; facebookID,
     /// facebookPhotoURL, appleUserID from an outside account.
     /// Reply: the new id as a bare integer; the 6-digit PIN goes out by "SMS" (outbox.log).
     /// A number, email or Apple id already registered: a message with "esistente" (as
-    /// FirstPageViewModel.4.cs CompletaDati expects), and the PIN is sent again to that number.
+    /// FirstPageViewModel.CompletaDati.cs expects), and the PIN is sent again to that number.
     /// Other invalid data: a message saying what is wrong.
     /// </summary>
     public static Risposta CreaClienteNeutro(Richiesta r)
@@ -136,7 +136,7 @@ public static class Clienti
     }
 
     /// <summary>
-    /// VerificaEmail (FirstPageViewModel.2.cs VerificaEmail2; .5, .6, .7 and
+    /// VerificaEmail (FirstPageViewModel.AccessoERegistrazione.cs VerificaEmail2; ShowAuth, AppleLogin, GoogleLogin and
     /// LeggiInformazioniMancanti.VerificaEmail). Key: email.
     /// Reply: the password of the client with that email, which the outside-account flows then log
     /// in with (Password = VerificaEmail1(email); FaiLogin with that email); "" when no client has it.
@@ -144,13 +144,13 @@ public static class Clienti
     public static Risposta VerificaEmail(Richiesta r) => Risposta.Testo(Dati.PerEmail(r.Testo("email"))?.Password ?? "");
 
     /// <summary>
-    /// RicavaEmailDaAppleUserID (FirstPageViewModel.5.cs, .6.cs). Key: id (the Apple user id).
+    /// RicavaEmailDaAppleUserID (FirstPageViewModel.ShowAuth.cs, .AppleLogin.cs). Key: id (the Apple user id).
     /// Reply: the email of the client with that Apple id; "" when unknown or without email.
     /// </summary>
     public static Risposta RicavaEmailDaAppleUserID(Richiesta r) => Risposta.Testo(Dati.PerAppleUserId(r.Testo("id"))?.Email ?? "");
 
     /// <summary>
-    /// OttieniDatiTramiteAppleUserID (FirstPageViewModel.6.cs). Key: id (the Apple user id).
+    /// OttieniDatiTramiteAppleUserID (FirstPageViewModel.AppleLogin.cs). Key: id (the Apple user id).
     /// Reply: "email|password" for a known Apple id, "|" for a known one without email,
     /// "" for an unknown one.
     /// </summary>
@@ -163,7 +163,7 @@ public static class Clienti
     }
 
     /// <summary>
-    /// InviaPasswordCliente (FirstPageViewModel.8.cs RecuperaPassword). Keys: prefissoncellulare,
+    /// InviaPasswordCliente (FirstPageViewModel.RecuperaPassword.cs). Keys: prefissoncellulare,
     /// ncellulare, nomeapp, emailrisposta. Reply: "OK" when the number and the email belong to the
     /// same client (the caller reads any reply containing "OK" as sent): the client's password is
     /// emailed to that address (a line in outbox.log); else "KO" and nothing is sent.
@@ -178,9 +178,9 @@ public static class Clienti
     }
 
     /// <summary>
-    /// AssociaBarbiereCliente (FirstPageViewModel.2.cs AssociaBarbiereCliente2, .3.cs Login; the
+    /// AssociaBarbiereCliente (FirstPageViewModel.AccessoERegistrazione.cs AssociaBarbiereCliente2, .Login.cs Login; the
     /// shop list). Keys: id_clienteneutro, id_barbiere. Registers the client at the shop (or finds
-    /// the registration). Reply: "OK|id_cliente" (.3.cs reads Substring(3)); a message otherwise.
+    /// the registration). Reply: "OK|id_cliente" (.Login.cs reads Substring(3)); a message otherwise.
     /// </summary>
     public static Risposta AssociaBarbiereCliente(Richiesta r)
     {

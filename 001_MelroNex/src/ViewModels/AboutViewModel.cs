@@ -56,7 +56,7 @@ namespace MelroNex.ViewModels
         };
 
         /// <summary>
-        /// The About page makes its view model itself (About.7): the navigation is the app's, from
+        /// The About page makes its view model itself (About.Costruttore): the navigation is the app's, from
         /// the page on top.
         /// </summary>
         public AboutViewModel() : this(((PrismApplication)Application.Current).Container.Resolve<INavigationService>())

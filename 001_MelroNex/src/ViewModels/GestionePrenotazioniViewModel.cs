@@ -185,7 +185,7 @@ namespace MelroNex.ViewModels
         }
 
         /// <summary>
-        /// For the page made in code without navigation (GestionePrenotazioni.5); nothing navigates from it.
+        /// For the page made in code without navigation (GestionePrenotazioni.CostruttoriPerData); nothing navigates from it.
         /// </summary>
         public GestionePrenotazioniViewModel(Helpers.WeekDays week, DateTime firstDay) : this(firstDay)
         {

@@ -3,6 +3,8 @@ using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Essentials;
 using MelroNex.ViewModels;
 using Xamarin.Forms.Xaml;
+using MelroNex.Models;
+using MelroNex.Services;
 
 namespace MelroNex.Views
 {

@@ -1,8 +1,14 @@
 using MelroNex.ViewModels;
 using Xamarin.Forms;
+using MelroNex.Models;
+using Prism.Navigation;
+using System.Runtime.CompilerServices;
+using Xamarin.Forms.Xaml;
+using Newtonsoft.Json.Linq;
 
 namespace MelroNex.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DettaglioDocumento : ContentPage
     {
         public DettaglioDocumento()

@@ -4,6 +4,7 @@ using Xamarin.Forms.Xaml;
 
 namespace MelroNex.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DettaglioPrestazione : ContentPage
     {
         protected override bool OnBackButtonPressed()

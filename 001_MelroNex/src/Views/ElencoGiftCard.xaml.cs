@@ -2,6 +2,12 @@ using System;
 using MelroNex.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Acr.UserDialogs;
+using MelroNex.Models;
+using Prism.Navigation;
+using Xamarin.Essentials;
+#pragma warning disable AvoidAwaitingFromTryContinueWithAndCatch
+#pragma warning disable AvoidAwaitingTaskResultInAValueGetter
 
 namespace MelroNex.Views
 {

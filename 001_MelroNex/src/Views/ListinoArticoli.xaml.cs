@@ -1,15 +1,20 @@
 using MelroNex.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using MelroNex.CustomControls;
+using Xamarin.Forms.PlatformConfiguration;
+using Microsoft.AppCenter.Analytics;
+using Prism.Mvvm;
 
 namespace MelroNex.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListinoArticoli : ContentPage
     {
         public ListinoArticoli()
         {
             InitializeComponent();
-            // The row is the one LoadDataTemplate (ListinoArticoli.3) builds.
+            // The row is the one LoadDataTemplate (ListinoArticoli.ArticoloTemplate) builds.
             ListaArticoli.ItemTemplate = new DataTemplate(LoadDataTemplate);
         }
 

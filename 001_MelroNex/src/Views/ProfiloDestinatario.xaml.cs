@@ -20,7 +20,7 @@ namespace MelroNex.Views
         }
 
         /// <summary>
-        /// A way to pay of the strip: the option template of ProfiloDestinatario.3.
+        /// A way to pay of the strip: the option template of ProfiloDestinatario.PagamentoMerceTemplate.
         /// </summary>
         private object CreaTemplatePagamento() => new PagamentoMerceTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 

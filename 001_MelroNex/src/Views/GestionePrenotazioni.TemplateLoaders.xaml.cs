@@ -5,11 +5,11 @@ namespace MelroNex.Views;
 
 public partial class GestionePrenotazioni : ContentPage
 {
-    /// <summary>The "+" of a new booking, made by .2.</summary>
+    /// <summary>The "+" of a new booking, made by InitializeComponentDaCodice.</summary>
     SvgCachedImage NuovaPrenotazioneDaGestionePrenotazioni;
 
-    // The item templates that the page built in code (.2) names, each made by the piece that draws
-    // it: the tab (.3), the tile (.4), the booking row (riservataTemplate of the XAML), the request row (.6).
+    // The item templates that the page built in code (InitializeComponentDaCodice) names, each made by the piece that draws
+    // it: the tab (LoadDataTemplate), the tile (CreateOrdinamentoTemplate), the booking row (riservataTemplate of the XAML), the request row (CreateRichiestaView).
     class ElencoViewsTemplate
     {
         public object[] parentValues;
