@@ -12,7 +12,7 @@ namespace MelroNex.Helpers
     /// </summary>
     public static class NuovaPrenotazione
     {
-        public static async Task<bool> Inizia(INavigationService _navigationService, bool periodica = false)
+        public static async Task<bool> Inizia(INavigationService navigationService, bool periodica = false)
         {
             if (await LeggiInformazioniMancanti.PossoPrenotare() != true)
                 return false;
@@ -46,13 +46,13 @@ namespace MelroNex.Helpers
                         App.ElencoPostazioni = await LeggiInformazioniMancanti.CreaListaPostazioni();
                     }
 
-                    ObservableCollection<Postazione> newpp = new ObservableCollection<Postazione>();
+                    ObservableCollection<Postazione> elencoPostazioni = new ObservableCollection<Postazione>();
 
                     foreach (Postazione p in App.ElencoPostazioni)
                     {
-                        newpp.Add(p);
+                        elencoPostazioni.Add(p);
                     }
-                    navigationParameters.Add("elencoPP", newpp);
+                    navigationParameters.Add("elencoPP", elencoPostazioni);
 
 
                     bool sceltaconfoto = await LeggiInformazioniMancanti.LeggiSceltaPostazioneConFotoBarbiere();
@@ -60,21 +60,21 @@ namespace MelroNex.Helpers
                     {
                         navigationParameters.Add("SceltaPostazioneConFoto", sceltaconfoto);
 
-                        await _navigationService.NavigateAsync("PrenotaSceltaPostazioneConFoto", navigationParameters);
+                        await navigationService.NavigateAsync("PrenotaSceltaPostazioneConFoto", navigationParameters);
 
                     }
                     else
                     {
                         navigationParameters.Add("SceltaPostazione", true);
 
-                        await _navigationService.NavigateAsync("PrenotaSceltaPostazione", navigationParameters);
+                        await navigationService.NavigateAsync("PrenotaSceltaPostazione", navigationParameters);
                     }
 
 
                 }
                 else
                 {
-                    await _navigationService.NavigateAsync("Prenota", navigationParameters);
+                    await navigationService.NavigateAsync("Prenota", navigationParameters);
                 }
                 return true;
         }

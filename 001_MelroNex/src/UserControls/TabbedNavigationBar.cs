@@ -11,14 +11,14 @@ namespace MelroNex.UserControls {
         /// </summary>
         public TabbedNavigationBar() {
             this.InitializeComponent();
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand1IsEnabled)).IsEnabled = true;
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand2IsEnabled)).IsEnabled = true;
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand3IsEnabled)).IsEnabled = true;
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand4IsEnabled)).IsEnabled = true;
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand1IsEnabled)).IsEnabled = true;
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand2IsEnabled)).IsEnabled = true;
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand3IsEnabled)).IsEnabled = true;
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand4IsEnabled)).IsEnabled = true;
+            ImageCommand1IsEnabled.IsEnabled = true;
+            ImageCommand2IsEnabled.IsEnabled = true;
+            ImageCommand3IsEnabled.IsEnabled = true;
+            ImageCommand4IsEnabled.IsEnabled = true;
+            StackLayoutCommand1IsEnabled.IsEnabled = true;
+            StackLayoutCommand2IsEnabled.IsEnabled = true;
+            StackLayoutCommand3IsEnabled.IsEnabled = true;
+            StackLayoutCommand4IsEnabled.IsEnabled = true;
         }
         
         /// <summary>
@@ -26,16 +26,16 @@ namespace MelroNex.UserControls {
         /// up disabled together.
         /// </summary>
         private void ImageCommand1IsEnabled_Tapped(object sender, System.EventArgs e) {
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand1IsEnabled)).IsEnabled = false;
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand1IsEnabled)).IsEnabled = false;
+            ImageCommand1IsEnabled.IsEnabled = false;
+            StackLayoutCommand1IsEnabled.IsEnabled = false;
         }
         
         /// <summary>
         /// Same pairing for tab 2's icon.
         /// </summary>
         private void ImageCommand2IsEnabled_Tapped(object sender, System.EventArgs e) {
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand2IsEnabled)).IsEnabled = false;
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand2IsEnabled)).IsEnabled = false;
+            ImageCommand2IsEnabled.IsEnabled = false;
+            StackLayoutCommand2IsEnabled.IsEnabled = false;
         }
         
         /// <summary>
@@ -43,16 +43,16 @@ namespace MelroNex.UserControls {
         /// caption.
         /// </summary>
         private void ImageCommand3IsEnabled_Tapped(object sender, System.EventArgs e) {
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand3IsEnabled)).IsEnabled = false;
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand3IsEnabled)).IsEnabled = false;
+            ImageCommand3IsEnabled.IsEnabled = false;
+            StackLayoutCommand3IsEnabled.IsEnabled = false;
         }
         
         /// <summary>
         /// Same pairing for tab 4's icon.
         /// </summary>
         private void ImageCommand4IsEnabled_Tapped(object sender, System.EventArgs e) {
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand4IsEnabled)).IsEnabled = false;
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand4IsEnabled)).IsEnabled = false;
+            ImageCommand4IsEnabled.IsEnabled = false;
+            StackLayoutCommand4IsEnabled.IsEnabled = false;
         }
         
         /// <summary>
@@ -60,32 +60,32 @@ namespace MelroNex.UserControls {
         /// disabled.
         /// </summary>
         private void StackLayoutCommand1IsEnabled_Tapped(object sender, System.EventArgs e) {
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand1IsEnabled)).IsEnabled = false;
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand1IsEnabled)).IsEnabled = false;
+            StackLayoutCommand1IsEnabled.IsEnabled = false;
+            ImageCommand1IsEnabled.IsEnabled = false;
         }
         
         /// <summary>
         /// Caption-side mirror for tab 2.
         /// </summary>
         private void StackLayoutCommand2IsEnabled_Tapped(object sender, System.EventArgs e) {
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand2IsEnabled)).IsEnabled = false;
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand2IsEnabled)).IsEnabled = false;
+            StackLayoutCommand2IsEnabled.IsEnabled = false;
+            ImageCommand2IsEnabled.IsEnabled = false;
         }
         
         /// <summary>
         /// Caption-side mirror for tab 3.
         /// </summary>
         private void StackLayoutCommand3IsEnabled_Tapped(object sender, System.EventArgs e) {
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand3IsEnabled)).IsEnabled = false;
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand3IsEnabled)).IsEnabled = false;
+            StackLayoutCommand3IsEnabled.IsEnabled = false;
+            ImageCommand3IsEnabled.IsEnabled = false;
         }
         
         /// <summary>
         /// Caption-side mirror for tab 4.
         /// </summary>
         private void StackLayoutCommand4IsEnabled_Tapped(object sender, System.EventArgs e) {
-            ((global::Xamarin.Forms.VisualElement)(this.StackLayoutCommand4IsEnabled)).IsEnabled = false;
-            ((global::Xamarin.Forms.VisualElement)(this.ImageCommand4IsEnabled)).IsEnabled = false;
+            StackLayoutCommand4IsEnabled.IsEnabled = false;
+            ImageCommand4IsEnabled.IsEnabled = false;
         }
     }
 }

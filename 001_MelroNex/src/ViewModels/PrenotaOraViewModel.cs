@@ -287,7 +287,7 @@ namespace MelroNex.ViewModels
                 var result = e.Message as SimpleTextMessage;
                 var message = $"{result.Sender}: {result.Text}";
 
-                ItemGriglia2 targ = JsonConvert.DeserializeObject<ItemGriglia2>(result.Text);
+                ItemGriglia targ = JsonConvert.DeserializeObject<ItemGriglia>(result.Text);
 
                 // Only these two item types reload the slots. Other messages in the day's group
                 // are ignored.

@@ -55,18 +55,18 @@ namespace MelroNex.Views
 			grid.Children.Add(immagine);
 
 			// Dati
-			var descrizione = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Medium, typeof(Label)), TextColor = (Color)Application.Current.Resources["ColoreTesto"], Margin = new Thickness(10, 0, 0, 0), VerticalOptions = LayoutOptions.Start };
+			var descrizione = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), TextColor = (Color)Application.Current.Resources["ColoreTesto"], Margin = new Thickness(10, 0, 0, 0), VerticalOptions = LayoutOptions.Start };
 			descrizione.SetBinding(Label.TextProperty, "Descrizione");
 			Grid.SetColumn(descrizione, 1);
 			grid.Children.Add(descrizione);
 
-			var prezzoEtichetta = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["ColoreTesto"], Margin = new Thickness(0, 0, 5, 0), VerticalOptions = LayoutOptions.Start };
+			var prezzoEtichetta = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["ColoreTesto"], Margin = new Thickness(0, 0, 5, 0), VerticalOptions = LayoutOptions.Start };
 			// Labels and the euro symbol come from translated bindings rather than fixed text, so
 			// they follow the app language.
 			prezzoEtichetta.SetBinding(Label.TextProperty, Translate("Prezzo"));
-			var prezzo = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
+			var prezzo = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
 			prezzo.SetBinding(Label.TextProperty, "Prezzo");
-			var prezzoValuta = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
+			var prezzoValuta = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
 			prezzoValuta.SetBinding(Label.TextProperty, Translate("SimboloEuro"));
 
 			var rigaPrezzo = new StackLayout
@@ -83,17 +83,17 @@ namespace MelroNex.Views
 			grid.Children.Add(rigaPrezzo);
 
 			//Totali
-			var quantitaEtichetta = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
+			var quantitaEtichetta = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
 			quantitaEtichetta.SetBinding(Label.TextProperty, Translate("QuantitaBreve"));
-			var quantita = new Label { Margin = new Thickness(5, 0, 0, 0), FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
+			var quantita = new Label { Margin = new Thickness(5, 0, 0, 0), FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
 			quantita.SetBinding(Label.TextProperty, "Quantita");
 			var rigaQuantita = new StackLayout { Spacing = 0, Margin = new Thickness(10, 0, 0, 0), Orientation = StackOrientation.Horizontal, Children = { quantitaEtichetta, quantita } };
 
-			var importoEtichetta = new Label { Margin = new Thickness(10, 0, 5, 0), FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
+			var importoEtichetta = new Label { Margin = new Thickness(10, 0, 5, 0), FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
 			importoEtichetta.SetBinding(Label.TextProperty, Translate("Importo"));
-			var importo = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
+			var importo = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
 			importo.SetBinding(Label.TextProperty, "Importo");
-			var importoValuta = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
+			var importoValuta = new Label { FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = (Color)Application.Current.Resources["Giallo"] };
 			importoValuta.SetBinding(Label.TextProperty, Translate("SimboloEuro"));
 			var rigaImporto = new StackLayout { Spacing = 0, Orientation = StackOrientation.Horizontal, Children = { importoEtichetta, importo, importoValuta } };
 

@@ -25,7 +25,6 @@ namespace MelroNex.Views
 
         void calendar_OnMonthCellLoaded(object sender, MonthCellLoadedEventArgs e)
         {
-            List<DateTime> blackoutDates = new List<DateTime>();
 
             calendar.BlackoutDatesViewMode = BlackoutDatesViewMode.Stripes;
 
@@ -51,8 +50,7 @@ namespace MelroNex.Views
         protected override bool OnBackButtonPressed()
         {
             // Expects Prism autowiring to have set a DateRangeViewModel as BindingContext.
-            var viewModel = (this.BindingContext as DateRangeViewModel);
-            viewModel.GoBack();
+            (BindingContext as DateRangeViewModel).GoBack();
             return true;
         }
     }

@@ -10,9 +10,7 @@ namespace MelroNex.Views
         protected override bool OnBackButtonPressed()
         {
             // Throws unless BindingContext is a DettaglioPrestazioneViewModel.
-            var bindingContext = (DettaglioPrestazioneViewModel)this.BindingContext;
-
-            bindingContext.GoBack();
+            ((DettaglioPrestazioneViewModel)BindingContext).GoBack();
 
             // True suppresses the default back navigation; the view model handles it.
             return true;

@@ -13,7 +13,7 @@ namespace MelroNex.Views {
                 Margin = new Thickness(0, 10, 0, 0),
                 HorizontalTextAlignment = TextAlignment.End,
                 FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
-                FontSize = (double)Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 Opacity = 0.8,
                 TextColor = (Color)Application.Current.Resources["PrimaryColor"],
             };
@@ -39,7 +39,7 @@ namespace MelroNex.Views {
                 Margin = new Thickness(0, 10, 0, 0),
                 HorizontalTextAlignment = TextAlignment.Center,
                 FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
-                FontSize = (double)Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 Opacity = 0.8,
                 TextColor = (Color)Application.Current.Resources["PrimaryColor"],
             };

@@ -79,13 +79,13 @@ namespace MelroNex.Views
 
             layout.Children.Add(pancakeImageArticolo);
 
-            var StackArticolo = new Grid
+            var grigliaArticolo = new Grid
             {
                 Margin = new Thickness(5, 0, 0, 0),
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 RowDefinitions = new RowDefinitionCollection { new RowDefinition { Height = GridLength.Star }, new RowDefinition { Height = GridLength.Auto } }
             };
-            Grid.SetColumn(StackArticolo, 1);
+            Grid.SetColumn(grigliaArticolo, 1);
 
             var nomeLabel = new Label
             {
@@ -98,7 +98,7 @@ namespace MelroNex.Views
             };
             nomeLabel.SetBinding(Label.TextProperty, new Binding("Descrizione"));
 
-            StackArticolo.Children.Add(nomeLabel);
+            grigliaArticolo.Children.Add(nomeLabel);
 
             var labelOfferta = new SvgCachedImage
             {
@@ -119,9 +119,9 @@ namespace MelroNex.Views
 
             labelOfferta.SetBinding(VisualElement.IsVisibleProperty, new Binding("InOfferta"));
 
-            StackArticolo.Children.Add(labelOfferta);
+            grigliaArticolo.Children.Add(labelOfferta);
 
-            layout.Children.Add(StackArticolo);
+            layout.Children.Add(grigliaArticolo);
 
             var stackPrezzo = new StackLayout
             {
@@ -132,7 +132,7 @@ namespace MelroNex.Views
             };
             Grid.SetColumn(stackPrezzo, 2);
 
-            var stckPrezzoByte = new StackLayout
+            var stackPrezzoNormale = new StackLayout
             {
                 Spacing = 0,
                 Margin = new Thickness(0, 0, 0, 0),
@@ -161,10 +161,10 @@ namespace MelroNex.Views
 
             // This is the inverse of InOfferta. Exactly one of the plain price and the sale group
             // is shown, because both are driven by the same flag.
-            stckPrezzoByte.SetBinding(StackLayout.IsVisibleProperty, new Binding("InOfferta", converter: new Converters.NotBooleanConverter()));
-            stckPrezzoByte.Children.Add(stkPrezzoLabel);
-            stckPrezzoByte.Children.Add(stkEuroLabel);
-            stackPrezzo.Children.Add(stckPrezzoByte);
+            stackPrezzoNormale.SetBinding(StackLayout.IsVisibleProperty, new Binding("InOfferta", converter: new Converters.NotBooleanConverter()));
+            stackPrezzoNormale.Children.Add(stkPrezzoLabel);
+            stackPrezzoNormale.Children.Add(stkEuroLabel);
+            stackPrezzo.Children.Add(stackPrezzoNormale);
 
             var stackPrezzoOfferta = new StackLayout
             {

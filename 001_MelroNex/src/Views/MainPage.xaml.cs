@@ -20,7 +20,6 @@ namespace MelroNex.Views
         public MainPage()
         {
             InitializeComponent();
-            var MyContext = this.BindingContext;
             ListaMenu.ItemTemplate = new DataTemplate(() => new VoceMenuTemplate().LoadDataTemplate());
 
             Execute = true;
@@ -60,7 +59,6 @@ namespace MelroNex.Views
 
         protected override void OnAppearing()
         {
-            var MyContext = this.BindingContext;
 
             base.OnAppearing();
         }

@@ -124,7 +124,7 @@ namespace MelroNex.Views
                 seSiLiberaLabel.SetBinding(Label.TextProperty, seSiLiberaText.ProvideValue(null));
 
                 var seSiLiberaTap = new TapGestureRecognizer();
-                // The command comes from the page view model, but line 117 passes the workstation
+                // The command comes from the page view model, and the parameter is the workstation
                 // item itself as the parameter, so the command knows which workstation the
                 // customer tapped.
                 seSiLiberaTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("SeSiLiberaCommand",

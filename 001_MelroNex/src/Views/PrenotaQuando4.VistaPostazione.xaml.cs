@@ -7,10 +7,6 @@ namespace MelroNex.Views
 {
     public partial class PrenotaQuando4 : ContentPage
     {
-        string DelegateName;
-        ScrollView SD, SD2, SD3, SD4;
-        DataPostazioneUnica DATA, DATA2, DATA3, DATA4;
-
         /// <summary>
         /// Builds one workstation's panel; every child binds by property name, so the whole panel
         /// follows the BindingContext set on the root, and changing a DataPostazioneUnica property

@@ -50,13 +50,13 @@ namespace MelroNex.Views
 			cachedImage.SetBinding(CachedImage.SourceProperty, "Foto");
 			sfBorder.Content = cachedImage;
 			grid.Children.Add(sfBorder);
-			Grid grid2 = new Grid
+			Grid grigliaDescrizione = new Grid
 			{
 				Margin = new Thickness(0.0, 0.0, 0.0, 0.0),
 				HorizontalOptions = LayoutOptions.CenterAndExpand
 			};
 			// Places the description below the photo.
-			Grid.SetRow(grid2, 1);
+			Grid.SetRow(grigliaDescrizione, 1);
 			Label label = new Label
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -67,8 +67,8 @@ namespace MelroNex.Views
 			// Dynamic resources pick up later changes to the resource dictionary.
 			label.SetDynamicResource(Label.TextColorProperty, "Giallo");
 			label.SetBinding(Label.TextProperty, "Descrizione");
-			grid2.Children.Add(label);
-			grid.Children.Add(grid2);
+			grigliaDescrizione.Children.Add(label);
+			grid.Children.Add(grigliaDescrizione);
 			return grid;
 		}
 	}

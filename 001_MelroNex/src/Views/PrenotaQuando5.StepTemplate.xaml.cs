@@ -31,7 +31,7 @@ namespace MelroNex.Views
 				Margin = new Thickness(0,5,0,0),
 				HorizontalTextAlignment = TextAlignment.Center,
 				FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
-				FontSize = (Device.GetNamedSize(NamedSize.Micro, typeof(Label))),
+				FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
 				LineBreakMode = LineBreakMode.TailTruncation,
 				MaxLines = 2,
 				TextColor = (Color)Application.Current.Resources["Giallo"],

@@ -17,12 +17,6 @@ namespace MelroNex.Views
     public partial class ProfiloDestinatario : ContentPage
     {
         /// <summary>
-        /// Reads BindingContext on each access, with no caching, so it returns null until the view
-        /// model is assigned.
-        /// </summary>
-        private ProfiloDestinatarioViewModel _viewmodel { get { return (ProfiloDestinatarioViewModel)this.BindingContext; } }
-
-        /// <summary>
         /// Builds in code the tree a XAML file would describe. Resources is replaced before any
         /// StaticResource lookup, so only the converter added here is found locally and every other
         /// key comes from the application dictionary.

@@ -17,10 +17,7 @@ namespace MelroNex.Views
 
         protected override bool OnBackButtonPressed()
         {
-
-            var viemodel = BindingContext as SceltaBarbiereViewModel;
-
-            viemodel.LogOut();
+            (BindingContext as SceltaBarbiereViewModel).LogOut();
 
             // Returning true stops Xamarin.Forms from also popping this page after logout.
             return true;

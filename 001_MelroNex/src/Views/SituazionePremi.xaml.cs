@@ -16,8 +16,7 @@ namespace MelroNex.Views
         }
         protected override bool OnBackButtonPressed()
         {
-            var pageContext = this.BindingContext as SituazionePremiViewModel;
-            pageContext.GoBack();
+            (BindingContext as SituazionePremiViewModel).GoBack();
             // Returning true cancels the platform's default back navigation, so only the view
             // model's GoBack leaves the page.
             return true;

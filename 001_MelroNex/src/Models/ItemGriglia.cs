@@ -4,7 +4,7 @@ namespace MelroNex.Models
     /// A change in the shop's day grid, sent to the day's channel: TipologiaItem "NP" a new booking,
     /// "CP" a cancelled one.
     /// </summary>
-    public class ItemGriglia2
+    public class ItemGriglia
     {
         public string TipologiaItem { get; set; }
     }
