@@ -139,7 +139,7 @@ public static class Clienti
     /// VerificaEmail (FirstPageViewModel.AccessoERegistrazione.cs VerificaEmail2; ShowAuth, AppleLogin, GoogleLogin and
     /// LeggiInformazioniMancanti.VerificaEmail). Key: email.
     /// Reply: the password of the client with that email, which the outside-account flows then log
-    /// in with (Password = VerificaEmail1(email); FaiLogin with that email); "" when no client has it.
+    /// in with (Password = VerificaEmail(email); FaiLogin with that email); "" when no client has it.
     /// </summary>
     public static Risposta VerificaEmail(Richiesta r) => Risposta.Testo(Dati.PerEmail(r.Testo("email"))?.Password ?? "");
 

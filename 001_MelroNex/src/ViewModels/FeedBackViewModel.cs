@@ -186,8 +186,7 @@ namespace MelroNex.ViewModels
                     // decides success.
                     var response = await client.PostAsync(string.Format(url), content);
 
-                    string resultcontent = await response.Content.ReadAsStringAsync();
-                    Risultato = resultcontent;
+                    Risultato = await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception error) when (!(error is WebException || error is HttpRequestException || error is TimeoutException))

@@ -109,11 +109,11 @@ namespace MelroNex.ViewModels
         private async Task OnAuthenticate(string scheme)
 		{
             App.ValoreSec = 0;
-            var in3 = 0;
+            var tentativo = 0;
 
 			try
 			{
-				while (in3<5)
+				while (tentativo<5)
                 {
 					var result = await WebAuthenticator.AuthenticateAsync(new Uri("https://auth.salone.example/" + "mobile/" + scheme), new Uri("io.identityserver.demo:/"));
 
@@ -129,7 +129,7 @@ namespace MelroNex.ViewModels
 					}
 					var id = result.Properties["id"];
 
-					if (in3 + 1 == 5)
+					if (tentativo + 1 == 5)
 					{
 						id = "";
 					}
@@ -141,7 +141,7 @@ namespace MelroNex.ViewModels
 						ChangeUIAlert = true;
 						ProvaAltriProvider(email, id, scheme, false, descrizione, firstname, lastname);
 					}
-					bool risultato = await ProvaAltriProvider2(email, id, scheme, false, descrizione, firstname, lastname);
+					bool risultato = await CercaClienteAltroProvider(email, id, scheme, false, descrizione, firstname, lastname);
 
 					if (ClienteTrovato)
 					{
@@ -156,21 +156,21 @@ namespace MelroNex.ViewModels
 							string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme +"");
 
 
-							var CambiaCellulareUI = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
+							var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
-							if (CambiaCellulareUI==false)
+							if (accediConProvider==false)
 								{
 
 								await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 								}
 
-							if (CambiaCellulareUI==true)
+							if (accediConProvider==true)
 							{
 
 								await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione, AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
-								string risultato34 = await AssociaBarbiereCliente(idc);
+								await AssociaBarbiereCliente(idc);
 
 
 								await CloseAllPopup();
@@ -208,9 +208,9 @@ namespace MelroNex.ViewModels
 							string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-							var CambiaCellulareUI = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
+							var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
-							if (CambiaCellulareUI == false)
+							if (accediConProvider == false)
 							{
 
 								await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
@@ -218,13 +218,13 @@ namespace MelroNex.ViewModels
 
 							}
 
-							if (CambiaCellulareUI == true)
+							if (accediConProvider == true)
 							{
 
 								await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
                                 AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
-								string risultato34 = await AssociaBarbiereCliente(idc);
+								await AssociaBarbiereCliente(idc);
 
 
 								await CloseAllPopup();
@@ -236,7 +236,7 @@ namespace MelroNex.ViewModels
 							{
 								Analytics.TrackEvent("Login OnAuthenticate | Utente non trovato", null);
 							
-									in3 = 655;
+									tentativo = 655;
 								
 							}
 
@@ -246,7 +246,7 @@ namespace MelroNex.ViewModels
                         {
 							Analytics.TrackEvent("Login4 OnAuthenticate | Utente non trovato", null);
 						
-								in3 = 655;
+								tentativo = 655;
 							
 						}
 
@@ -254,7 +254,7 @@ namespace MelroNex.ViewModels
 
 					}
 
-					in3++;
+					tentativo++;
 
 				}
 
@@ -270,15 +270,15 @@ namespace MelroNex.ViewModels
         private async Task OnAuthenticateApple(string scheme)
         {
             App.ValoreSec = 0;
-            var in3 = 0;
+            var tentativo = 0;
 
             try
             {
-                while (in3 < 5)
+                while (tentativo < 5)
                 {
-                    var iosAppleSignIn2 = Xamarin.Forms.DependencyService.Get<IiOSAppleSignInService>();
+                    var appleSignIn = Xamarin.Forms.DependencyService.Get<IiOSAppleSignInService>();
 				
-							var result = await iosAppleSignIn2.SignInWithApple();
+							var result = await appleSignIn.SignInWithApple();
 
 							if (result != null)
 
@@ -301,9 +301,9 @@ namespace MelroNex.ViewModels
 							 var firstname = result.UserFirstName;
 
 
-							if (in3 + 1 == 5)
+							if (tentativo + 1 == 5)
 							{
-								iosAppleSignIn2.SignOut();
+								appleSignIn.SignOut();
 								idd = "";
 
 							}
@@ -316,7 +316,7 @@ namespace MelroNex.ViewModels
 
 								ProvaAltriProvider(email, idd, scheme, false, "", firstname, lastname);
 							}
-							bool risultato = await ProvaAltriProvider2(email, idd, scheme, false,"",firstname,lastname);
+							bool risultato = await CercaClienteAltroProvider(email, idd, scheme, false,"",firstname,lastname);
 
 
 
@@ -333,10 +333,10 @@ namespace MelroNex.ViewModels
 									string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-									var CambiaCellulareUI = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+									var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
 										messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
-									if (CambiaCellulareUI == false)
+									if (accediConProvider == false)
 									{
 
 										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
@@ -344,13 +344,13 @@ namespace MelroNex.ViewModels
 
 									}
 
-									if (CambiaCellulareUI == true)
+									if (accediConProvider == true)
 									{
 
 										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
                                             AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
-										string risultato34 = await AssociaBarbiereCliente(idc);
+										await AssociaBarbiereCliente(idc);
 
 
 										await CloseAllPopup();
@@ -362,7 +362,7 @@ namespace MelroNex.ViewModels
                                     {
 										Analytics.TrackEvent("Login OnAuthenticateApple | Utente non trovato", null);
 									
-											in3 = 655;
+											tentativo = 655;
 										
 									}
 								}
@@ -390,22 +390,22 @@ namespace MelroNex.ViewModels
 									string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-									var CambiaCellulareUI = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
+									var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
-									if (CambiaCellulareUI == false)
+									if (accediConProvider == false)
 									{
 
 										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 									}
 
-									if (CambiaCellulareUI == true)
+									if (accediConProvider == true)
 									{
 
 										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
                                             AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
-										string risultato34 = await AssociaBarbiereCliente(idc);
+										await AssociaBarbiereCliente(idc);
 
 
 										await CloseAllPopup();
@@ -417,7 +417,7 @@ namespace MelroNex.ViewModels
 									{
 										Analytics.TrackEvent("Login2 OnAuthenticateApple | Utente non trovato", null);
 									
-											in3 = 655;
+											tentativo = 655;
 										
 									}
 								}
@@ -426,7 +426,7 @@ namespace MelroNex.ViewModels
                                 {
 									Analytics.TrackEvent("Login3 OnAuthenticateApple | Utente non trovato", null);
 									
-										in3 = 655;
+										tentativo = 655;
 									
 								}
 
@@ -434,7 +434,7 @@ namespace MelroNex.ViewModels
 								
 							}
 
-							in3++;
+							tentativo++;
 
                             }
 						else
@@ -442,7 +442,7 @@ namespace MelroNex.ViewModels
 
 							if (Xamarin.Forms.Device.RuntimePlatform == "Android")
                             {
-								iosAppleSignIn2.SignOut();
+								appleSignIn.SignOut();
 								var idd = "";
 								var email = "";
 
@@ -453,7 +453,7 @@ namespace MelroNex.ViewModels
 									ChangeUIAlert = true;
 									ProvaAltriProvider("", idd, scheme, false,"","","");
 								}
-								bool risultato = await ProvaAltriProvider2("", idd, scheme, false, "","","");
+								bool risultato = await CercaClienteAltroProvider("", idd, scheme, false, "","","");
 
 
 								if (ClienteTrovato)
@@ -469,9 +469,9 @@ namespace MelroNex.ViewModels
 										 string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-										 var CambiaCellulareUI = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
+										 var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
-										 if (CambiaCellulareUI == false)
+										 if (accediConProvider == false)
 										 {
 
 											 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
@@ -479,13 +479,13 @@ namespace MelroNex.ViewModels
 
 										 }
 
-										 if (CambiaCellulareUI == true)
+										 if (accediConProvider == true)
 										 {
 
 											 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
                                                  AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
-											 string risultato34 = await AssociaBarbiereCliente(idc);
+											 await AssociaBarbiereCliente(idc);
 
 
 											 await CloseAllPopup();
@@ -497,7 +497,7 @@ namespace MelroNex.ViewModels
 										 {
 											 Analytics.TrackEvent("Login4 OnAuthenticateApple | Utente non trovato", null);
 											 
-												 in3 = 655;
+												 tentativo = 655;
 											 
 										 }
 									 }
@@ -523,23 +523,23 @@ namespace MelroNex.ViewModels
 										 string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-										 var CambiaCellulareUI = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2,
+										 var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2,
 																										  AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
-										 if (CambiaCellulareUI == false)
+										 if (accediConProvider == false)
 										 {
 
 											 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 										 }
 
-										 if (CambiaCellulareUI == true)
+										 if (accediConProvider == true)
 										 {
 
 											 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
                                              AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
-											 string risultato34 = await AssociaBarbiereCliente(idc);
+											 await AssociaBarbiereCliente(idc);
 
 
 											 await CloseAllPopup();
@@ -551,7 +551,7 @@ namespace MelroNex.ViewModels
 										 {
 											 Analytics.TrackEvent("Login5 OnAuthenticateApple | Utente non trovato", null);
 
-											 in3 = 655;
+											 tentativo = 655;
 
 										 }
 									 }
@@ -559,7 +559,7 @@ namespace MelroNex.ViewModels
                                      {
 
 										 Analytics.TrackEvent("Login6 OnAuthenticateApple | Utente non trovato", null);
-										 in3 = 655;
+										 tentativo = 655;
 
 									 }
 
@@ -567,19 +567,18 @@ namespace MelroNex.ViewModels
 
 								}
 
-								in3++;
+								tentativo++;
 							}
 							else
                             {
 
-								var dd = AppInfo.VersionString;
-								double dd2 = Convert.ToDouble(dd);
+								double versione = Convert.ToDouble(AppInfo.VersionString);
 
-                                if (dd2 > 8.0)
+                                if (versione > 8.0)
                                 {
 									if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
 									{
-										in3 = 655;
+										tentativo = 655;
 										Analytics.TrackEvent("Login7 OnAuthenticateApple | Utente non trovato", null);
 
 										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Email, AppResources.EmailFailAlert, AppResources.AlertOK);
@@ -589,7 +588,7 @@ namespace MelroNex.ViewModels
 								}
                                 else
                                 {
-									in3 = 655;
+									tentativo = 655;
 									Analytics.TrackEvent("Login8 OnAuthenticateApple | Utente non trovato", null);
 								}
 								
@@ -747,12 +746,12 @@ namespace MelroNex.ViewModels
 				}
             }
 
-            var ctrl1 = NCellulare;
+            var cellulare = NCellulare;
              // rimozione caratteri non numerici dal numero di cellulare
-            if (ctrl1 != null)
-             ctrl1 = System.Text.RegularExpressions.Regex.Replace(ctrl1, "[^.0-9]", "");
+            if (cellulare != null)
+             cellulare = System.Text.RegularExpressions.Regex.Replace(cellulare, "[^.0-9]", "");
 
-            NCellulare = ctrl1;
+            NCellulare = cellulare;
 
             if (NoControlloCellulare == true)
 			{
@@ -792,7 +791,7 @@ namespace MelroNex.ViewModels
 
             }
 
-            string risultato2 = "";
+            string rispostaLogin = "";
 
             if (NoLogOutGoogle == false)
             {
@@ -808,14 +807,14 @@ namespace MelroNex.ViewModels
                 }
             }
 
-                risultato2 = await Login(ID_ClienteNeutroGiaTrovato);
+                rispostaLogin = await Login(ID_ClienteNeutroGiaTrovato);
 
             
-            if (!string.IsNullOrWhiteSpace(risultato2))
+            if (!string.IsNullOrWhiteSpace(rispostaLogin))
             {
 
 				ClienteNeutro ris;
-                ris = (ClienteNeutro)JsonConvert.DeserializeObject<ClienteNeutro>(risultato2);
+                ris = JsonConvert.DeserializeObject<ClienteNeutro>(rispostaLogin);
 
                 if (ris == null)
 				{
@@ -849,7 +848,7 @@ namespace MelroNex.ViewModels
                     await ScriviLeggiDatiLocali.ScriviID_ClienteNeutroEAltroCliente(ris.Id_ClienteNeutro.ToString(), 0);
                     await ScriviLeggiDatiLocali.ScriviGUID_ClienteNeutro(ris.GUID_ClienteNeutro);
 
-                    await Login2();
+                    await DopoLogin();
 
                     return;
 				}
@@ -902,8 +901,7 @@ namespace MelroNex.ViewModels
 					var response =
 						await client.PostAsync(string.Format(urlAssocia),
 						                       content);
-					var responseString = await response.Content.ReadAsStringAsync();
-					risultato = responseString;
+					risultato = await response.Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception e)
@@ -959,9 +957,9 @@ namespace MelroNex.ViewModels
 			{
 				using (var client = new HttpClient())
 				{
-					string urlloginclientecc64 = "https://functions.salone.example/api/LoginCliente";
+					string url = "https://functions.salone.example/api/LoginCliente";
 					client.DefaultRequestHeaders.Add("x-functions-key",
-													 await LeggiInformazioniMancanti.RecuperaKey(urlloginclientecc64));
+													 await LeggiInformazioniMancanti.RecuperaKey(url));
 
 					var values = new Dictionary<string, string>
 					{
@@ -997,10 +995,9 @@ namespace MelroNex.ViewModels
 						new StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
 
 					var response =
-						await client.PostAsync(string.Format(urlloginclientecc64),
+						await client.PostAsync(string.Format(url),
 											   content);
-					var responseString = await response.Content.ReadAsStringAsync();
-					risultato = responseString;
+					risultato = await response.Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
@@ -1113,8 +1110,7 @@ namespace MelroNex.ViewModels
 					var response =
 						await client.PostAsync(string.Format(url),
 											   content);
-					var responseString = await response.Content.ReadAsStringAsync();
-					risultato = responseString;
+					risultato = await response.Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception e)
@@ -1133,7 +1129,7 @@ namespace MelroNex.ViewModels
 		}
 
 
-		async Task<String> VerificaEmail1(string email)
+		async Task<String> VerificaEmail(string email)
         {
 			Analytics.TrackEvent("Login | VerificaEmail1");
 			return await Policy.Handle<WebException>()
@@ -1159,9 +1155,9 @@ namespace MelroNex.ViewModels
 			{
 				using (var client = new HttpClient())
 				{
-					string urlloginclientecc64 = "https://functions.salone.example/api/VerificaEmail";
+					string url = "https://functions.salone.example/api/VerificaEmail";
 					client.DefaultRequestHeaders.Add("x-functions-key",
-													 await LeggiInformazioniMancanti.RecuperaKey(urlloginclientecc64));
+													 await LeggiInformazioniMancanti.RecuperaKey(url));
 
 					var values = new Dictionary<string, string>
 					{
@@ -1172,10 +1168,9 @@ namespace MelroNex.ViewModels
 						new StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
 
 					var response =
-						await client.PostAsync(string.Format(urlloginclientecc64),
+						await client.PostAsync(string.Format(url),
 											   content);
-					var responseString = await response.Content.ReadAsStringAsync();
-					risultato = responseString;
+					risultato = await response.Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception e)
@@ -1238,8 +1233,7 @@ namespace MelroNex.ViewModels
 					var response =
 						await client.PostAsync(string.Format(RicavaEmailDaAppleUserIDurl),
 											   content);
-					var responseString = await response.Content.ReadAsStringAsync();
-					risultato = responseString;
+					risultato = await response.Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception e)
@@ -1287,9 +1281,9 @@ namespace MelroNex.ViewModels
 			{
 				using (var client = new HttpClient())
 				{
-                    string urlloginclientecc64 = "https://functions.salone.example/api/OttieniDatiTramiteAppleUserID";
+                    string url = "https://functions.salone.example/api/OttieniDatiTramiteAppleUserID";
 					client.DefaultRequestHeaders.Add("x-functions-key",
-													 await LeggiInformazioniMancanti.RecuperaKey(urlloginclientecc64));
+													 await LeggiInformazioniMancanti.RecuperaKey(url));
 
 					var values = new Dictionary<string, string>
 					{
@@ -1300,10 +1294,9 @@ namespace MelroNex.ViewModels
 						new StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
 
 					var response =
-						await client.PostAsync(string.Format(urlloginclientecc64),
+						await client.PostAsync(string.Format(url),
 											   content);
-					var responseString = await response.Content.ReadAsStringAsync();
-					risultato = responseString;
+					risultato = await response.Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception e)
@@ -1389,13 +1382,13 @@ namespace MelroNex.ViewModels
 
 			try
 			{
-				var u1 = await CrossCalendars.Current.RequestPermissions();
-                if (u1 == Plugin.Calendars.Abstractions.PermissionStatus.Denied)
+				var permessoCalendario = await CrossCalendars.Current.RequestPermissions();
+                if (permessoCalendario == Plugin.Calendars.Abstractions.PermissionStatus.Denied)
                 {
 					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidTrova + "\n\n" + AppResources.AttenzioneCalendario, AppResources.AlertOK);
 					return;
 				}
-                else if (u1 == Plugin.Calendars.Abstractions.PermissionStatus.Unknown)
+                else if (permessoCalendario == Plugin.Calendars.Abstractions.PermissionStatus.Unknown)
                 {
 					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidTrova + "\n\n" + AppResources.AttenzioneCalendario, AppResources.AlertOK);
 					return;
@@ -1597,10 +1590,10 @@ namespace MelroNex.ViewModels
 
 
 					
-					string risultato2 = await VerificaEmail1(email);
+					string password = await VerificaEmail(email);
 
 
-					if (!string.IsNullOrWhiteSpace(risultato2))
+					if (!string.IsNullOrWhiteSpace(password))
 					{
 
 					}
@@ -1656,7 +1649,7 @@ namespace MelroNex.ViewModels
 					await ScriviLeggiDatiLocali.ScriviID_ClienteNeutroEAltroCliente(risultato, 0);
 
 					if (FaiLoginAutomatico==true)
-                        await Login2();
+                        await DopoLogin();
 				}
 
 			}
@@ -1715,20 +1708,20 @@ namespace MelroNex.ViewModels
 			}
             else
             {
-                string NCellulare2 = "";
-                string Password2 = "";
-                NCellulare2 = await ScriviLeggiDatiLocali.LeggiNCellulare();
-                Password2 = await ScriviLeggiDatiLocali.LeggiPassword();
-                if (NCellulare2==null)
+                string nCellulareSalvato = "";
+                string passwordSalvata = "";
+                nCellulareSalvato = await ScriviLeggiDatiLocali.LeggiNCellulare();
+                passwordSalvata = await ScriviLeggiDatiLocali.LeggiPassword();
+                if (nCellulareSalvato==null)
                 {
-					NCellulare2 = "";
+					nCellulareSalvato = "";
                 }
-				if (Password2 == null)
+				if (passwordSalvata == null)
 				{
-					  Password2= "";
+					  passwordSalvata= "";
 				}
 
-			  if (NCellulare2!="" && Password2!="")
+			  if (nCellulareSalvato!="" && passwordSalvata!="")
 			  {
 				IsVisibleTouchFaceID = true;
 

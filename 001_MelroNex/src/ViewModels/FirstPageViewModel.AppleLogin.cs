@@ -39,7 +39,7 @@ namespace MelroNex.ViewModels
 
                 if (result != null)
                 {
-                    string emailUtenteFB = "";
+                    string emailUtente = "";
                     string vAppleUserID = "";
 
                     result.Properties.TryGetValue("givenName", out string vgivenName);
@@ -49,7 +49,7 @@ namespace MelroNex.ViewModels
                     {
                         if (result.Properties.TryGetValue("email", out var email) && !string.IsNullOrEmpty(email))
                         {
-                            emailUtenteFB = email;
+                            emailUtente = email;
                         }
 
                         if (result.Properties.TryGetValue("nameIdentifier", out var nameidentifier) && !string.IsNullOrEmpty(nameidentifier))
@@ -89,9 +89,9 @@ namespace MelroNex.ViewModels
                     try
                     {
                         // surName e givenName in realtà sono rispettivamente cognome e nome...
-                        if (!string.IsNullOrEmpty(emailUtenteFB))
+                        if (!string.IsNullOrEmpty(emailUtente))
                         {
-                            emailUtenteFB = emailUtenteFB.Replace("%40", "@");
+                            emailUtente = emailUtente.Replace("%40", "@");
                         }
                         if (!string.IsNullOrEmpty(vsurName))
                         {
@@ -108,11 +108,11 @@ namespace MelroNex.ViewModels
                         return;
                     }
 
-                    if (scheme == "Apple" && String.IsNullOrEmpty(emailUtenteFB))
+                    if (scheme == "Apple" && String.IsNullOrEmpty(emailUtente))
                     {
                         try
                         {
-                            emailUtenteFB = await RicavaEmailDaAppleUserID(vAppleUserID);
+                            emailUtente = await RicavaEmailDaAppleUserID(vAppleUserID);
                         }
                         catch (Exception ex)
                         {
@@ -125,7 +125,7 @@ namespace MelroNex.ViewModels
                     string mMessaggioRitornato = "";
                     try
                     {
-                        mMessaggioRitornato = await VerificaEmail1(emailUtenteFB);
+                        mMessaggioRitornato = await VerificaEmail(emailUtente);
                     }
                     catch (Exception ex)
                     {
@@ -133,7 +133,7 @@ namespace MelroNex.ViewModels
                         return;
                     }
 
-                    if (String.IsNullOrEmpty(mMessaggioRitornato) && String.IsNullOrEmpty(emailUtenteFB)) /* nessun utente trovato con quella mail oppure con apple user ID */
+                    if (String.IsNullOrEmpty(mMessaggioRitornato) && String.IsNullOrEmpty(emailUtente)) /* nessun utente trovato con quella mail oppure con apple user ID */
                     {
                         // Provo a chiedermi di nuovo con l'user ID Apple
                         if (!String.IsNullOrEmpty(this.appleUserID))
@@ -159,7 +159,7 @@ namespace MelroNex.ViewModels
                                 vsurName = "Apple";
 
                                 this.IsVisibleEmail = true; // rendo visibile cmq la mail
-                                emailUtenteFB = Guid.NewGuid().ToString("N") + "@nomail.com";
+                                emailUtente = Guid.NewGuid().ToString("N") + "@nomail.com";
                             }
                             else if (email2Apple == "|") /* secondo accesso ad Apple sign, perchè non ritorna nome, cognome e mail E NON DEVI PIU' CHIEDERLA */
                             {
@@ -170,14 +170,14 @@ namespace MelroNex.ViewModels
                                 vsurName = "Apple";
 
                                 this.IsVisibleEmail = true; // rendo visibile cmq la mail
-                                emailUtenteFB = Guid.NewGuid().ToString("N") + "@nomail.com";
+                                emailUtente = Guid.NewGuid().ToString("N") + "@nomail.com";
                             }
                             else
                             {
                                 int posiz = email2Apple.IndexOf("|");
                                 if (posiz > -1)
                                 {
-                                    emailUtenteFB = email2Apple.Substring(0, posiz);
+                                    emailUtente = email2Apple.Substring(0, posiz);
                                     mMessaggioRitornato = email2Apple.Substring((posiz + 1));
                                 }
                                 else
@@ -189,7 +189,7 @@ namespace MelroNex.ViewModels
                                     vsurName = "Apple";
 
                                     this.IsVisibleEmail = true; // rendo visibile cmq la mail
-                                    emailUtenteFB = Guid.NewGuid().ToString("N") + "@nomail.com";
+                                    emailUtente = Guid.NewGuid().ToString("N") + "@nomail.com";
                                 }
                             }
                         }
@@ -197,38 +197,38 @@ namespace MelroNex.ViewModels
 
                     if (String.IsNullOrEmpty(mMessaggioRitornato))
                     {
-                        if (!string.IsNullOrEmpty(emailUtenteFB))
+                        if (!string.IsNullOrEmpty(emailUtente))
                         {
-                            bool vgiain = false;
-                            bool vgiacogn = false;
+                            bool richiedeNome = false;
+                            bool richiedeCognome = false;
 
                             try
                             {
                                 this.Cognome = vsurName;
                                 this.Nome = vgivenName;
                                 this.IsVisibleEmail = true; // rendo visibile cmq la mail
-                                this.Email1 = emailUtenteFB;
+                                this.Email1 = emailUtente;
                                 this.CondizioniGenerali = true;
                                 this.Privacy = true;
 
                                 // Verifico se è vuoto il nome
                                 if (string.IsNullOrEmpty(this.Nome))
                                 {
-                                    vgiain = true;
+                                    richiedeNome = true;
                                 }
                                 else
                                 {
-                                    vgiain = false;
+                                    richiedeNome = false;
                                 }
 
                                 // Verifico se è vuoto il cognome
                                 if (string.IsNullOrEmpty(this.Cognome))
                                 {
-                                    vgiacogn = true;
+                                    richiedeCognome = true;
                                 }
                                 else
                                 {
-                                    vgiacogn = false;
+                                    richiedeCognome = false;
                                 }
                             }
                             catch (Exception ex)
@@ -238,10 +238,10 @@ namespace MelroNex.ViewModels
                             }
 
                             bool esci = false;
-                            string myPrefix1 = "";
+                            string prefissoCell = "";
                             while (esci == false)
                             {
-                                var result2 = await UserDialogs.Instance.PromptAsync(new PromptConfig()
+                                var cellPromptResult = await UserDialogs.Instance.PromptAsync(new PromptConfig()
                                 {
                                     InputType = InputType.Phone,
                                     OkText = AppResources.Salva,
@@ -253,38 +253,38 @@ namespace MelroNex.ViewModels
                                     Text = "+39"
                                 });
 
-                                if ((result2.Ok) && (!string.IsNullOrWhiteSpace(result2.Text) &&
-                                  (result2.Text.Length == 13 || result2.Text.Length == 12)))
+                                if ((cellPromptResult.Ok) && (!string.IsNullOrWhiteSpace(cellPromptResult.Text) &&
+                                  (cellPromptResult.Text.Length == 13 || cellPromptResult.Text.Length == 12)))
                                 {
                                     // Controllo il formato del cellulare (prefisso e cifre)
 
-                                    if (!result2.Text.Substring(1).All(char.IsDigit))
+                                    if (!cellPromptResult.Text.Substring(1).All(char.IsDigit))
                                     {
                                         // Voleva inserire me, ma sbaglia carattere
                                         await Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
                                     }
                                     else
                                     {
-                                        if (result2.Text.Substring(0, 1) != "+")
+                                        if (cellPromptResult.Text.Substring(0, 1) != "+")
                                         {
                                             await Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
                                         }
                                         else
                                         {
                                             // OK - esce
-                                            myPrefix1 = result2.Text;
+                                            prefissoCell = cellPromptResult.Text;
                                             esci = true;
                                         }
                                     }
                                 }
                             }
 
-                            this.PrefissoScelto = myPrefix1.Substring(0, 3);
-                            this.NCellulare = myPrefix1.Substring(3);
+                            this.PrefissoScelto = prefissoCell.Substring(0, 3);
+                            this.NCellulare = prefissoCell.Substring(3);
 
                             try
                             {
-                                await InizioRegistrazione(false, true, vgiain, vgiacogn, true, false); // non facciamo il login ma la registrazione
+                                await InizioRegistrazione(false, true, richiedeNome, richiedeCognome, true, false); // non facciamo il login ma la registrazione
                             }
                             catch (Exception ex)
                             {
@@ -294,7 +294,7 @@ namespace MelroNex.ViewModels
 
                             try
                             {
-                                mMessaggioRitornato = await VerificaEmail1(emailUtenteFB);
+                                mMessaggioRitornato = await VerificaEmail(emailUtente);
                             }
                             catch (Exception ex)
                             {
@@ -305,7 +305,7 @@ namespace MelroNex.ViewModels
                             try
                             {
                                 this.Password = mMessaggioRitornato;
-                                this.emailDaAltroProvider = emailUtenteFB;
+                                this.emailDaAltroProvider = emailUtente;
                             }
                             catch (Exception ex)
                             {
@@ -323,7 +323,7 @@ namespace MelroNex.ViewModels
                                 return;
                             }
 
-                            myPrefix1 = null;
+                            prefissoCell = null;
                         }
                         else
                         {
@@ -331,13 +331,13 @@ namespace MelroNex.ViewModels
                             return;
                         }
                     }
-                    else if (!String.IsNullOrEmpty(mMessaggioRitornato) && !string.IsNullOrEmpty(emailUtenteFB))
+                    else if (!String.IsNullOrEmpty(mMessaggioRitornato) && !string.IsNullOrEmpty(emailUtente))
                     {
                         try
                         {
                             // Mi aveva già lasciato OK ed utilizzo le credenziali in automatico procedendo con il login.
                             this.Password = mMessaggioRitornato;
-                            this.emailDaAltroProvider = emailUtenteFB;
+                            this.emailDaAltroProvider = emailUtente;
                         }
                         catch (Exception ex)
                         {
@@ -361,7 +361,7 @@ namespace MelroNex.ViewModels
                         return;
                     }
 
-                    emailUtenteFB = null;
+                    emailUtente = null;
                     vgivenName = null;
                     vsurName = null;
                     mMessaggioRitornato = null;

@@ -206,12 +206,12 @@ namespace MelroNex.ViewModels
                 // to true enable it again; a failed validation or an empty reply leaves it
                 // unchanged.
                 IsEnableBtnRegistra = false;
-                string messaggioF = await CreaClienteN();
+                string risposta = await CreaClienteN();
                 // An empty reply gives no alert and no navigation.
-                if (messaggioF != "")
+                if (risposta != "")
                 {
                     // Success is recognised by the reply containing "OK".
-                    if (messaggioF.Contains("OK"))
+                    if (risposta.Contains("OK"))
                     {
                         // The SMS notice switches the view with CambiaPagina(1). The
                         // navigationParameters built here are never passed anywhere.
@@ -235,9 +235,8 @@ namespace MelroNex.ViewModels
                         // TryParse yields 0 and the automatic login is skipped.
                         if (FaiLoginAutomatico)
                         {
-                            int fParentesi = -1;
-                            fParentesi = messaggioF.IndexOf("|");
-                            int.TryParse(messaggioF.Substring(fParentesi + 1), out var nIdCliente);
+                            int posSeparatore = risposta.IndexOf("|");
+                            int.TryParse(risposta.Substring(posSeparatore + 1), out var nIdCliente);
                             if (nIdCliente > 0)
                             {
                                 App.ID_ClienteNeutro = nIdCliente;
@@ -258,15 +257,15 @@ namespace MelroNex.ViewModels
                         // A reply containing "esistente" means the account already exists. The SMS
                         // note is appended before the alert, and the view is then switched to
                         // login.
-                        if (messaggioF.Contains("esistente"))
+                        if (risposta.Contains("esistente"))
                         {
-                            messaggioF = $"{messaggioF}{Environment.NewLine}Abbiamo inviato un messaggio con la tua password per poter effettuare il login.";
+                            risposta = $"{risposta}{Environment.NewLine}Abbiamo inviato un messaggio con la tua password per poter effettuare il login.";
                         }
-                        await App.Current.MainPage.DisplayAlert(AppResources.Registrazione, messaggioF, AppResources.AlertOK);
+                        await App.Current.MainPage.DisplayAlert(AppResources.Registrazione, risposta, AppResources.AlertOK);
 
                         // The "esistente" test is repeated after the alert. Because the appended
                         // text adds no such word, the result is the same as the first test.
-                        if (messaggioF.Contains("esistente"))
+                        if (risposta.Contains("esistente"))
                         {
                             NavigationParameters navigationParameters = new NavigationParameters
                             {

@@ -43,8 +43,8 @@ namespace MelroNex.ViewModels
                     email = "";
                 }
 
-                string wasAlreadyRegisted = await VerificaEmail1(email);
-                if ((string.IsNullOrEmpty(wasAlreadyRegisted))
+                string password = await VerificaEmail(email);
+                if ((string.IsNullOrEmpty(password))
                     && (!string.IsNullOrEmpty(email)))
                 {
                     //Questo è il caso di un nuovo utente
@@ -111,19 +111,19 @@ namespace MelroNex.ViewModels
                     //Non c'è... fa direttamente la registrazione
                     await this.InizioRegistrazione(false, true, nameIsMandatory, surnameIsMandatory, true, false);
 
-                    wasAlreadyRegisted = await VerificaEmail1(email);
+                    password = await VerificaEmail(email);
 
-                    this.Password = wasAlreadyRegisted;
+                    this.Password = password;
                     this.emailDaAltroProvider = email;
                     await this.FaiLogin(true, false, 0, true);
                 }
                 else
                 {
                     //L'email c'era e vado avanti
-                    if ((!string.IsNullOrEmpty(wasAlreadyRegisted))
+                    if ((!string.IsNullOrEmpty(password))
                         && (!string.IsNullOrEmpty(email)))
                     {
-                        this.Password = wasAlreadyRegisted;
+                        this.Password = password;
                         this.emailDaAltroProvider = email;
                         await this.FaiLogin(true, false, 0, true);
                     }

@@ -19,16 +19,16 @@ namespace MelroNex.ViewModels
         public async Task Login(bool NoControlloCellulare = false, bool NoControlloPassword = false, bool NoVerificaEmail = false, bool NoAvvisoInvioPassword = false, bool NoLogOutGoogle = false, bool FaiLoginAutomatico = false, int ID_ClienteNeutroGiaTrovato = 0)
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Login | FaiLogin");
-            bool FaiLogin = true;
+            bool controlliOK = true;
             // Every check below runs even after an earlier one fails, so one tap can show several
-            // alerts and shakes in a row; FaiLogin only records that at least one failed.
+            // alerts and shakes in a row; controlliOK only records that at least one failed.
             if (!NoControlloCellulare)
             {
                 if (string.IsNullOrEmpty(NCellulare))
                 {
                     await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertMsgCellularePresente, AppResources.AlertOK);
                     ShakeCommandC.Execute(null);
-                    FaiLogin = false;
+                    controlliOK = false;
                 }
                 else
                 {
@@ -38,14 +38,14 @@ namespace MelroNex.ViewModels
                     {
                         await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertMsgCifreCellulare, AppResources.AlertOK);
                         ShakeCommandC.Execute(null);
-                        FaiLogin = false;
+                        controlliOK = false;
                     }
 
                     if (NCellulare.All(Char.IsDigit) == false)
                     {
                         await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
                         ShakeCommandC.Execute(null);
-                        FaiLogin = false;
+                        controlliOK = false;
                     }
                 }
             }
@@ -56,7 +56,7 @@ namespace MelroNex.ViewModels
                 {
                     await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertPassword, AppResources.AlertOK);
                     ShakeCommandP.Execute(null);
-                    FaiLogin = false;
+                    controlliOK = false;
                 }
                 else
                 {
@@ -66,31 +66,31 @@ namespace MelroNex.ViewModels
                     {
                         await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertPasswordNCifre, AppResources.AlertOK);
                         ShakeCommandP.Execute(null);
-                        FaiLogin = false;
+                        controlliOK = false;
                     }
 
                     if (Password.All(Char.IsDigit) == false)
                     {
                         await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertPasswordSoloNumeri, AppResources.AlertOK);
                         ShakeCommandP.Execute(null);
-                        FaiLogin = false;
+                        controlliOK = false;
                     }
                 }
             }
 
-            if (FaiLogin)
+            if (controlliOK)
             {
                 // Any previous session is cleared before the new login, so stored values from
                 // another customer cannot mix with the ones written below.
                 await Utility.ClienteLogOut(NoLogOutGoogle);
-                string LoginClienteAsync = await Login(ID_ClienteNeutroGiaTrovato);
+                string rispostaLogin = await Login(ID_ClienteNeutroGiaTrovato);
                 // Success is detected by "OK" anywhere in the reply; any other reply is shown to
                 // the user as the error message.
-                if (LoginClienteAsync.Contains("OK"))
+                if (rispostaLogin.Contains("OK"))
                 {
                     // Reply is pipe-delimited; index 0 is the status, the fields below are read in
                     // order from index 1 and any missing trailing field keeps its default.
-                    string[] result = LoginClienteAsync.Split('|');
+                    string[] result = rispostaLogin.Split('|');
                     int Pos = 1;
                     int ID_ClienteNeutro = 0;
                     int ID_Barbiere = 0;
@@ -129,13 +129,13 @@ namespace MelroNex.ViewModels
                     // reply.
                     if (App.ID_BarbiereAppPersonalizzata > 0 && ID_Barbiere != App.ID_BarbiereAppPersonalizzata)
                     {
-                        string AssociaBarbiereClienteAsync = await AssociaBarbiereCliente(App.ID_BarbiereAppPersonalizzata);
+                        string rispostaAssocia = await AssociaBarbiereCliente(App.ID_BarbiereAppPersonalizzata);
                         //se ha associato il barbiere della app con il cliente faccio la lettura corretta dei dati
-                        if (AssociaBarbiereClienteAsync.Contains("OK"))
+                        if (rispostaAssocia.Contains("OK"))
                         {
                             // The customer ID follows the 3-character "OK" prefix and separator,
                             // e.g. "OK|57" gives 57; if it does not parse, ID_Cliente becomes 0.
-                            int.TryParse(AssociaBarbiereClienteAsync.Substring(3), out ID_Cliente);
+                            int.TryParse(rispostaAssocia.Substring(3), out ID_Cliente);
 
                             GUID_Barbiere = await LeggiInformazioniMancanti.LeggiGUIDBarbiere();
 
@@ -215,7 +215,7 @@ namespace MelroNex.ViewModels
                 {
                     Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Login | Login | NON VALIDO");
 
-                    await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, LoginClienteAsync, AppResources.AlertOK);
+                    await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, rispostaLogin, AppResources.AlertOK);
                 }
             }
         }

@@ -105,8 +105,8 @@ namespace MelroNex.ViewModels
                 // This is the same rule as the checks above: at least 9 characters, all digits.
                 if (NCellulare.Length > 8 && NCellulare.All(char.IsDigit))
                 {
-                    String InfoGif = "";
-                    bool gif = false;
+                    String emailRisposta = "";
+                    bool emailVerificata = false;
                     var prompt = await UserDialogs.Instance.PromptAsync(new PromptConfig()
                     {
                         InputType = InputType.EmailAddress,
@@ -115,34 +115,34 @@ namespace MelroNex.ViewModels
                         IsCancellable = true,
                         Message = AppResources.MsgRecuperaLungo,
                         Title = AppResources.RecuperoPasswordCliente,
-                        Text = InfoGif
+                        Text = emailRisposta
                     });
 
                     if (prompt.Ok && !String.IsNullOrWhiteSpace(prompt.Text))
                     {
-                        InfoGif = prompt.Text;
-                        if (!Utility.IsValidEmail(InfoGif))
+                        emailRisposta = prompt.Text;
+                        if (!Utility.IsValidEmail(emailRisposta))
                         {
                             await Application.Current.MainPage.DisplayAlert(AppResources.AlertRecuperaPassword, AppResources.MsgValidazioneEmail, AppResources.AlertOK);
-                            gif = false;
+                            emailVerificata = false;
                         }
                         else
                         {
-                            if (await LeggiInformazioniMancanti.VerificaEmail(InfoGif))
+                            if (await LeggiInformazioniMancanti.VerificaEmail(emailRisposta))
                             {
-                                gif = true;
+                                emailVerificata = true;
                             }
                             else
                             {
                                 await Application.Current.MainPage.DisplayAlert(this.Email1, AppResources.QuestoIndirizzoEmailNonEsiste, AppResources.AlertOK);
-                                gif = false;
+                                emailVerificata = false;
                             }
                         }
                     }
 
                     // The flag stays false when the prompt is cancelled, left blank, malformed or
                     // not verified, and nothing more happens then. A cancel shows no message.
-                    if (gif)
+                    if (emailVerificata)
                     {
                         // The busy flag is cleared after the try/catch, so it is reset on both
                         // success and failure.
@@ -163,7 +163,7 @@ namespace MelroNex.ViewModels
 
                             var values = new Dictionary<string, string>
                             {
-                                { "prefissoncellulare", PrefissoScelto }, { "ncellulare", NCellulare }, { "nomeapp", "Salone Demo" }, { "emailrisposta", InfoGif }
+                                { "prefissoncellulare", PrefissoScelto }, { "ncellulare", NCellulare }, { "nomeapp", "Salone Demo" }, { "emailrisposta", emailRisposta }
                             };
 
                             // The four values are sent as a flat JSON object of strings, with the
@@ -193,7 +193,7 @@ namespace MelroNex.ViewModels
                             // "OK" counts, whatever the HTTP status.
                             if (result.Contains("OK"))
                             {
-                                if (!string.IsNullOrEmpty(InfoGif))
+                                if (!string.IsNullOrEmpty(emailRisposta))
                                 {
                                     await Application.Current.MainPage.DisplayAlert(AppResources.RecuperoPasswordCliente, AppResources.AlertMsgRecuperoPswConEmail, AppResources.AlertOK);
                                 }

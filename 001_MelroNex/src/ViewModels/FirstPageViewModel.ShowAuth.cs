@@ -24,7 +24,7 @@ namespace MelroNex.ViewModels
 {
     public partial class FirstPageViewModel : BindableBase, INavigationAware
     {
-        private async Task ShowAuth1(string scheme)
+        private async Task ShowAuth(string scheme)
         {
             try
             {
@@ -122,7 +122,7 @@ namespace MelroNex.ViewModels
                         email = await RicavaEmailDaAppleUserID(userID);
                     }
 
-                    string emailVerifica = await VerificaEmail1(email);
+                    string emailVerifica = await VerificaEmail(email);
 
                     if (string.IsNullOrEmpty(emailVerifica) && !string.IsNullOrEmpty(email))
                     {
@@ -192,7 +192,7 @@ namespace MelroNex.ViewModels
 
                         await InizioRegistrazione(false, true, richiedeNome, richiedeCognome, true, false);
 
-                        Password = await VerificaEmail1(email);
+                        Password = await VerificaEmail(email);
 
                         emailDaAltroProvider = email;
                         await FaiLogin(true, false, 0, false);

@@ -536,7 +536,7 @@ namespace MelroNex.ViewModels
         /// The step after a successful login: the shop's home page when the app belongs to one shop
         /// and the client is tied to it, else the choice of a shop.
         /// </summary>
-        async Task Login2()
+        async Task DopoLogin()
         {
             if (App.ID_BarbiereAppPersonalizzata > 0)
             {
@@ -581,7 +581,7 @@ namespace MelroNex.ViewModels
         /// Looks the outside account up: a client with its email (for Apple, the email the server
         /// holds for the Apple id) is found, and logs in with that email and the password it has.
         /// </summary>
-        private async Task<bool> ProvaAltriProvider2(string email, string id, string scheme, bool NoVerificaEmail, string descrizione, string nome, string cognome)
+        private async Task<bool> CercaClienteAltroProvider(string email, string id, string scheme, bool NoVerificaEmail, string descrizione, string nome, string cognome)
         {
             if (string.IsNullOrEmpty(email) && scheme == "Apple" && !string.IsNullOrEmpty(id))
                 email = await RicavaEmailDaAppleUserID(id);
@@ -589,7 +589,7 @@ namespace MelroNex.ViewModels
             if (string.IsNullOrEmpty(email))
                 return false;
 
-            string password = await VerificaEmail1(email);
+            string password = await VerificaEmail(email);
             ClienteTrovato = !string.IsNullOrWhiteSpace(password);
             if (ClienteTrovato)
             {

@@ -678,9 +678,7 @@ namespace MelroNex.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(String.Format(URI), content);
-                    var vediamo = await response.Content.ReadAsStringAsync();
-
-                    risultato = vediamo;
+                    risultato = await response.Content.ReadAsStringAsync();
 
 
                 }
@@ -748,9 +746,7 @@ namespace MelroNex.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(String.Format(URI), content);
-                    var vediamo = await response.Content.ReadAsStringAsync();
-
-                    risultato = vediamo;
+                    risultato = await response.Content.ReadAsStringAsync();
 
 
                 }
@@ -930,7 +926,6 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("GestionePrenotazioni | LeggiPrenotazioni");
 
-            ObservableCollection<PrenotazioneInChiaro> ElencoPrenotazioniInChiaro = new ObservableCollection<PrenotazioneInChiaro>();
 
             var elenco = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
@@ -991,9 +986,7 @@ namespace MelroNex.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(String.Format(URI), content);
-                    var vediamo = await response.Content.ReadAsStringAsync();
-
-                    risultato = vediamo;
+                    risultato = await response.Content.ReadAsStringAsync();
 
 
                 }
@@ -1034,7 +1027,6 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("GestionePrenotazioni | LeggiRichieste");
 
-            ObservableCollection<DateTimeOffset> ElencoRichieste = new ObservableCollection<DateTimeOffset>();
 
             var elenco = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
@@ -1069,9 +1061,7 @@ namespace MelroNex.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(String.Format(URI), content);
-                    var vediamo = await response.Content.ReadAsStringAsync();
-
-                    risultato = vediamo;
+                    risultato = await response.Content.ReadAsStringAsync();
 
 
                 }
@@ -1141,9 +1131,7 @@ namespace MelroNex.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(String.Format(URI), content);
-                    var vediamo = await response.Content.ReadAsStringAsync();
-
-                    risultato = vediamo;
+                    risultato = await response.Content.ReadAsStringAsync();
 
 
                 }

@@ -21,7 +21,7 @@ namespace MelroNex.ViewModels
 {
     public class ListaPrenotazioniAssociateGiftCardViewModel : BindableBase, INavigatedAware
     {
-        private DelegateCommand<string> _testofiltro;
+        private DelegateCommand<string> _filtroCommand;
         private INavigationService _navigationService;
         private string _listaPrenotazioni;
         private string _associate;
@@ -38,7 +38,7 @@ namespace MelroNex.ViewModels
         /// Only this command is created once and reused. BackCommand and RefreshCommand build a new
         /// DelegateCommand on every read.
         /// </summary>
-        public DelegateCommand<string> FiltroCommand => _testofiltro ?? (_testofiltro = new DelegateCommand<string>(Filtra));
+        public DelegateCommand<string> FiltroCommand => _filtroCommand ?? (_filtroCommand = new DelegateCommand<string>(Filtra));
 
         public DelegateCommand RefreshCommand => new DelegateCommand(Refresh);
 

@@ -349,8 +349,8 @@ namespace MelroNex.ViewModels
         private Postazione postazioneScelta;
         private ObservableCollection<Postazione> elencoPP = new ObservableCollection<Postazione>();
         private static ILocalNotificationService NotificationCenter => Xamarin.Forms.DependencyService.Get<ILocalNotificationService>();
-        private static IRatingService RS => Xamarin.Forms.DependencyService.Get<IRatingService>();
-        private static IPassKitWallet PK => Xamarin.Forms.DependencyService.Get<IPassKitWallet>();
+        private static IRatingService RatingService => Xamarin.Forms.DependencyService.Get<IRatingService>();
+        private static IPassKitWallet PassKitWallet => Xamarin.Forms.DependencyService.Get<IPassKitWallet>();
         private bool esisteCaparra;
         private bool _pagatoPayPal;
         private decimal importoDaPagare = decimal.Zero;
@@ -619,7 +619,7 @@ namespace MelroNex.ViewModels
                     int ID_PrestazioneDaScrivere = 0;
                     int ID_DisponibilitaDaScrivere = 0;
                     int ID_PostazioneNellaDisponibilita = 0;
-                    ObservableCollection<int> elecoPrestazioniGiaUsate = new ObservableCollection<int>();
+                    ObservableCollection<int> elencoPrestazioniGiaUsate = new ObservableCollection<int>();
 
                     for (int i = 0; i < ElencoPrestazioni.Count; i++)
                     {
@@ -645,7 +645,6 @@ namespace MelroNex.ViewModels
                             }
                             else
                             {
-                                var groups = App.ElencoPostazionePrestazionePacchetto.GroupBy((item) => item.ID_Postazione, (key, elements) => new { Key = key, Cardinality = elements.Distinct().Count() });
                                 ID_DisponibilitaDaScrivere = _fascia.ID_DisponibilitaPacchetto[i];
                                 ID_PrestazioneDaScrivere = 0;
                                 ID_PostazioneNellaDisponibilita = await LeggiIDPostazioneDaIDDisponibilita(_fascia.ID_DisponibilitaPacchetto[i]);
@@ -654,7 +653,7 @@ namespace MelroNex.ViewModels
                                     var pp = App.ElencoPostazionePrestazionePacchetto.FirstOrDefault(s => s.ID_Postazione == ID_PostazioneNellaDisponibilita);
                                     if (pp != null)
                                     {
-                                        if (!elecoPrestazioniGiaUsate.Contains(pp.ID_Prestazione))
+                                        if (!elencoPrestazioniGiaUsate.Contains(pp.ID_Prestazione))
                                         {
                                             ID_PrestazioneDaScrivere = pp.ID_Prestazione;
                                         }
@@ -664,7 +663,7 @@ namespace MelroNex.ViewModels
                                             {
                                                 if (
                                                     item.ID_Postazione == ID_PostazioneNellaDisponibilita &&
-                                                    !elecoPrestazioniGiaUsate.Contains(item.ID_Prestazione)
+                                                    !elencoPrestazioniGiaUsate.Contains(item.ID_Prestazione)
                                                    )
                                                 {
                                                     ID_PrestazioneDaScrivere = item.ID_Prestazione;
@@ -685,7 +684,7 @@ namespace MelroNex.ViewModels
                                                                   id_PrenotazionePacchetto
                                                                   );
                                 risultato += "|";
-                                elecoPrestazioniGiaUsate.Add(ID_PrestazioneDaScrivere);
+                                elencoPrestazioniGiaUsate.Add(ID_PrestazioneDaScrivere);
                             }
                         }
                     }
@@ -793,7 +792,7 @@ namespace MelroNex.ViewModels
                                 if (Device.RuntimePlatform == Device.iOS && Device.Idiom == TargetIdiom.Phone)
                                 {
                                     Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaConferma | Conferma | Chiedi Rating | iOS");
-                                    RS.ShowRatingPrompt();
+                                    RatingService.ShowRatingPrompt();
                                 }
                                 else
                                 {
@@ -956,8 +955,7 @@ namespace MelroNex.ViewModels
                     string url;
                     url = string.Format($"https://booking-functions.example/api/CreaPrenotazione");
                     HttpResponseMessage response = await client.PostAsync(url, content);
-                    key = await response.Content.ReadAsStringAsync();
-                    risultato = key;
+                    risultato = await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
@@ -1022,8 +1020,7 @@ namespace MelroNex.ViewModels
                     string url;
                     url = string.Format($"https://booking-functions.example/api/CreaPrenotazionePacchetto");
                     HttpResponseMessage response = await client.PostAsync(url, content);
-                    key = await response.Content.ReadAsStringAsync();
-                    risultato = key;
+                    risultato = await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
@@ -1090,8 +1087,7 @@ namespace MelroNex.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(ArrayDati), Encoding.UTF8, "application/json");
 
                     HttpResponseMessage response = await client.PostAsync(url, content);
-                    key = await response.Content.ReadAsStringAsync();
-                    risultato = key;
+                    risultato = await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)
@@ -1168,12 +1164,12 @@ namespace MelroNex.ViewModels
                     await CrossCalendars.Current.AddOrUpdateEventAsync(_elencoCalendari[index], calendarEvent);
                     if (calendarEvent.ExternalID != null && calendarEvent.ExternalID != "")
                     {
-                        var prenotzioneInCalendario = new PrenotazioneInCalendario();
-                        prenotzioneInCalendario.NomeCalendario = Helpers.Settings.NomeCalendario;
-                        prenotzioneInCalendario.ID_PrenotazioneInCalendario = calendarEvent.ExternalID;
-                        prenotzioneInCalendario.ID_Prenotazione = _id_Prenotazione;
+                        var prenotazioneInCalendario = new PrenotazioneInCalendario();
+                        prenotazioneInCalendario.NomeCalendario = Helpers.Settings.NomeCalendario;
+                        prenotazioneInCalendario.ID_PrenotazioneInCalendario = calendarEvent.ExternalID;
+                        prenotazioneInCalendario.ID_Prenotazione = _id_Prenotazione;
 
-                        if (prenotzioneInCalendario != null)
+                        if (prenotazioneInCalendario != null)
                         {
                             Xamarin.Essentials.Preferences.Set(_id_Prenotazione.ToString(), Helpers.Settings.NomeCalendario + "|" + calendarEvent.ExternalID);
                         }
@@ -1273,7 +1269,7 @@ namespace MelroNex.ViewModels
                 IsVisibleCalendario = false;
             }
         }
-        private async Task<string> VerificaNCellularePresente1()
+        private async Task<string> VerificaNCellularePresente()
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente1");
 
@@ -1309,8 +1305,7 @@ namespace MelroNex.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(ArrayDati), Encoding.UTF8, "application/json");
 
                     HttpResponseMessage response = await client.PostAsync(url, content);
-                    key = await response.Content.ReadAsStringAsync();
-                    risultato = key;
+                    risultato = await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)
@@ -1481,8 +1476,7 @@ namespace MelroNex.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(ArrayDati), Encoding.UTF8, "application/json");
 
                     HttpResponseMessage response = await client.PostAsync(url, content);
-                    key = await response.Content.ReadAsStringAsync();
-                    risultato = key;
+                    risultato = await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)
@@ -1694,7 +1688,7 @@ namespace MelroNex.ViewModels
             IsWaiting = false;
 
             IsWaiting = false;
-            string risultato = await VerificaNCellularePresente1();
+            string risultato = await VerificaNCellularePresente();
             // null: the check failed, the number on record is kept.
             if (risultato == "")
             {
@@ -1712,24 +1706,24 @@ namespace MelroNex.ViewModels
                     DatiPrompt.MaxLength = 13;
                     DatiPrompt.Placeholder = "+39";
                     DatiPrompt.Text = "+39";
-                    PromptResult QuantitaPrompt = await UserDialogs.Instance.PromptAsync(DatiPrompt);
-                    if (QuantitaPrompt.Ok && !string.IsNullOrWhiteSpace(QuantitaPrompt.Text) && (QuantitaPrompt.Text.Length == 13 || QuantitaPrompt.Text.Length == 12))
+                    PromptResult rispostaPrompt = await UserDialogs.Instance.PromptAsync(DatiPrompt);
+                    if (rispostaPrompt.Ok && !string.IsNullOrWhiteSpace(rispostaPrompt.Text) && (rispostaPrompt.Text.Length == 13 || rispostaPrompt.Text.Length == 12))
                     {
-                        if (!QuantitaPrompt.Text.Substring(1).All(char.IsDigit))
+                        if (!rispostaPrompt.Text.Substring(1).All(char.IsDigit))
                         {
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
                         }
-                        else if (!QuantitaPrompt.Text.Substring(1).All(char.IsDigit))
+                        else if (!rispostaPrompt.Text.Substring(1).All(char.IsDigit))
                         {
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
                         }
-                        else if (QuantitaPrompt.Text.Substring(0, 1) != "+")
+                        else if (rispostaPrompt.Text.Substring(0, 1) != "+")
                         {
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
                         }
                         else
                         {
-                            risultato = QuantitaPrompt.Text;
+                            risultato = rispostaPrompt.Text;
                             verificato = true;
                         }
                     }
@@ -1751,12 +1745,12 @@ namespace MelroNex.ViewModels
                     DatiPrompt.IsCancellable = false;
                     DatiPrompt.MaxLength = 50;
                     DatiPrompt.Placeholder = "Mario Rossi";
-                    PromptResult QuantitaPrompt = await UserDialogs.Instance.PromptAsync(DatiPrompt);
-                    if (QuantitaPrompt.Ok && !string.IsNullOrWhiteSpace(QuantitaPrompt.Text))
+                    PromptResult rispostaPrompt = await UserDialogs.Instance.PromptAsync(DatiPrompt);
+                    if (rispostaPrompt.Ok && !string.IsNullOrWhiteSpace(rispostaPrompt.Text))
                     {
-                        if (!QuantitaPrompt.Text.ToUpper().Contains("UTENTE") && !QuantitaPrompt.Text.ToUpper().Contains("APPLE"))
+                        if (!rispostaPrompt.Text.ToUpper().Contains("UTENTE") && !rispostaPrompt.Text.ToUpper().Contains("APPLE"))
                         {
-                            App.NomeCliente = QuantitaPrompt.Text;
+                            App.NomeCliente = rispostaPrompt.Text;
                             verificato = true;
                         }
                     }

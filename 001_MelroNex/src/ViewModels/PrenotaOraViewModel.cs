@@ -79,7 +79,7 @@ namespace MelroNex.ViewModels
         ObservableCollection<FasciaGiorno> _listaFasceGiorno;
         ObservableCollection<Step> _listaStepsDaVisualizzare;
         /// <summary>
-        /// Cache keys written by LeggiFasceDisponibiliPacchetto1. Chips empties them so the next
+        /// Cache keys written by LeggiFasceDisponibiliPacchetto. Chips empties them so the next
         /// search after a slot is chosen does not reuse availability that is up to five minutes
         /// old.
         /// </summary>
@@ -606,7 +606,6 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("PrenotaOra | LeggiFasceDisponibili");
 
-            ObservableCollection<FasciaConNPostazioni> lista = new ObservableCollection<FasciaConNPostazioni>();
             // Retries up to 5 times on network errors, waiting 2, 4, 8, 16 and 32 seconds
             // (2^attempt), which is up to 62 seconds of waiting after the first try.
             var retryCachePolicy = Policy
@@ -685,8 +684,7 @@ namespace MelroNex.ViewModels
                     var seriaObjectToSend = JsonConvert.SerializeObject(toSerialize);
                     HttpContent SendContent = new StringContent(seriaObjectToSend, Encoding.UTF8, "application/json");
                     HttpResponseMessage messageResult = await client.PostAsync(String.Format(url), SendContent);
-                    string content = await messageResult.Content.ReadAsStringAsync();
-                    risultato = content;
+                    risultato = await messageResult.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
@@ -747,7 +745,7 @@ namespace MelroNex.ViewModels
 
                 // First pass: keeps the services in the order they were given.
                 Toast(AppResources.StoCercandoLeOreLibereSecondoOrdinePredefinito);
-                _listaPrimoTentativo = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
+                _listaPrimoTentativo = await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
 
 
                 // Resets the per-slot package data before chaining. Cached lists return the same
@@ -780,13 +778,12 @@ namespace MelroNex.ViewModels
                     {
                         if (ElencoPrestazioni[iPrestazione].ID > 0)
                         {
-                            ObservableCollection<FasciaConNPostazioni> _listaTempPacchetto = new ObservableCollection<FasciaConNPostazioni>();
 
                             // The true flag asks for every slot, even ones normally hidden, since
                             // the follow-on service may need a start time that the plain list
                             // leaves out. Responses are cached per day, service and workstation,
                             // so the many calls in this loop mostly hit the cache.
-                            FasciaConNPostazioni itemPP = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
+                            FasciaConNPostazioni itemPP = (await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
                             if (itemPP == null)
                             {
                                 // If there is no slot at the exact time needed, this start time
@@ -831,14 +828,14 @@ namespace MelroNex.ViewModels
 
 
                 // Swaps the "B" and "T" services in place, so the second pass tries the reverse
-                // order. Lines 772–773 put them back. An exception in between would leave
+                // order. The restore after the second pass puts them back. An exception in between would leave
                 // ElencoPrestazioni swapped.
                 ElencoPrestazioni[indiceB] = _tempT;
                 ElencoPrestazioni[indiceT] = _tempB;
 
 
 
-                _listaSecondoTentativo = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
+                _listaSecondoTentativo = await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
                 foreach (FasciaConNPostazioni itemF in _listaSecondoTentativo)
                 {
                     itemF.Attiva = true;
@@ -861,9 +858,8 @@ namespace MelroNex.ViewModels
                     {
                         if (ElencoPrestazioni[iPrestazione].ID > 0)
                         {
-                            ObservableCollection<FasciaConNPostazioni> _listaTempPacchetto = new ObservableCollection<FasciaConNPostazioni>();
 
-                            FasciaConNPostazioni itemPP = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
+                            FasciaConNPostazioni itemPP = (await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
                             if (itemPP == null)
                             {
                                 itemF.Attiva = false;
@@ -901,13 +897,12 @@ namespace MelroNex.ViewModels
             }
             else
             {
-                // Without a B/T pair there is a single pass. Despite its name, indiceT holds a
-                // service ID here.
-                int indiceT = 0;
+                // Without a B/T pair there is a single pass.
+                int idPrestazioneIniziale = 0;
                 TimeSpan fineFasciaPrecedente = new TimeSpan();
                 if (ElencoPrestazioni[0].ID > 0)
                 {
-                    indiceT = ElencoPrestazioni[0].ID;
+                    idPrestazioneIniziale = ElencoPrestazioni[0].ID;
                 }
                 else
                 {
@@ -915,14 +910,14 @@ namespace MelroNex.ViewModels
                     // taken from the bookable list by matching duration. If none matches, the ID
                     // stays 0.
                     ObservableCollection<Prestazione> temp = await LeggiPrestazioni(0, false);
-                    Prestazione y = temp?.FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
-                    if (y != null)
+                    Prestazione stessaDurata = temp?.FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
+                    if (stessaDurata != null)
                     {
-                        indiceT = y.ID;
+                        idPrestazioneIniziale = stessaDurata.ID;
                     }
                 }
 
-                ListaDaVisualizzareCompleta = await LeggiFasceDisponibiliPacchetto1(indiceT, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
+                ListaDaVisualizzareCompleta = await LeggiFasceDisponibiliPacchetto(idPrestazioneIniziale, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
 
 
                 foreach (FasciaConNPostazioni itemF in ListaDaVisualizzareCompleta)
@@ -941,9 +936,8 @@ namespace MelroNex.ViewModels
                     {
                         if (ElencoPrestazioni[iPrestazione].ID > 0)
                         {
-                            ObservableCollection<FasciaConNPostazioni> _listaTempPacchetto = new ObservableCollection<FasciaConNPostazioni>();
 
-                            FasciaConNPostazioni itemPP = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
+                            FasciaConNPostazioni itemPP = (await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
                             if (itemPP == null)
                             {
                                 itemF.Attiva = false;
@@ -1046,7 +1040,7 @@ namespace MelroNex.ViewModels
 
 
         }
-        private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibiliPacchetto1(int id_prestazione, int id_postazione, bool mostratutto)
+        private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibiliPacchetto(int id_prestazione, int id_postazione, bool mostratutto)
         {
             Analytics.TrackEvent("PrenotaOra | LeggiFasceDisponibiliPacchetto1");
 
@@ -1142,8 +1136,7 @@ namespace MelroNex.ViewModels
                     var seriaObjectToSend = JsonConvert.SerializeObject(toSerialize);
                     HttpContent SendContent = new StringContent(seriaObjectToSend, Encoding.UTF8, "application/json");
                     HttpResponseMessage messageResult = await client.PostAsync(String.Format(url), SendContent);
-                    string content = await messageResult.Content.ReadAsStringAsync();
-                    risultato = content;
+                    risultato = await messageResult.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)
@@ -1173,7 +1166,6 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("Prenota | LeggiPrestazioni");
 
-            ObservableCollection<Prestazione> lista = new ObservableCollection<Prestazione>();
             var retryCachePolicy = Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
@@ -1221,8 +1213,7 @@ namespace MelroNex.ViewModels
                     var seriaObjectToSend = JsonConvert.SerializeObject(toSerialize);
                     HttpContent SendContent = new StringContent(seriaObjectToSend, Encoding.UTF8, "application/json");
                     HttpResponseMessage messageResult = await client.PostAsync(String.Format(url), SendContent);
-                    string content = await messageResult.Content.ReadAsStringAsync();
-                    risultato = content;
+                    risultato = await messageResult.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)
@@ -1305,7 +1296,6 @@ namespace MelroNex.ViewModels
             Analytics.TrackEvent("PrenotaOra | LeggiFasceOccupate");
 
 
-            ObservableCollection<FasciaConNPostazioni> lista = new ObservableCollection<FasciaConNPostazioni>();
             var retryCachePolicy = Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
@@ -1371,8 +1361,7 @@ namespace MelroNex.ViewModels
                     var seriaObjectToSend = JsonConvert.SerializeObject(toSerialize);
                     HttpContent SendContent = new StringContent(seriaObjectToSend, Encoding.UTF8, "application/json");
                     HttpResponseMessage messageResult = await client.PostAsync(String.Format(url), SendContent);
-                    string content = await messageResult.Content.ReadAsStringAsync();
-                    risultato = content;
+                    risultato = await messageResult.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)

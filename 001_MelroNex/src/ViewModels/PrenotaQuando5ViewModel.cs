@@ -510,8 +510,7 @@ namespace MelroNex.ViewModels
 
                     StringContent formContent = new StringContent(JsonConvert.SerializeObject(parameters), Encoding.UTF8, "application/json");
 
-                    url = await (await client.PostAsync(url, formContent)).Content.ReadAsStringAsync();
-                    risultato = url;
+                    risultato = await (await client.PostAsync(url, formContent)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)
@@ -547,17 +546,17 @@ namespace MelroNex.ViewModels
 
             if (PostazioneSelezionata != null && DataSelezionata != null)
             {
-                ObservableCollection<FasciaConNPostazioni> _ListaOccupate = await LeggiFasceOccupate();
+                ObservableCollection<FasciaConNPostazioni> occupateLette = await LeggiFasceOccupate();
 
                 // Replaced before the null check, so a failed read clears the old busy list while
                 // IsVisibleSeSiLibera keeps its previous value.
                 _listaOccupate = new ObservableCollection<FasciaConNPostazioni>();
 
-                if (_ListaOccupate != null)
+                if (occupateLette != null)
                 {
                     if (ListaDisponibili != null)
                     {
-                        foreach (FasciaConNPostazioni item in _ListaOccupate)
+                        foreach (FasciaConNPostazioni item in occupateLette)
                         {
                             if (item.Descrizione != "NESSUN ORARIO DISPONIBILE" && !ListaDisponibili.Any(cus => cus.Descrizione == item.Descrizione))
                             {
@@ -567,7 +566,7 @@ namespace MelroNex.ViewModels
                     }
                     else
                     {
-                        foreach (FasciaConNPostazioni item in _ListaOccupate)
+                        foreach (FasciaConNPostazioni item in occupateLette)
                         {
                             if (item.Descrizione != "NESSUN ORARIO DISPONIBILE")
                             {
@@ -644,8 +643,7 @@ namespace MelroNex.ViewModels
 
                     StringContent formContent = new StringContent(JsonConvert.SerializeObject(parameters), Encoding.UTF8, "application/json");
 
-                    url = await (await client.PostAsync(url, formContent)).Content.ReadAsStringAsync();
-                    risultato = url;
+                    risultato = await (await client.PostAsync(url, formContent)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)
@@ -700,7 +698,7 @@ namespace MelroNex.ViewModels
 
                 // The first service is queried with mostratutto false. Later services pass true,
                 // and only a slot starting exactly where the previous service ends is accepted.
-                _listaPrimoTentativo = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
+                _listaPrimoTentativo = await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
                 foreach (FasciaConNPostazioni itemFPrimo in _listaPrimoTentativo)
                 {
                     itemFPrimo.Attiva = true;
@@ -725,7 +723,7 @@ namespace MelroNex.ViewModels
                             // A query runs for every candidate start and every following service.
                             // With N starts and M services that is up to N×(M−1) calls, and
                             // repeats are served from the cache.
-                            FasciaConNPostazioni _temp = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
+                            FasciaConNPostazioni _temp = (await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
                             if (_temp == null)
                             {
                                 // One missing link ends the chain for this start, and the start is
@@ -764,7 +762,7 @@ namespace MelroNex.ViewModels
                 ElencoPrestazioni[indiceB] = _tempT;
                 ElencoPrestazioni[indiceT] = _tempB;
 
-                _listaSecondoTentativo = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
+                _listaSecondoTentativo = await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
                 foreach (FasciaConNPostazioni itemF in _listaSecondoTentativo)
                 {
                     itemF.Attiva = true;
@@ -786,7 +784,7 @@ namespace MelroNex.ViewModels
                     {
                         if (ElencoPrestazioni[iPrestazione].ID > 0)
                         {
-                            FasciaConNPostazioni _temp = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
+                            FasciaConNPostazioni _temp = (await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
                             if (_temp == null)
                             {
                                 itemF.Attiva = false;
@@ -834,20 +832,20 @@ namespace MelroNex.ViewModels
                 // Without both B and T, the chain starts from the first service. When that is a
                 // pause, the service is looked up among the bookable ones by equal duration, and 0
                 // is used if none matches.
-                int indiceT2 = 0;
+                int idPrestazioneIniziale = 0;
                 if (ElencoPrestazioni[0].ID > 0)
                 {
-                    indiceT2 = ElencoPrestazioni[0].ID;
+                    idPrestazioneIniziale = ElencoPrestazioni[0].ID;
                 }
                 else
                 {
-                    Prestazione _temp2 = (await LeggiPrestazioni(0, false))?.FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
-                    if (_temp2 != null)
+                    Prestazione stessaDurata = (await LeggiPrestazioni(0, false))?.FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
+                    if (stessaDurata != null)
                     {
-                        indiceT2 = _temp2.ID;
+                        idPrestazioneIniziale = stessaDurata.ID;
                     }
                 }
-                ListaDaVisualizzareCompleta = await LeggiFasceDisponibiliPacchetto1(indiceT2, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
+                ListaDaVisualizzareCompleta = await LeggiFasceDisponibiliPacchetto(idPrestazioneIniziale, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
 
                 foreach (FasciaConNPostazioni itemFPrimo in ListaDaVisualizzareCompleta)
                 {
@@ -867,7 +865,7 @@ namespace MelroNex.ViewModels
                     {
                         if (ElencoPrestazioni[iPrestazione].ID > 0)
                         {
-                            FasciaConNPostazioni _temp = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
+                            FasciaConNPostazioni _temp = (await LeggiFasceDisponibiliPacchetto(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
                             if (_temp == null)
                             {
                                 itemF.Attiva = false;
@@ -932,7 +930,7 @@ namespace MelroNex.ViewModels
         /// gets its own entry, so "...|12|3True" and "...|12|3False" are cached apart. The key is
         /// then remembered so Chips can empty it once a slot is chosen.
         /// </summary>
-        private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibiliPacchetto1(int id_prestazione, int id_postazione, bool mostratutto = false)
+        private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibiliPacchetto(int id_prestazione, int id_postazione, bool mostratutto = false)
         {
             Analytics.TrackEvent("PrenotaOra | LeggiFasceDisponibiliPacchetto1", null);
 
@@ -1017,8 +1015,7 @@ namespace MelroNex.ViewModels
 
                     StringContent formContent = new StringContent(JsonConvert.SerializeObject(parameters), Encoding.UTF8, "application/json");
 
-                    url = await (await client.PostAsync(url, formContent)).Content.ReadAsStringAsync();
-                    risultato = url;
+                    risultato = await (await client.PostAsync(url, formContent)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)
@@ -1094,8 +1091,7 @@ namespace MelroNex.ViewModels
 
                     StringContent formContent = new StringContent(JsonConvert.SerializeObject(parameters), Encoding.UTF8, "application/json");
 
-                    url = await (await client.PostAsync(url, formContent)).Content.ReadAsStringAsync();
-                    risultato = url;
+                    risultato = await (await client.PostAsync(url, formContent)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)

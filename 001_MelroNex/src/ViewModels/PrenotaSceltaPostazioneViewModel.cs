@@ -112,16 +112,15 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("PopUpPostazionePrestazione | SceltaEffettuata");
 
-            Postazione PostAgg = paramData;
             // The next screen gets a new Postazione carrying only ID, Descrizione and Colore, not
             // the bound item itself.
-            Postazione Sel = new Postazione();
-            Sel.ID = PostAgg.ID;
-            Sel.Descrizione = PostAgg.Descrizione;
-            Sel.Colore = PostAgg.Colore;
+            Postazione postazioneScelta = new Postazione();
+            postazioneScelta.ID = paramData.ID;
+            postazioneScelta.Descrizione = paramData.Descrizione;
+            postazioneScelta.Colore = paramData.Colore;
             // The chair's description overwrites the stored customer name, and that is the value
             // sent on as "Nome_ClienteCheStaPrenotando".
-            _Nome_ClienteCheStaPrenotando = PostAgg.Descrizione;
+            _Nome_ClienteCheStaPrenotando = paramData.Descrizione;
 
              NavigationParameters param = new NavigationParameters();
              param.Add("Prestazioni", ElencoPrestazioni);
@@ -131,14 +130,14 @@ namespace MelroNex.ViewModels
              param.Add("elencoPP", ListaDaVisualizzare);
           
             //preventiva necessitata da indecisione dell'utente
-            if (Sel.ID > 0)
+            if (postazioneScelta.ID > 0)
             {
-                param.Add("Postazione", Sel);
+                param.Add("Postazione", postazioneScelta);
                 App.Qualunque = false;
             }
             else
             {
-                param.Add("Postazione", Sel);
+                param.Add("Postazione", postazioneScelta);
                 App.Qualunque = true;
             }
 

@@ -381,7 +381,6 @@ namespace MelroNex.ViewModels
         {
 
             Analytics.TrackEvent("PrenotazionePeriodicaConferma | CreaPrenotazioni");
-            List<PrenotazioneSemplice> Prenotazioni = new List<PrenotazioneSemplice>();
             var esito = await Policy
                             .Handle<System.Net.WebException>()
                             .Or<System.Net.Http.HttpRequestException>()
@@ -461,8 +460,7 @@ namespace MelroNex.ViewModels
                         pv.Add("id_postazione", _postazione.ID.ToString());
                     var myJson = JsonConvert.SerializeObject(pv);
                     var contentJson = new StringContent(myJson, Encoding.UTF8, "application/json");
-                    var content = await (await client.PostAsync(string.Format(url), contentJson)).Content.ReadAsStringAsync();
-                    risultato = content;
+                    risultato = await (await client.PostAsync(string.Format(url), contentJson)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is TimeoutException))
@@ -489,12 +487,12 @@ namespace MelroNex.ViewModels
         {
             Analytics.TrackEvent("PrenotazionePeriodicaConferma | ContaPossibiliPrenotazioni");
             int n_prenotazioni = 0;
-            var app = await LeggiPossibiliPrenotazioni();
+            var risposta = await LeggiPossibiliPrenotazioni();
             // An empty reply means the call failed. A reply that is not a number also leaves the
             // count at 0.
-            if (app != "")
+            if (risposta != "")
             {
-                int.TryParse(app, out n_prenotazioni);
+                int.TryParse(risposta, out n_prenotazioni);
             }
             NPrenotazioniDaCreare = n_prenotazioni;
             if (NPrenotazioniDaCreare > 0)
@@ -573,8 +571,7 @@ namespace MelroNex.ViewModels
                         pv.Add("id_postazione", _postazione.ID.ToString());
                     var myJson = JsonConvert.SerializeObject(pv);
                     var contentJson = new StringContent(myJson, Encoding.UTF8, "application/json");
-                    var content = await (await client.PostAsync(string.Format(url), contentJson)).Content.ReadAsStringAsync();
-                    risultato = content;
+                    risultato = await (await client.PostAsync(string.Format(url), contentJson)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is TimeoutException))
@@ -782,7 +779,7 @@ namespace MelroNex.ViewModels
         /// Fetches the phone number of the walk-in customer record, retrying on network errors with
         /// the same 2 to 32 second backoff.
         /// </summary>
-        private async Task<string> VerificaNCellularePresente1()
+        private async Task<string> VerificaNCellularePresente()
         {
             Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente1");
 
@@ -825,8 +822,7 @@ namespace MelroNex.ViewModels
                     pv.Add("id", App.ID_ClienteNeutro.ToString());
                     var myJson = JsonConvert.SerializeObject(pv);
                     var contentJson = new StringContent(myJson, Encoding.UTF8, "application/json");
-                    var content = await (await client.PostAsync(string.Format(url), contentJson)).Content.ReadAsStringAsync();
-                    risultato = content;
+                    risultato = await (await client.PostAsync(string.Format(url), contentJson)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is TimeoutException))
@@ -1059,7 +1055,7 @@ namespace MelroNex.ViewModels
 
             //Verifica se il cliente neutro ha il numero di cellulare
 
-            string ncell = await VerificaNCellularePresente1();
+            string ncell = await VerificaNCellularePresente();
             if (string.IsNullOrEmpty(ncell))
             {
                 //Se non ha il numero di cellulare, chiedilo
