@@ -156,19 +156,19 @@ namespace MelroNex.ViewModels
 							string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme +"");
 
 
-							var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
+							var accediConProvider = await PrismApplicationBase.Current.MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
 							if (accediConProvider==false)
 								{
 
-								await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
+								await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 								}
 
 							if (accediConProvider==true)
 							{
 
-								await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione, AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
+								await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione, AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
 								await AssociaBarbiereCliente(idc);
 
@@ -208,12 +208,12 @@ namespace MelroNex.ViewModels
 							string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-							var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
+							var accediConProvider = await PrismApplicationBase.Current.MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
 							if (accediConProvider == false)
 							{
 
-								await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
+								await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione,
                                 AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 							}
@@ -221,7 +221,7 @@ namespace MelroNex.ViewModels
 							if (accediConProvider == true)
 							{
 
-								await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
+								await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione,
                                 AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
 								await AssociaBarbiereCliente(idc);
@@ -333,13 +333,13 @@ namespace MelroNex.ViewModels
 									string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-									var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+									var accediConProvider = await PrismApplicationBase.Current.MainPage.DisplayAlert(
 										messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
 									if (accediConProvider == false)
 									{
 
-										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
+										await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione,
                                         AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 									}
@@ -347,7 +347,7 @@ namespace MelroNex.ViewModels
 									if (accediConProvider == true)
 									{
 
-										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
+										await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione,
                                             AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
 										await AssociaBarbiereCliente(idc);
@@ -390,19 +390,19 @@ namespace MelroNex.ViewModels
 									string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-									var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
+									var accediConProvider = await PrismApplicationBase.Current.MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
 									if (accediConProvider == false)
 									{
 
-										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
+										await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 									}
 
 									if (accediConProvider == true)
 									{
 
-										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
+										await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione,
                                             AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
 										await AssociaBarbiereCliente(idc);
@@ -469,12 +469,12 @@ namespace MelroNex.ViewModels
 										 string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-										 var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
+										 var accediConProvider = await PrismApplicationBase.Current.MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2, AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
 										 if (accediConProvider == false)
 										 {
 
-											 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
+											 await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione,
                                              AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 										 }
@@ -482,7 +482,7 @@ namespace MelroNex.ViewModels
 										 if (accediConProvider == true)
 										 {
 
-											 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
+											 await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione,
                                                  AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
 											 await AssociaBarbiereCliente(idc);
@@ -523,20 +523,20 @@ namespace MelroNex.ViewModels
 										 string messaggiotraduzioneProvider2 = message2.Replace("@1", "" + scheme + "");
 
 
-										 var accediConProvider = await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2,
+										 var accediConProvider = await PrismApplicationBase.Current.MainPage.DisplayAlert(messaggiotraduzioneProvider, messaggiotraduzioneProvider2,
 																										  AppResources.AlertOK, AppResources.AlertCambiaPasswordNo);
 
 										 if (accediConProvider == false)
 										 {
 
-											 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
+											 await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione, AppResources.Registrazioneassociazione5, AppResources.AlertOK);
 
 										 }
 
 										 if (accediConProvider == true)
 										 {
 
-											 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Attenzione,
+											 await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Attenzione,
                                              AppResources.RegistrazioneAccediConIDiPassword, AppResources.AlertOK);
 
 											 await AssociaBarbiereCliente(idc);
@@ -581,7 +581,7 @@ namespace MelroNex.ViewModels
 										tentativo = 655;
 										Analytics.TrackEvent("Login7 OnAuthenticateApple | Utente non trovato", null);
 
-										await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Email, AppResources.EmailFailAlert, AppResources.AlertOK);
+										await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Email, AppResources.EmailFailAlert, AppResources.AlertOK);
 
 									}
 
@@ -674,7 +674,7 @@ namespace MelroNex.ViewModels
 
 				if (NCellulare == "" && Password == "")
 				{
-					await	((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch,
+					await	PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch,
 																				  AppResources.AlertMsgLoginClienteWithTouch,
 																				  AppResources.AlertOK);
 				}
@@ -691,7 +691,7 @@ namespace MelroNex.ViewModels
 			}
 			else
 			{
-				await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch,
+				await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch,
 				                                          AppResources.AlertMsgInvalidAuth,
 				                                          AppResources.AlertOK);
 			}
@@ -740,7 +740,7 @@ namespace MelroNex.ViewModels
             {
                 if (string.IsNullOrEmpty(PrefissoScelto))
                 {
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.PrefissoSceltoTitolo, AppResources.PrefissoSceltoMessaggio, AppResources.AlertOK);
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.PrefissoSceltoTitolo, AppResources.PrefissoSceltoMessaggio, AppResources.AlertOK);
 
 					return;
 				}
@@ -772,7 +772,7 @@ namespace MelroNex.ViewModels
 			{
                 if (string.IsNullOrWhiteSpace(NCellulare) || string.IsNullOrWhiteSpace(Password))
                 {
-                    await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+                    await PrismApplicationBase.Current.MainPage.DisplayAlert(
                     AppResources.AlertDatiIncompleti,
                     AppResources.AlertMsgMancanoCellularePwd,
                     AppResources.AlertOK);
@@ -782,7 +782,7 @@ namespace MelroNex.ViewModels
 
                 if (NCellulare.Length < 6)
                 {
-                    await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+                    await PrismApplicationBase.Current.MainPage.DisplayAlert(
                      AppResources.AlertCellulareNonValido,
                      AppResources.AlertMsgCellulareNonValido,
                      AppResources.AlertOK);
@@ -820,7 +820,7 @@ namespace MelroNex.ViewModels
 				{
 
 
-					 await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+					 await PrismApplicationBase.Current.MainPage.DisplayAlert(
                                   AppResources.AlertCellulareNonValido,
                                   AppResources.AlertMsgCellulareNonValido,
                                   AppResources.AlertOK);
@@ -913,7 +913,7 @@ namespace MelroNex.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("Login2 | AssociaBarbiereCliente2 | KO");
-                await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AssociaCliente,
+                await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AssociaCliente,
                 AppResources.AssociaClienteMsg,
                 AppResources.AlertOK);
                 return "";
@@ -1182,7 +1182,7 @@ namespace MelroNex.ViewModels
 			if (error != null)
 			{
 				Analytics.TrackEvent("Login | VerificaEmail2 | KO");
-				await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AssociaCliente,
+				await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AssociaCliente,
 				AppResources.AssociaClienteMsg,
 				AppResources.AlertOK);
 				return "";
@@ -1245,7 +1245,7 @@ namespace MelroNex.ViewModels
 			if (error != null)
 			{
 				Analytics.TrackEvent("Login | RicavaEmailDaAppleUserID2 | KO");
-				await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AssociaCliente,
+				await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AssociaCliente,
 				AppResources.AssociaClienteMsg,
 				AppResources.AlertOK);
 				return "";
@@ -1308,7 +1308,7 @@ namespace MelroNex.ViewModels
 			if (error != null)
 			{
 				Analytics.TrackEvent("Login | OttieniDatiTramiteAppleUserID | KO");
-				await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AssociaCliente,
+				await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AssociaCliente,
 				AppResources.AssociaClienteMsg,
 				AppResources.AlertOK);
 				return "";
@@ -1327,7 +1327,7 @@ namespace MelroNex.ViewModels
 
             if (CondizioniGenerali == false)
             {
-				await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.CondizioniGenerali,
+				await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.CondizioniGenerali,
 				AppResources.RegistratiConCondizioniGenerali, AppResources.AlertOK);
 				return;
 			}
@@ -1337,7 +1337,7 @@ namespace MelroNex.ViewModels
             {
                 if (string.IsNullOrEmpty(PrefissoScelto))
                 {
-                    await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.PrefissoSceltoTitolo, AppResources.PrefissoSceltoMessaggio, AppResources.AlertOK);
+                    await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.PrefissoSceltoTitolo, AppResources.PrefissoSceltoMessaggio, AppResources.AlertOK);
 
                     return;
                 }
@@ -1345,7 +1345,7 @@ namespace MelroNex.ViewModels
 
 			if (Privacy == false)
 			{
-				await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Privacy,
+				await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Privacy,
 				AppResources.RegistratiConPrivacy, AppResources.AlertOK);
 				return;
 			}
@@ -1356,7 +1356,7 @@ namespace MelroNex.ViewModels
                del = ", " + AppResources.CellularePwdDimenticato_it;
 
 			if (Xamarin.Forms.Device.RuntimePlatform == "iOS") {
-			  await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.CellularePwdDimenticato_it, AppResources.CellularePwdDimenticato_itMsg + del, AppResources.AlertOK);
+			  await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.CellularePwdDimenticato_it, AppResources.CellularePwdDimenticato_itMsg + del, AppResources.AlertOK);
 			}else{
 
 				 if (Xamarin.Forms.Device.RuntimePlatform == "Android")
@@ -1371,7 +1371,7 @@ namespace MelroNex.ViewModels
 					var result = await Permissions.CheckStatusAsync<Permissions.ContactsRead>();
                     if (result != Xamarin.Essentials.PermissionStatus.Granted)
                     {
-						await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidMessaggio, AppResources.AlertOK);
+						await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidMessaggio, AppResources.AlertOK);
 					}
 
                 }
@@ -1385,19 +1385,19 @@ namespace MelroNex.ViewModels
 				var permessoCalendario = await CrossCalendars.Current.RequestPermissions();
                 if (permessoCalendario == Plugin.Calendars.Abstractions.PermissionStatus.Denied)
                 {
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidTrova + "\n\n" + AppResources.AttenzioneCalendario, AppResources.AlertOK);
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidTrova + "\n\n" + AppResources.AttenzioneCalendario, AppResources.AlertOK);
 					return;
 				}
                 else if (permessoCalendario == Plugin.Calendars.Abstractions.PermissionStatus.Unknown)
                 {
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidTrova + "\n\n" + AppResources.AttenzioneCalendario, AppResources.AlertOK);
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidTrova + "\n\n" + AppResources.AttenzioneCalendario, AppResources.AlertOK);
 					return;
 				}
 			}
 			catch (Exception p)
 			{
 				// permessi almeno in lettura al calendario
-				await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidTrova + "\n\n" + AppResources.AttenzioneCalendario, AppResources.AlertOK);
+				await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AttenzioneAndroid, AppResources.AttenzioneAndroidTrova + "\n\n" + AppResources.AttenzioneCalendario, AppResources.AlertOK);
 				return;
 			}
 			
@@ -1412,7 +1412,7 @@ namespace MelroNex.ViewModels
 
                 if (string.IsNullOrWhiteSpace(Nome))
 				{
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(
                     AppResources.AlertDatiNonValidi,
                     AppResources.AlertNomeNonValidoMsg,
                     AppResources.AlertOK);
@@ -1424,7 +1424,7 @@ namespace MelroNex.ViewModels
 			   long lo;
 			   if (long.TryParse(nomenew, out lo))
 			   {
-				   await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+				   await PrismApplicationBase.Current.MainPage.DisplayAlert(
 				   AppResources.AlertDatiNonValidi,
 				   AppResources.AlertNomeNonValidoMsg,
 				   AppResources.AlertOK);
@@ -1443,7 +1443,7 @@ namespace MelroNex.ViewModels
                 cognomenew = Cognome;
 				if (string.IsNullOrWhiteSpace(Cognome))
 				{
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(
                     AppResources.AlertDatiNonValidi,
                     AppResources.AlertCognomeNonValidoMsg,
                     AppResources.AlertOK);
@@ -1455,7 +1455,7 @@ namespace MelroNex.ViewModels
 				long lo;
 				if (long.TryParse(cognomenew, out lo))
 				{
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(
 					AppResources.AlertDatiNonValidi,
 					AppResources.AlertCognomeNonValidoMsg,
 					AppResources.AlertOK);
@@ -1481,7 +1481,7 @@ namespace MelroNex.ViewModels
                 if (String.IsNullOrEmpty(NCellularenew))
                 {
 
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(
 				   AppResources.AlertCellulareNonValido,
 				   AppResources.AlertMsgCellulareNonValido  ,
 				   AppResources.AlertOK);
@@ -1495,7 +1495,7 @@ namespace MelroNex.ViewModels
                 if (converted == false)
                 {
 
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(
 				   AppResources.AlertCellulareNonValido,
 				   AppResources.AlertMsgCellulareNonValido,
 				   AppResources.AlertOK);
@@ -1509,7 +1509,7 @@ namespace MelroNex.ViewModels
 
 				if (string.IsNullOrWhiteSpace(NCellularenew))
 				{
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(
                     AppResources.AlertCellulareNonValido,
                     AppResources.AlertMsgCellulareNonValido,
                     AppResources.AlertOK);
@@ -1518,7 +1518,7 @@ namespace MelroNex.ViewModels
 
 				if (NCellularenew.Length < 6)
 				{
-					await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+					await PrismApplicationBase.Current.MainPage.DisplayAlert(
 				   AppResources.AlertCellulareNonValido,
 				   AppResources.AlertMsgCellulareNonValido,
 				   AppResources.AlertOK);
@@ -1535,7 +1535,7 @@ namespace MelroNex.ViewModels
 					if (NCellularenew[0] != '3')
                     {
 
-                       await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(
+                       await PrismApplicationBase.Current.MainPage.DisplayAlert(
                        AppResources.AlertCellulareNonValido,
                        AppResources.AlertMsgCellulareNonValido,
                        AppResources.AlertOK);
@@ -1569,7 +1569,7 @@ namespace MelroNex.ViewModels
 						int checkIfNumber;
 						if (int.TryParse(email, out checkIfNumber))
                         {
-                                await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AlertDatiNonValidi,
+                                await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AlertDatiNonValidi,
 									AppResources.AlertMsgEmailNonValida,
 									AppResources.AlertOK);
 
@@ -1579,7 +1579,7 @@ namespace MelroNex.ViewModels
 
 						if (new System.ComponentModel.DataAnnotations.EmailAddressAttribute().IsValid(email) == false)
 						{
-							await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AlertDatiNonValidi,
+							await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AlertDatiNonValidi,
 																						AppResources.AlertMsgEmailNonValida,
 																						AppResources.AlertOK);
 
@@ -1600,7 +1600,7 @@ namespace MelroNex.ViewModels
 					else
 					{
 						Analytics.TrackEvent("Registra | VerificaEmail1");
-						await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AlertCellulareTrovatoCliente,
+						await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AlertCellulareTrovatoCliente,
 							   AppResources.AssociaClienteMsg,
 							   AppResources.AlertOK);
 
@@ -1631,7 +1631,7 @@ namespace MelroNex.ViewModels
 				{
 
 					if (!(NoAvvisoInvioPassword == true && risultato == "OK"))
-						await ((Application)PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.AlertPassword, AppResources.AlertInvioPasswordMsg +" "+ AppResources.AlertInvioPasswordMsg13, AppResources.AlertOK);
+						await PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.AlertPassword, AppResources.AlertInvioPasswordMsg +" "+ AppResources.AlertInvioPasswordMsg13, AppResources.AlertOK);
 
                     App.ID_ClienteNeutro = int.Parse(risultato);
                     App.Nome = nomenew;

@@ -172,11 +172,11 @@ namespace MelroNex.ViewModels
                             {
                                 if (!cellPromptResult.Text.Substring(1).All(char.IsDigit))
                                 {
-                                    await ((Xamarin.Forms.Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
+                                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
                                 }
                                 else if (cellPromptResult.Text.Substring(0, 1) != "+")
                                 {
-                                    await ((Xamarin.Forms.Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
+                                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.AlertMsgSoloCifreCellulare, AppResources.AlertOK);
                                 }
                                 else
                                 {
@@ -206,7 +206,7 @@ namespace MelroNex.ViewModels
                     }
                     else
                     {
-                        await ((Xamarin.Forms.Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert("Login (4)", "L'autenticazione NON ha avuto successo, saresti così gentile da riprovare oppure cambiare tipologia", "OK");
+                        await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert("Login (4)", "L'autenticazione NON ha avuto successo, saresti così gentile da riprovare oppure cambiare tipologia", "OK");
                     }
 
                     email = null;
@@ -215,20 +215,20 @@ namespace MelroNex.ViewModels
                 }
                 else
                 {
-                    await ((Xamarin.Forms.Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert("Login (3)", "L'autenticazione NON ha avuto successo, saresti così gentile da riprovare oppure cambiare tipologia", "OK");
+                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert("Login (3)", "L'autenticazione NON ha avuto successo, saresti così gentile da riprovare oppure cambiare tipologia", "OK");
                 }
             }
             catch (OperationCanceledException e)
             {
                 System.Console.WriteLine("Login canceled.");
                 _ = System.String.Empty;
-                await ((Xamarin.Forms.Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert("Login (2)", "L'autenticazione NON ha avuto successo, saresti così gentile da riprovare oppure cambiare tipologia", "OK");
+                await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert("Login (2)", "L'autenticazione NON ha avuto successo, saresti così gentile da riprovare oppure cambiare tipologia", "OK");
             }
             catch (Exception ex)
             {
                 System.Console.WriteLine("Failed: " + ex.Message);
                 _ = System.String.Empty;
-                await ((Xamarin.Forms.Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert("Login (1)", "L'autenticazione NON ha avuto successo, saresti così gentile da riprovare oppure cambiare tipologia", "OK");
+                await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert("Login (1)", "L'autenticazione NON ha avuto successo, saresti così gentile da riprovare oppure cambiare tipologia", "OK");
             }
         }
     }
